@@ -201,9 +201,9 @@ namespace SolsaRio
 
                 // The COM objects are released only on success; an exception skips these lines.
                 if (mail1 != null)
-                    Marshal.ReleaseComObject(mail1);
+                    if (Marshal.IsComObject(mail1)) Marshal.ReleaseComObject(mail1);
                 if (session != null)
-                    Marshal.ReleaseComObject(session);
+                    if (Marshal.IsComObject(session)) Marshal.ReleaseComObject(session);
             }
             catch
             {

@@ -16,12 +16,10 @@ using Redemption;
 using Marshal = System.Runtime.InteropServices.Marshal;
 using AddinExpress.MSO;
 using System.ComponentModel;
-using Galsator.Utility;
 
 using System.Windows.Forms;
 using SolsaRio.Manager;
 using Galsator.Common.UI;
-using Galsator.Common.Rest.Proxy;
 using SolsaRio.Properties;
 using Galsator.Common.Helpers;
 using Microsoft.Office.Interop.Outlook;
@@ -743,7 +741,7 @@ namespace SolsaRio
                 }
                 // Only folders that do not match are released; the matching folder is left
                 // unreleased after break.
-                Marshal.ReleaseComObject(folder);
+                if (Marshal.IsComObject(folder)) Marshal.ReleaseComObject(folder);
             }
             // The single & evaluates both sides. The result is the same as && because both sides
             // are plain bools.
@@ -780,16 +778,16 @@ namespace SolsaRio
             }
 
             if (inboxSubFolders != null)
-                Marshal.ReleaseComObject(inboxSubFolders);
+                if (Marshal.IsComObject(inboxSubFolders)) Marshal.ReleaseComObject(inboxSubFolders);
 
             if (actualinbox != null)
-                Marshal.ReleaseComObject(actualinbox);
+                if (Marshal.IsComObject(actualinbox)) Marshal.ReleaseComObject(actualinbox);
 
             if (inbox != null)
-                Marshal.ReleaseComObject(inbox);
+                if (Marshal.IsComObject(inbox)) Marshal.ReleaseComObject(inbox);
 
             if (nameSpace != null)
-                Marshal.ReleaseComObject(nameSpace);
+                if (Marshal.IsComObject(nameSpace)) Marshal.ReleaseComObject(nameSpace);
 
             return entryID;
         }
@@ -889,7 +887,7 @@ namespace SolsaRio
                             if (appointment.AllDay == true)
                             {
                                 appointmentItem.Delete();
-                                Marshal.ReleaseComObject(appointmentItem);
+                                if (Marshal.IsComObject(appointmentItem)) Marshal.ReleaseComObject(appointmentItem);
                                 appointmentItem = null;
                                 appointmentItem = (RDOAppointmentItem)calendarFolder.Items.Add(rdoItemType.olAppointmentItem);
                             }
@@ -1381,7 +1379,7 @@ namespace SolsaRio
 
                         if (rdoMail != null)
                         {
-                            Marshal.ReleaseComObject(rdoMail);
+                            if (Marshal.IsComObject(rdoMail)) Marshal.ReleaseComObject(rdoMail);
                         }
                         
                         File.Delete(fileLocation);
@@ -1443,7 +1441,7 @@ namespace SolsaRio
                     }
                     finally
                     {
-                        if (documentItem != null) Marshal.ReleaseComObject(documentItem);
+                        if (documentItem != null) if (Marshal.IsComObject(documentItem)) Marshal.ReleaseComObject(documentItem);
                     }
 
                     #endregion

@@ -11,7 +11,6 @@ namespace SolsaRio
     using Galsator.Common.Helpers;
     using Galsator.Common.Rest.Model;
     using Galsator.Common.Rest.Service;
-    using SolsaRio.Resources;
     using SolsaRio.Views;
     using Outlook = Microsoft.Office.Interop.Outlook;
     using Microsoft.Web.WebView2.WinForms;
@@ -19,7 +18,6 @@ namespace SolsaRio
     using Redemption;
     using System.Security.Principal;
     using SolsaRio.Manager;
-    using SolsaRio.Factories;
     // ==========================================================================
 	// FILE: CalendarItemEvents.cs
 	// NAMESPACE: SolsaRio
@@ -63,7 +61,7 @@ namespace SolsaRio
 
                         Global.HandleInfo($"Sending appointment to {officeService.GetSettings().SystemName}, Creator: {sender}, Subject: {rdoAppointment.Subject}, Location: {rdoAppointment.Location}");
 
-                        var newEventID = appointmentManager.add(rdoAppointment, showMessage: true);
+                        var newEventID = appointmentManager.add(rdoAppointment, persist: true);
 
                         // A null or empty ID stores nothing and is only logged. A whitespace-only
                         // ID passes this check and is stored.
@@ -100,7 +98,6 @@ namespace SolsaRio
     using Galsator.Common.Helpers;
     using Galsator.Common.Rest.Model;
     using Galsator.Common.Rest.Service;
-    using SolsaRio.Resources;
     using Outlook = Microsoft.Office.Interop.Outlook;
     using Redemption;
     using SolsaRio.Manager;
@@ -140,7 +137,7 @@ namespace SolsaRio
                         rdoTask.Categories = officeService.GetSettings().SystemName ?? "System";
                         TaskManager taskManager = new TaskManager(officeService);
 
-                        var newEventID = taskManager.add(rdoTask, showMessage: true);
+                        var newEventID = taskManager.add(rdoTask, persist: true);
 
                         // Whitespace-only IDs count as failures here. A failure stores nothing and
                         // is not logged.

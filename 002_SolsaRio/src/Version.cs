@@ -10,7 +10,6 @@ namespace SolsaRio
     using Outlook = Microsoft.Office.Interop.Outlook;
     using Galsator.Common.Rest.Service;
     using SolsaRio.Views;
-    using SolsaRio.Resources;
     using Redemption;
     using Galsator.Common.Rest.Model;
     using Galsator.Common.Helpers;

@@ -380,7 +380,7 @@ namespace SolsaRio
             {
                 if (null != currentItem)
                 {
-                    Marshal.ReleaseComObject(currentItem);
+                    if (Marshal.IsComObject(currentItem)) Marshal.ReleaseComObject(currentItem);
                 }
 
                 try

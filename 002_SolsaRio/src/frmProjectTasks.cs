@@ -14,7 +14,6 @@ using Galsator.Common.Rest.Service;
 using Galsator.Common.Helpers;
 using AddinExpress.OL;
 using SolsaRio.Manager;
-using Galsator.Utility.ADXHelper;
 using Control = System.Windows.Forms.Control;
 using Exception = System.Exception;
 

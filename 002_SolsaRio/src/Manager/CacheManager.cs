@@ -4,8 +4,6 @@ using Galsator.Common.Rest.Service;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using Galsator.Model.Model.API.Matter.Response;
-using Galsator.Model.Model.API.Task.Response;
 
 namespace SolsaRio.Manager
 {

@@ -9,7 +9,7 @@ using System.Windows.Forms;
 using Galsator.Common.Helpers;
 using FileObject = Galsator.Common.Rest.Model.FileObject;
 using FolderObject = Galsator.Common.Rest.Model.FolderObject;
-using Galsator.Common.Utility.FileTransferManager;
+using static Galsator.Common.Utility.FileTransferManager;
 using log4net;
 
 

@@ -10,7 +10,7 @@ using Galsator.Common.Utility;
 using FileObject = Galsator.Common.Rest.Model.FileObject;
 using FolderObject = Galsator.Common.Rest.Model.FolderObject;
 using Galsator.Common.Helpers;
-using Galsator.Common.Utility.FileTransferManager;
+using static Galsator.Common.Utility.FileTransferManager;
 using Redemption;
 using System.Text.RegularExpressions;
 
@@ -246,9 +246,9 @@ namespace SolsaRio.Manager
                 // ReleaseComObject is skipped when SaveAs throws, so the COM objects are then held
                 // until they are collected.
                 if (rdoMailItem != null)
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(rdoMailItem);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(rdoMailItem)) System.Runtime.InteropServices.Marshal.ReleaseComObject(rdoMailItem);
                 if (session != null)
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(session);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(session)) System.Runtime.InteropServices.Marshal.ReleaseComObject(session);
             }
             catch (System.Exception ex)
             {

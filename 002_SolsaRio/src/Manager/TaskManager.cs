@@ -1,7 +1,6 @@
 using Galsator.Common.Helpers;
 using Galsator.Common.Rest.Model;
 using Galsator.Common.Rest.Service;
-using SolsaRio.Context_Menus;
 using Redemption;
 using System;
 using System.Collections.Generic;
