@@ -1,0 +1,9 @@
+namespace Galsator.Common.Rest.Model
+{
+    /// <summary>
+    /// A document type.
+    /// </summary>
+    public class FileType : AbstractType
+    {
+    }
+}
