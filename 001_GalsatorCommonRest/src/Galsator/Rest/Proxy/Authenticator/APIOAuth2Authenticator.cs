@@ -7,11 +7,13 @@ namespace Galsator.Rest.Proxy.Authenticator
     /// <summary>
     /// Bearer-token authenticator that leaves the header off for ping resources.
     /// </summary>
-    class APIOAuth2Authenticator : OAuth2Authenticator
+    class APIOAuth2Authenticator : IAuthenticator
     {
-        public APIOAuth2Authenticator(string accessToken) : base(accessToken) { }
+        public APIOAuth2Authenticator(string accessToken) { AccessToken = accessToken; }
 
-        public override void Authenticate(IRestClient client, IRestRequest request)
+        public string AccessToken { get; }
+
+        public void Authenticate(IRestClient client, IRestRequest request)
         {
             // IndexOf is -1 when "ping" is absent, so the header is added; it is also added when
             // "ping" starts at index 0. Only "ping" found later, as in "api/ping", skips it. A
