@@ -563,6 +563,18 @@ namespace Galsator.Common.Rest.Client
             return new List<FileObject>();
         }
 
+        public List<FileObject> GetRecentlyViewedFiles()
+        {
+            try
+            {
+                return CallAPI<List<FileObject>>("/files/recent", Method.GET);
+            }catch(Exception ex)
+            {
+                log.Error(ERROR_MESSAGE.Replace("{action}", "Getting Recently Viewed Files") + ex.Message,ex);
+            }
+            return new List<FileObject>();
+        }
+
         public void UpdateAppointment(Appointment appointment)
         {
             if (appointment != null)

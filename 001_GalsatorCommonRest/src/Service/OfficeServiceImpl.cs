@@ -623,6 +623,14 @@ namespace Galsator.Common.Rest.Service
         {
             return client.GetPreviousFileVersions(file.Id);
         }
+
+        /// <summary>
+        /// Returns the files the user viewed most recently
+        /// </summary>
+        public List<FileObject> GetRecentlyViewedFiles()
+        {
+            return client.GetRecentlyViewedFiles();
+        }
         #endregion
         #region Task Methods
 
@@ -1100,6 +1108,9 @@ namespace Galsator.Common.Rest.Service
                 // one that is already cached. This method is only reached when the dictionary is
                 // empty.
                 dataCache.Appointments.Add(appointment.Id, appointment);
+                string matterId = appointment.MatterId ?? UNASSIGNED;
+                if (!dataCache.MatterAppointments.ContainsKey(matterId)) dataCache.MatterAppointments.Add(matterId, new List<Appointment>());
+                dataCache.MatterAppointments[matterId].Add(appointment);
             }
         }
 
@@ -1127,6 +1138,9 @@ namespace Galsator.Common.Rest.Service
             {
                 // Add throws on a duplicate task id. Callers only run this when Tasks is empty.
                 dataCache.Tasks.Add(task.Id, task);
+                string matterId = task.MatterId ?? UNASSIGNED;
+                if (!dataCache.MatterTasks.ContainsKey(matterId)) dataCache.MatterTasks.Add(matterId, new List<Task>());
+                dataCache.MatterTasks[matterId].Add(task);
             }
         }
 
