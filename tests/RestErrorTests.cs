@@ -1,0 +1,64 @@
+using System.Net;
+using System.Text;
+using Galsator.Common.Rest.Model;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Library job J17: each error status reaches its handler, and the call returns its empty value.
+    /// </summary>
+    public class RestErrorTests : RestTests
+    {
+        public RestErrorTests(RestServerFixture fixture) : base(fixture)
+        {
+        }
+
+        [Fact]
+        public void ReportsBadRequestNotFoundForbiddenAndMethodNotAllowed()
+        {
+            Assert.Equal("", Service.CreateFolder(new FolderObject { ParentId = "FD-M1" }));
+            Service.RejectInvoice(Service.GetFilteredInvoices(Service.GetInvoiceFilters()[0], 1, 1)[0], new RejectionComments());
+            Assert.Null(Service.GetFolder("FD-none"));
+            var lockedByOther = Service.GetFile("D-M2-1");
+            Assert.Equal("mjones", lockedByOther.CheckedOutBy);
+            Service.CheckOut(lockedByOther);
+            Service.DeleteFile(lockedByOther);
+            Service.DeleteTask(new Task());
+            Assert.Equal(new[] { 400, 400, 404, 403, 403, 405 }, Fixture.Errors);
+            Assert.Equal("mjones", Service.GetFile("D-M2-1").CheckedOutBy);
+        }
+
+        [Fact]
+        public void ReportsAMissingOrForgedToken()
+        {
+            Assert.ThrowsAny<WebException>(() => Fixture.SignIn("wrong"));
+            var service = Fixture.Connect("forged-token");
+            Assert.True(service.canConnect());
+            Assert.Null(service.GetSettings());
+            Assert.Empty(service.GetMatterTypes());
+            Assert.Equal(new[] { 401, 401 }, Fixture.Errors);
+        }
+
+        [Fact]
+        public void ReportsAnUnavailableService()
+        {
+            var port = RestServerFixture.FreePort();
+            var listener = new HttpListener();
+            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            listener.Start();
+            listener.BeginGetContext(result =>
+            {
+                var context = listener.EndGetContext(result);
+                var body = Encoding.UTF8.GetBytes("{\"message\":\"The back office is down for maintenance\"}");
+                context.Response.StatusCode = 503;
+                context.Response.OutputStream.Write(body, 0, body.Length);
+                context.Response.Close();
+            }, null);
+            var service = Fixture.Connect(Fixture.SignIn(), "http://127.0.0.1:" + port + "/outlook-office/v1/~DBAlias");
+            Assert.Null(service.GetSettings());
+            Assert.Equal(new[] { 503 }, Fixture.Errors);
+            listener.Close();
+        }
+    }
+}
