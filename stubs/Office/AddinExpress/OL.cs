@@ -55,8 +55,9 @@ namespace AddinExpress.OL
                 parent.Controls.Add(form);
                 item.instances.Add(form);
             }
-            if (!form.Visible)
+            if (!form.shown)
             {
+                form.shown = true;
                 form.Show();
                 form.RaiseAfterFormShow();
             }
@@ -68,8 +69,9 @@ namespace AddinExpress.OL
             ADXOlForm form = item.instances.FirstOrDefault(f => f.Parent == parent);
             if (form == null)
                 return;
-            if (form.Visible)
+            if (form.shown)
             {
+                form.shown = false;
                 form.Hide();
                 form.RaiseAfterFormHide();
             }
@@ -127,6 +129,8 @@ namespace AddinExpress.OL
         public class ADXInspectorActivateEventArgs : EventArgs
         {
         }
+
+        internal bool shown;
 
         public event ADXAfterFormHideEventHandler ADXAfterFormHide;
         public event AfterFormShow_EventHandler ADXAfterFormShow;
