@@ -45,6 +45,7 @@ namespace Tests
             Assert.Equal(new[] { id }, Service.GetMatterTasks("M3").Select(t => t.Id));
             Assert.Equal(new[] { "T3", "T4" }, Service.GetMatterTasks(OfficeServiceImpl.UNASSIGNED).Select(t => t.Id));
             Service.ClearTasks();
+            Assert.Equal(new[] { "T1" }, Service.GetMatterTasks("M1").Select(t => t.Id));
             Assert.Equal(2, Service.GetTaskTypes().Count);
             Assert.Equal("", Service.CreateTask(new Task { Description = "Orphan", MatterId = "M99" }));
             Assert.Equal(new[] { 400 }, Fixture.Errors);
@@ -81,6 +82,7 @@ namespace Tests
             Assert.Equal(new[] { "A3", "A4" }, Service.GetMatterAppointments(null).Select(a => a.Id));
             Assert.Equal(new[] { id }, Service.GetMatterMappedAppointments()["M2"].Select(a => a.Id));
             Service.ClearAppointments();
+            Assert.Equal(new[] { "A1" }, Service.GetMatterAppointments(Service.GetMatter("M1")).Select(a => a.Id));
             Assert.Equal("Deadline", Service.GetAppointmentType("deadline").Description);
 
             Assert.True(Service.DeleteAppointment(updated));

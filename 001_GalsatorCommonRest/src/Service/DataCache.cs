@@ -137,8 +137,7 @@ namespace Galsator.Common.Rest.Service
         /// </summary>
         internal void ClearAppointments()
         {
-            // Only the types and the matter map are cleared here. The Appointments dictionary
-            // keeps its entries.
+            Appointments.Clear();
             AppointmentTypes.Clear();
             MatterAppointments.Clear();
         }
@@ -148,8 +147,7 @@ namespace Galsator.Common.Rest.Service
         /// </summary>
         internal void ClearTasks()
         {
-            // Only the activities, types and matter map are cleared here. The Tasks dictionary
-            // keeps its entries.
+            Tasks.Clear();
             TaskActivities.Clear();
             TaskTypes.Clear();
             MatterTasks.Clear();
