@@ -63,13 +63,11 @@ namespace SolsaRio.Manager
         public bool refreshAppointments { get; set; }
         public bool refreshTasks { get; set; }
 
-        public bool showMessage { get; set; }
+        public bool showMessage { get; set; } = true;
 
         private void initializeCache()
         {
-            // The edit dictionaries exist only in OL state; in any other state the add, get and
-            // remove methods throw NullReferenceException.
-            if (Global.AddInState == Global.AddinState.OL)
+            // Created in every state: the first getInstance may come before the login.
             {
                 appointmentEdits = new Dictionary<string, TCDataItem>();
                 appointmentDeletes = new Dictionary<string, TCDataItem>();

@@ -326,13 +326,12 @@ namespace Galsator.Common.Helpers
 
         }
         /// <summary>
-        /// Reads from dataStoreLocation, the same path loadDataStore uses, with each whole line
-        /// taken as a key.
+        /// Reads deletedStoreLocation, creating it when missing, with each whole line taken as a key.
         /// </summary>
         public void loadDeletedStore()
         {
             deleted = new Dictionary<string, string>();
-            StreamReader delReader = new StreamReader(dataStoreLocation);
+            StreamReader delReader = new StreamReader(File.Open(deletedStoreLocation, FileMode.OpenOrCreate));
 
             try
             {
