@@ -86,7 +86,7 @@ namespace Galsator.Common.Helpers
         /// <summary>
         /// Writes every setting; the flag is kept for the callers and changes nothing.
         /// </summary>
-        public void save(bool flush = true)
+        public void save(bool force = true)
         {
             lock (sync)
             {
