@@ -243,8 +243,6 @@ namespace SolsaRio
 
             foreach (FileObject file in versions)
             {
-                // Path.GetExtension keeps the leading dot, so the "eml"/"msg" comparison below
-                // compares against names without one.
                 ext = Path.GetExtension(file.Name);
 
                 Dictionary<string, string> fileFieldsDict = new FileFieldDictionaryBuilder(file, Columns).Build();
@@ -253,7 +251,7 @@ namespace SolsaRio
 
                 // Email files with attachments look up a separate icon key formed as the extension
                 // plus " attach".
-                if (ext == "eml" || ext == "msg")
+                if (ext == ".eml" || ext == ".msg")
                     if (file.EmailInfo?.Attachments > 0)
                         ext += " attach";
 
