@@ -66,7 +66,6 @@ namespace OfficeStandIns
             Controls.Add(ribbon);
             timer.Interval = 500;
             timer.Tick += (s, e) => Sync();
-            timer.Start();
         }
 
         public object SelectedItem
@@ -215,6 +214,7 @@ namespace OfficeStandIns
         {
             base.OnLoad(e);
             Sync();
+            timer.Start();
         }
 
         protected override void OnFormClosed(FormClosedEventArgs e)

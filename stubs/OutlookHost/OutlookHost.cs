@@ -1,6 +1,7 @@
 // Stand-in for Outlook as the add-in's host: loads an add-in module, drives its lifecycle, ribbon, panes and inspectors over the in-memory store.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -28,8 +29,15 @@ namespace OfficeStandIns
         public ADXAddinModule Module { get; }
         public ExplorerWindow Explorer { get; }
 
+        /// <summary>Loads the add-in, resolving its references by name from its own folder, and starts its module.</summary>
         public static OutlookHost Start(string assemblyPath, string className)
         {
+            string folder = Path.GetDirectoryName(Path.GetFullPath(assemblyPath));
+            AppDomain.CurrentDomain.AssemblyResolve += (s, e) =>
+            {
+                string path = Path.Combine(folder, new AssemblyName(e.Name).Name + ".dll");
+                return File.Exists(path) ? Assembly.LoadFrom(path) : null;
+            };
             Assembly assembly = Assembly.LoadFrom(assemblyPath);
             Type type = assembly.GetType(className) ?? assembly.GetTypes().First(t => t.Name == className);
             return new OutlookHost((ADXAddinModule)Activator.CreateInstance(type));
