@@ -1,0 +1,109 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Galsator.Common.Helpers;
+using OfficeStandIns;
+using SolsaRio;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The add-in as Outlook runs it: AddinModule in the host stand-in over the Office stand-ins, on a UI
+    /// thread of its own, against the back-office stand-in, with its settings under a temporary folder.
+    /// One per test run, because the store, the REST service and the add-in module are process-wide.
+    /// </summary>
+    public class AddinFixture : IDisposable
+    {
+        public readonly RestServerFixture Rest = new RestServerFixture();
+        public readonly string ConfigHome = Path.Combine(Path.GetTempPath(), "addin-tests-" + Guid.NewGuid().ToString("N"));
+        public OutlookHost Host { get; private set; }
+        public AddinModule Module => (AddinModule)Host.Module;
+        private readonly Thread ui;
+
+        public AddinFixture()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", ConfigHome);
+            Directory.CreateDirectory(Global.WorkingPath);
+            var settings = UserSettings.getInstance(true);
+            settings.Url = Rest.Url;
+            settings.AccessToken = Rest.SignIn();
+            settings.save(true);
+            var ready = new ManualResetEventSlim();
+            ui = new Thread(() =>
+            {
+                Host = new OutlookHost(new AddinModule());
+                Host.Explorer.Show();
+                ready.Set();
+                Application.Run(Host.Explorer);
+            });
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.IsBackground = true;
+            ui.Start();
+            Assert.True(ready.Wait(60000), "the add-in did not start");
+        }
+
+        /// <summary>Runs on the UI thread and returns its result.</summary>
+        public T Ui<T>(Func<T> call)
+        {
+            return (T)Host.Explorer.Invoke(call);
+        }
+
+        public void Ui(Action call)
+        {
+            Host.Explorer.Invoke(call);
+        }
+
+        /// <summary>Waits on the UI thread's queue until the condition holds, failing after the time limit.</summary>
+        public void WaitUntil(Func<bool> condition, string what, int seconds = 30)
+        {
+            var end = DateTime.Now.AddSeconds(seconds);
+            while (!Ui(condition))
+            {
+                Assert.True(DateTime.Now < end, "timed out waiting for " + what);
+                Thread.Sleep(100);
+            }
+        }
+
+        /// <summary>Starts an action on the UI thread that opens a modal form, and returns the form once it shows.</summary>
+        public T Opens<T>(Action open, int seconds = 30) where T : Form
+        {
+            Host.Explorer.BeginInvoke(open);
+            T form = null;
+            WaitUntil(() => (form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible)) != null, typeof(T).Name, seconds);
+            return form;
+        }
+
+        /// <summary>Clicks the button with this text on a form, on the UI thread.</summary>
+        public void Click(Form form, string text)
+        {
+            Ui(() => Controls(form).OfType<Button>().First(b => b.Text.Replace("&", "") == text).PerformClick());
+        }
+
+        public static System.Collections.Generic.IEnumerable<Control> Controls(Control parent)
+        {
+            return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Controls(c)));
+        }
+
+        public void Dispose()
+        {
+            try
+            {
+                Ui(() => Host.Explorer.Close());
+                ui.Join(30000);
+            }
+            finally
+            {
+                Rest.Dispose();
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
+            }
+        }
+    }
+
+    [CollectionDefinition("Addin")]
+    public class AddinCollection : ICollectionFixture<AddinFixture>
+    {
+    }
+}
