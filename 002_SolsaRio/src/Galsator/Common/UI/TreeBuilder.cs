@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using Galsator.Common.Rest.Model;
@@ -12,8 +13,8 @@ namespace Galsator.Common.UI
     /// </summary>
     public class TreeBuilder
     {
-        public const string ENTITIES_PARENT = "EntitiesParent";
-        public const string INVOICE_PARENT = "InvoiceParent";
+        private const string ENTITIES_PARENT = "EntitiesParent";
+        private const string INVOICE_PARENT = "InvoiceParent";
 
         private IOfficeService officeService;
 
@@ -60,59 +61,50 @@ namespace Galsator.Common.UI
 
         public void CreateMatterFilterNodes(TreeNode matterTypeNode, int image)
         {
-            createFilterNodes(matterTypeNode, officeService.GetMatterFilters((MatterType)matterTypeNode.Tag), image);
+            fill(matterTypeNode, officeService.GetMatterFilters((MatterType)matterTypeNode.Tag), f => matterTypeNode.Name + "_Filter_" + f.Id, f => f.Name, true, image);
         }
 
         public void CreateInvoiceFilterNodes(TreeNode invoiceParent, int image)
         {
-            createFilterNodes(invoiceParent, officeService.GetInvoiceFilters(), image);
+            fill(invoiceParent, officeService.GetInvoiceFilters(), f => invoiceParent.Name + "_Filter_" + f.Id, f => f.Name, true, image);
         }
 
         public void CreateEntityFilterNodes(TreeNode entitiesParent, int image)
         {
-            createFilterNodes(entitiesParent, officeService.GetEntityFilters(), image);
-        }
-
-        private void createFilterNodes(TreeNode parent, List<Filter> filters, int image)
-        {
-            parent.Nodes.Clear();
-            foreach (Filter filter in filters)
-            {
-                addNode(parent.Nodes, parent.Name + "_Filter_" + filter.Id, filter.Name, filter, image, true);
-            }
+            fill(entitiesParent, officeService.GetEntityFilters(), f => entitiesParent.Name + "_Filter_" + f.Id, f => f.Name, true, image);
         }
 
         public void CreateMatterNodes(TreeNode filterNode, int pageSize, int page, int image)
         {
             List<Matter> matters = officeService.GetFilteredMatters((MatterType)filterNode.Parent.Tag, (Filter)filterNode.Tag, page, pageSize);
-            filterNode.Nodes.Clear();
-            foreach (Matter matter in matters)
-            {
-                addNode(filterNode.Nodes, "Matter_" + matter.Id, matter.Name, matter, image, true);
-            }
+            fill(filterNode, matters, m => "Matter_" + m.Id, m => m.Name, true, image);
             addPagingNodes(filterNode, "matters", matters.Count, pageSize, page, image);
         }
 
         public void CreateEntityNodes(TreeNode filterNode, int pageSize, int page, int image)
         {
             List<Entity> entities = officeService.GetFilteredEntities((Filter)filterNode.Tag, page, pageSize);
-            filterNode.Nodes.Clear();
-            foreach (Entity entity in entities)
-            {
-                addNode(filterNode.Nodes, "Entity_" + entity.Id, entity.Name, entity, image, true);
-            }
+            fill(filterNode, entities, en => "Entity_" + en.Id, en => en.Name, true, image);
             addPagingNodes(filterNode, "entities", entities.Count, pageSize, page, image);
         }
 
         public void CreateInvoiceNodes(TreeNode filterNode, int pageSize, int page, int image)
         {
             List<Invoice> invoices = officeService.GetFilteredInvoices((Filter)filterNode.Tag, page, pageSize);
-            filterNode.Nodes.Clear();
-            foreach (Invoice invoice in invoices)
-            {
-                addNode(filterNode.Nodes, "Invoice_" + invoice.Id, invoice.Name, invoice, image, false);
-            }
+            fill(filterNode, invoices, i => "Invoice_" + i.Id, i => i.Name, false, image);
             addPagingNodes(filterNode, "invoices", invoices.Count, pageSize, page, image);
+        }
+
+        /// <summary>
+        /// Replaces the node's children (a placeholder included) with one node per item.
+        /// </summary>
+        private static void fill<T>(TreeNode parent, List<T> items, Func<T, string> name, Func<T, string> text, bool expandable, int image)
+        {
+            parent.Nodes.Clear();
+            foreach (T item in items)
+            {
+                addNode(parent.Nodes, name(item), text(item), item, image, expandable);
+            }
         }
 
         /// <summary>
@@ -155,15 +147,9 @@ namespace Galsator.Common.UI
             {
                 folder = officeService.GetFolder(((Entity)node.Tag).FolderId);
             }
-            if (folder == null)
+            if (folder != null)
             {
-                return;
-            }
-            List<FolderObject> children = officeService.GetChildFolders(folder);
-            node.Nodes.Clear();
-            foreach (FolderObject child in children)
-            {
-                addNode(node.Nodes, "Folder_" + child.Id, child.Name, child, image, true);
+                fill(node, officeService.GetChildFolders(folder), f => "Folder_" + f.Id, f => f.Name, true, image);
             }
         }
 

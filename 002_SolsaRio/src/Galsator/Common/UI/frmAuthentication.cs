@@ -28,7 +28,6 @@ namespace Galsator.Common.UI
         private Label lblMessage;
         private Button btnLogin;
         private Button btnCancel;
-        private System.ComponentModel.IContainer components = null;
 
         public frmAuthentication(IOfficeService officeService)
         {
@@ -87,15 +86,6 @@ namespace Galsator.Common.UI
         {
             DialogResult = DialogResult.Cancel;
             Close();
-        }
-
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing && (components != null))
-            {
-                components.Dispose();
-            }
-            base.Dispose(disposing);
         }
 
         private void InitializeComponent()

@@ -12,7 +12,6 @@ namespace Galsator.Common.UI
     public class frmHelpBrowser : Form
     {
         private WebBrowser webBrowser;
-        private System.ComponentModel.IContainer components = null;
 
         public frmHelpBrowser()
         {
@@ -20,15 +19,6 @@ namespace Galsator.Common.UI
             string guide = Path.Combine(Path.GetTempPath(), "GalsatorOfficeLinkGuide.pdf");
             File.WriteAllBytes(guide, Resources.GalsatorOfficeLinkGuide);
             webBrowser.Navigate(guide);
-        }
-
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing && (components != null))
-            {
-                components.Dispose();
-            }
-            base.Dispose(disposing);
         }
 
         private void InitializeComponent()

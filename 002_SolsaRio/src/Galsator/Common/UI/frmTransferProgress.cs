@@ -14,7 +14,6 @@ namespace Galsator.Common.UI
 
         private Label lblItem;
         private ProgressBar progressBar;
-        private System.ComponentModel.IContainer components = null;
 
         public frmTransferProgress(string caption, FormStartPosition position, int stepPercent)
         {
@@ -36,15 +35,6 @@ namespace Galsator.Common.UI
         public void close()
         {
             Close();
-        }
-
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing && (components != null))
-            {
-                components.Dispose();
-            }
-            base.Dispose(disposing);
         }
 
         private void InitializeComponent()

@@ -14,7 +14,6 @@ namespace Galsator.Common.UI
         private ColumnHeader colFile;
         private ColumnHeader colResult;
         private Button btnClose;
-        private System.ComponentModel.IContainer components = null;
 
         public frmTransferResults(List<FileTransferManager.FileTransferResult> results)
         {
@@ -25,15 +24,6 @@ namespace Galsator.Common.UI
                 item.ForeColor = result.success ? SystemColors.WindowText : Color.DarkRed;
                 lvResults.Items.Add(item);
             }
-        }
-
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing && (components != null))
-            {
-                components.Dispose();
-            }
-            base.Dispose(disposing);
         }
 
         private void InitializeComponent()

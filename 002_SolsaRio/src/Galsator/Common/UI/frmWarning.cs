@@ -9,7 +9,6 @@ namespace Galsator.Common.UI
     public class frmWarning : Form
     {
         private Label lblWarning;
-        private System.ComponentModel.IContainer components = null;
 
         public frmWarning()
         {
@@ -19,15 +18,6 @@ namespace Galsator.Common.UI
         protected override bool ShowWithoutActivation
         {
             get { return true; }
-        }
-
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing && (components != null))
-            {
-                components.Dispose();
-            }
-            base.Dispose(disposing);
         }
 
         private void InitializeComponent()
