@@ -1,9 +1,12 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Galsator.Common.Helpers;
+using Newtonsoft.Json.Linq;
 using OfficeStandIns;
 using SolsaRio;
 using Xunit;
@@ -22,6 +25,7 @@ namespace Tests
         public OutlookHost Host { get; private set; }
         public AddinModule Module => (AddinModule)Host.Module;
         private readonly Thread ui;
+        private string serverToken;
 
         public AddinFixture()
         {
@@ -80,6 +84,34 @@ namespace Tests
         public void Click(Form form, string text)
         {
             Ui(() => Controls(form).OfType<Button>().First(b => b.Text.Replace("&", "") == text).PerformClick());
+        }
+
+        /// <summary>Starts an action on the UI thread without waiting for it (it may open a modal form).</summary>
+        public void Begin(Action action)
+        {
+            Host.Explorer.BeginInvoke(action);
+        }
+
+        /// <summary>Waits for a message box, answers it with this button and returns its text.</summary>
+        public string Answer(string button = "OK", int seconds = 30)
+        {
+            Form box = null;
+            WaitUntil(() => (box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.GetType().Name == "MessageBoxForm")) != null, "a message box", seconds);
+            var text = (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
+            Click(box, button);
+            return text;
+        }
+
+        /// <summary>A call to the back-office stand-in under a token of its own, as another client sees the data.</summary>
+        public JToken Server(string method, string path, JObject body = null)
+        {
+            using (var web = new WebClient())
+            {
+                web.Headers[HttpRequestHeader.Authorization] = "Bearer " + (serverToken ?? (serverToken = Rest.SignIn()));
+                web.Headers[HttpRequestHeader.ContentType] = "application/json";
+                var url = Rest.Url + "/" + path;
+                return JToken.Parse(method == "GET" ? web.DownloadString(url) : web.UploadString(url, method, body?.ToString() ?? ""));
+            }
         }
 
         public static System.Collections.Generic.IEnumerable<Control> Controls(Control parent)
