@@ -34,6 +34,8 @@ namespace Tests
             var settings = UserSettings.getInstance(true);
             settings.Url = Rest.Url;
             settings.AccessToken = Rest.SignIn();
+            // A short page, so the seed's filters of three matters or entities page (job D8).
+            settings.PageSize = 2;
             settings.save(true);
             var ready = new ManualResetEventSlim();
             ui = new Thread(() =>
@@ -112,6 +114,33 @@ namespace Tests
                 var url = Rest.Url + "/" + path;
                 return JToken.Parse(method == "GET" ? web.DownloadString(url) : web.UploadString(url, method, body?.ToString() ?? ""));
             }
+        }
+
+        /// <summary>The documents pane, shown.</summary>
+        public frmProjects Projects()
+        {
+            return Ui(() => (frmProjects)Host.ShowPane("frmProjects"));
+        }
+
+        /// <summary>
+        /// Expands the tree nodes with these texts one below the other, as the user opens them (an open node is
+        /// closed first, so it reloads), and returns the last; the document list then shows its documents.
+        /// </summary>
+        public TreeNode Expand(params string[] texts)
+        {
+            return Ui(() =>
+            {
+                TreeNodeCollection nodes = Projects().tvProject.Nodes;
+                TreeNode node = null;
+                foreach (string text in texts)
+                {
+                    node = nodes.Cast<TreeNode>().First(n => n.Text == text);
+                    node.Collapse();
+                    node.Expand();
+                    nodes = node.Nodes;
+                }
+                return node;
+            });
         }
 
         public static System.Collections.Generic.IEnumerable<Control> Controls(Control parent)
