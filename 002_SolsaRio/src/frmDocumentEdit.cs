@@ -30,7 +30,7 @@ namespace SolsaRio
         public DateTimePicker modifiedDatePicker;
         public DateTimePicker modifiedOnPicker;
         public TextBox lastModifiedTextBox;
-        private TableLayoutPanel fieldsPanel;
+        private int rows;
         private Button cbSave;
         private Button cbCancel;
 
@@ -58,22 +58,20 @@ namespace SolsaRio
         }
 
         /// <summary>
-        /// Adds one labelled row to the fields table; a second control goes in the third column.
+        /// Adds one labelled row below the previous one; a second control takes the right half.
         /// </summary>
         private void addRow(string label, Control field, Control second = null)
         {
-            int row = fieldsPanel.RowCount++;
-            fieldsPanel.Controls.Add(new Label { Text = label, AutoSize = true, Anchor = AnchorStyles.Left }, 0, row);
-            field.Dock = DockStyle.Fill;
-            fieldsPanel.Controls.Add(field, 1, row);
+            int y = 12 + 26 * rows++;
+            Controls.Add(new Label { Text = label, AutoSize = true, Location = new Point(12, y + 3) });
+            field.Location = new Point(120, y);
+            field.Width = second == null ? 292 : 143;
+            Controls.Add(field);
             if (second != null)
             {
-                second.Dock = DockStyle.Fill;
-                fieldsPanel.Controls.Add(second, 2, row);
-            }
-            else
-            {
-                fieldsPanel.SetColumnSpan(field, 2);
+                second.Location = new Point(269, y);
+                second.Width = 143;
+                Controls.Add(second);
             }
         }
 
@@ -89,21 +87,9 @@ namespace SolsaRio
             modifiedDatePicker = new DateTimePicker { Enabled = false, Format = DateTimePickerFormat.Short };
             modifiedOnPicker = new DateTimePicker { Enabled = false, Format = DateTimePickerFormat.Time };
             lastModifiedTextBox = new TextBox { ReadOnly = true };
-            fieldsPanel = new TableLayoutPanel();
             cbSave = new Button();
             cbCancel = new Button();
-            fieldsPanel.SuspendLayout();
             SuspendLayout();
-            // 
-            // fieldsPanel
-            // 
-            fieldsPanel.ColumnCount = 3;
-            fieldsPanel.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 110F));
-            fieldsPanel.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 50F));
-            fieldsPanel.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 50F));
-            fieldsPanel.Location = new Point(12, 12);
-            fieldsPanel.Name = "fieldsPanel";
-            fieldsPanel.Size = new Size(400, 230);
             addRow(Properties.Resources.FileNameKey, nameField);
             addRow("Matter / Entity", projectField);
             addRow("File Type", typeField);
@@ -136,7 +122,6 @@ namespace SolsaRio
             AutoScaleMode = AutoScaleMode.Font;
             CancelButton = cbCancel;
             ClientSize = new Size(424, 287);
-            Controls.Add(fieldsPanel);
             Controls.Add(cbSave);
             Controls.Add(cbCancel);
             FormBorderStyle = FormBorderStyle.FixedDialog;
@@ -145,8 +130,6 @@ namespace SolsaRio
             Name = "frmDocumentEdit";
             ShowIcon = false;
             Text = "Edit Document Metadata";
-            fieldsPanel.ResumeLayout(false);
-            fieldsPanel.PerformLayout();
             ResumeLayout(false);
         }
     }
