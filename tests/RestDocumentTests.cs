@@ -69,7 +69,9 @@ namespace Tests
             Assert.Equal("item,amount\nfees,15000\n", Text(current.Content.Content));
             Assert.False(current.CheckedOut);
             Assert.Null(current.CheckedOutBy);
-            Assert.Equal(new[] { file.Size }, Service.GetPreviousVersions(file).Select(v => v.Size));
+            var previous = Service.GetPreviousVersions(file).Single();
+            Assert.Equal(file.Size, previous.Size);
+            Assert.Equal(file.Size, Service.GetFile(previous.Id, true).Content.Content.Length);
             Assert.Empty(Fixture.Errors);
         }
 

@@ -95,7 +95,7 @@ namespace OfficeServer
 
         private JObject GetFile(string id, bool includeContent)
         {
-            var file = Find("files", id, "file");
+            var file = (JObject)versions.Values.SelectMany(v => v).FirstOrDefault(v => (string)v["id"] == id) ?? Find("files", id, "file");
             if (!includeContent)
             {
                 return file;
@@ -175,7 +175,7 @@ namespace OfficeServer
         }
 
         /// <summary>
-        /// Keeps the current state as a previous version, stores the new content and ends the check-out.
+        /// Keeps the current state as a previous version under an id of its own, stores the new content and ends the check-out.
         /// </summary>
         private JObject CheckIn(JObject file, JObject body, string user)
         {
@@ -185,7 +185,12 @@ namespace OfficeServer
                 throw new HttpError(400, "The file " + file["name"] + " is not checked out");
             }
             var bytes = Bytes(body["content"]);
-            History(id).Insert(0, Public(file, "checkedOutOn"));
+            var previous = Public(file, "checkedOutOn");
+            previous["id"] = id + "-v" + file["version"];
+            previous["checkedOut"] = false;
+            previous["checkedOutBy"] = null;
+            contents[(string)previous["id"]] = contents[id];
+            History(id).Insert(0, previous);
             Merge(file, body, "id", "content", "folderId", "size", "checkedOut", "checkedOutBy", "version");
             Store(file, bytes, user);
             file["version"] = (int)file["version"] + 1;
