@@ -30,13 +30,7 @@ namespace Tests
         public AddinFixture()
         {
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", ConfigHome);
-            Directory.CreateDirectory(Global.WorkingPath);
-            var settings = UserSettings.getInstance(true);
-            settings.Url = Rest.Url;
-            settings.AccessToken = Rest.SignIn();
-            // A short page, so the seed's filters of three matters or entities page (job D8).
-            settings.PageSize = 2;
-            settings.save(true);
+            WriteSettings();
             var ready = new ManualResetEventSlim();
             ui = new Thread(() =>
             {
@@ -49,6 +43,22 @@ namespace Tests
             ui.IsBackground = true;
             ui.Start();
             Assert.True(ready.Wait(60000), "the add-in did not start");
+        }
+
+        /// <summary>
+        /// Kept out of the constructor: Mono runs Global's static initialiser when it compiles a method
+        /// that reads it, and WorkingPath must be taken after XDG_CONFIG_HOME is set.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private void WriteSettings()
+        {
+            Directory.CreateDirectory(Global.WorkingPath);
+            var settings = UserSettings.getInstance(true);
+            settings.Url = Rest.Url;
+            settings.AccessToken = Rest.SignIn();
+            // A short page, so the seed's filters of three matters or entities page (job D8).
+            settings.PageSize = 2;
+            settings.save(true);
         }
 
         /// <summary>Runs on the UI thread and returns its result.</summary>
