@@ -126,10 +126,10 @@ namespace Tests
             }
         }
 
-        /// <summary>The documents pane, shown.</summary>
+        /// <summary>The documents pane, shown (its tab selected).</summary>
         public frmProjects Projects()
         {
-            return Ui(() => (frmProjects)Host.ShowPane("frmProjects"));
+            return Ui(() => (frmProjects)Host.Explorer.ShowPane("frmProjects"));
         }
 
         /// <summary>
