@@ -153,6 +153,12 @@ namespace Tests
             });
         }
 
+        /// <summary>A sub-folder of a default folder, or null.</summary>
+        public static Microsoft.Office.Interop.Outlook.MAPIFolder Folder(Microsoft.Office.Interop.Outlook.OlDefaultFolders parent, string name)
+        {
+            return Store.Current.GetDefaultFolder(parent).Folders.Cast<Microsoft.Office.Interop.Outlook.MAPIFolder>().FirstOrDefault(f => f.Name == name);
+        }
+
         public static System.Collections.Generic.IEnumerable<Control> Controls(Control parent)
         {
             return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Controls(c)));

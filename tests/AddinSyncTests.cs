@@ -1,0 +1,179 @@
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Galsator.Common.Helpers;
+using Microsoft.Office.Interop.Outlook;
+using Newtonsoft.Json.Linq;
+using OfficeStandIns;
+using SolsaRio;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Jobs B5 and C1-C6: calendar and task sync by the Refresh button and the timers, and the
+    /// appointments and tasks the user shares in Outlook.
+    /// </summary>
+    [Collection("Addin")]
+    public class AddinSyncTests
+    {
+        private readonly AddinFixture fixture;
+        private readonly MAPIFolder calendar = AddinFixture.Folder(OlDefaultFolders.olFolderCalendar, Global.GALSATOR_CALENDAR);
+        private readonly MAPIFolder tasks = AddinFixture.Folder(OlDefaultFolders.olFolderTasks, Global.GALSATOR_TASKS);
+
+        public AddinSyncTests(AddinFixture fixture)
+        {
+            this.fixture = fixture;
+        }
+
+        private static T Item<T>(MAPIFolder folder, string subject) where T : class
+        {
+            return folder.Items.Cast<object>().FirstOrDefault(i => ItemFields.Subject(i) == subject) as T;
+        }
+
+        private JToken ServerItem(string list, string field, string value)
+        {
+            return fixture.Server("GET", list).FirstOrDefault(x => (string)x[field] == value);
+        }
+
+        private string Post(string list, JObject body)
+        {
+            return (string)fixture.Server("POST", list, body)["id"];
+        }
+
+        private void Refresh()
+        {
+            fixture.Ui(() => fixture.Host.ClickRibbonButton("Refresh"));
+        }
+
+        /// <summary>
+        /// A new item in the folder through the inspector: shared with the system (and given a matter)
+        /// in the inspector pane if asked, then saved and closed.
+        /// </summary>
+        private T Save<T>(MAPIFolder folder, string subject, bool share, string matter = null) where T : class
+        {
+            var inspector = fixture.Ui(() =>
+            {
+                Store.Current.SetCurrentFolder(folder);
+                return fixture.Host.NewItem(folder == calendar ? "appointment" : "task");
+            });
+            if (share)
+            {
+                var pane = fixture.Ui(() => inspector.Panes.First(p => p is frmDetailsFlat));
+                Button shareButton = null;
+                fixture.WaitUntil(() => (shareButton = AddinFixture.Controls(pane).OfType<Button>().First(b => b.Name == "cbShare")).Visible, "the share button");
+                fixture.Ui(() => shareButton.PerformClick());
+                if (matter != null)
+                {
+                    var link = AddinFixture.Controls(pane).OfType<LinkLabel>().First(l => l.Name == "lblProjectName");
+                    var select = fixture.Opens<frmProjectSelect>(() => typeof(LinkLabel).GetMethod("OnLinkClicked", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(link, new object[] { new LinkLabelLinkClickedEventArgs(link.Links[0]) }));
+                    fixture.Ui(() => AddinFixture.Controls(select).First(c => c.Name == "txtSearch").Text = matter);
+                    fixture.Click(select, "Search");
+                    fixture.Ui(() => ((ListBox)AddinFixture.Controls(select).First(c => c.Name == "lstResults")).SelectedIndex = 0);
+                    fixture.Click(select, "Select");
+                    fixture.WaitUntil(() => !select.Visible, "the matter choice");
+                }
+            }
+            fixture.Ui(() =>
+            {
+                inspector.Subject = subject;
+                inspector.Start = new System.DateTime(2027, 2, 1, 10, 0, 0);
+                inspector.End = new System.DateTime(2027, 2, 1, 11, 0, 0);
+                inspector.Save();
+                inspector.Close();
+                Store.Current.SetCurrentFolder(Store.Current.GetDefaultFolder(OlDefaultFolders.olFolderInbox));
+            });
+            return fixture.Ui(() => Item<T>(folder, subject));
+        }
+
+        [Fact]
+        public void RefreshPullsNewChangedAndDeletedEvents()
+        {
+            var appointment = Post("appointments", new JObject { ["subject"] = "Refresh check", ["location"] = "Room 1", ["startTime"] = "2027-01-05T10:00:00Z", ["endTime"] = "2027-01-05T11:00:00Z" });
+            var task = Post("tasks", new JObject { ["description"] = "Refresh task", ["startDate"] = "2027-01-05T09:00:00Z", ["dueDate"] = "2027-01-09T17:00:00Z", ["importance"] = "HIGH", ["status"] = "NOT_STARTED" });
+            Refresh();
+            var pulled = Item<Redemption.RDOAppointmentItem>(calendar, "Refresh check");
+            Assert.Equal("Room 1", pulled.Location);
+            Assert.Equal(new System.DateTime(2027, 1, 5, 10, 0, 0, System.DateTimeKind.Utc).ToLocalTime(), pulled.Start);
+            Assert.Equal("Back Office", pulled.Categories);
+            Assert.Equal(pulled.EntryID, TCDataStore.getInstance().readSharedCalendarValue(appointment).outlookEntryID);
+            Assert.Equal(new System.DateTime(2027, 1, 5), Item<TaskItem>(tasks, "Refresh task").StartDate);
+
+            fixture.Server("PUT", "appointments/" + appointment, new JObject { ["subject"] = "Refresh check moved", ["location"] = "Room 2" });
+            fixture.Server("DELETE", "tasks/" + task);
+            Refresh();
+            var changed = Item<Redemption.RDOAppointmentItem>(calendar, "Refresh check moved");
+            Assert.Equal(pulled.EntryID, changed.EntryID);
+            Assert.Equal("Room 2", changed.Location);
+            Assert.Null(Item<TaskItem>(tasks, "Refresh task"));
+
+            fixture.Server("DELETE", "appointments/" + appointment);
+            Refresh();
+            Assert.Null(Item<AppointmentItem>(calendar, "Refresh check moved"));
+        }
+
+        [Fact]
+        public void TheTimersSyncOnEachTick()
+        {
+            var integration = typeof(AddinModule).Assembly.GetType("SolsaRio.Integration");
+            var timers = new[] { "calendarTimer", "taskTimer" }.Select(n => (System.Timers.Timer)integration.GetField(n, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).ToList();
+            Assert.All(timers, t => Assert.True(t.Enabled && t.Interval == 300000));
+            Post("appointments", new JObject { ["subject"] = "Timer check", ["startTime"] = "2027-01-06T10:00:00Z", ["endTime"] = "2027-01-06T11:00:00Z" });
+            Post("tasks", new JObject { ["description"] = "Timer task", ["startDate"] = "2027-01-06T09:00:00Z", ["importance"] = "LOW", ["status"] = "WAITING" });
+            try
+            {
+                timers.ForEach(t => t.Interval = 200);
+                fixture.WaitUntil(() => Item<AppointmentItem>(calendar, "Timer check") != null && Item<TaskItem>(tasks, "Timer task") != null, "the timers' sync");
+            }
+            finally
+            {
+                timers.ForEach(t => t.Interval = 300000);
+            }
+        }
+
+        [Fact]
+        public void ASharedNewAppointmentGoesToTheServerOnItsFirstSave()
+        {
+            var local = Save<AppointmentItem>(calendar, "Kept in Outlook", false);
+            var shared = Save<AppointmentItem>(calendar, "Shared on save", true, "Acme");
+            fixture.WaitUntil(() => ServerItem("appointments", "subject", "Shared on save") != null, "the shared appointment on the server");
+            var sent = ServerItem("appointments", "subject", "Shared on save");
+            Assert.Equal("M1", (string)sent["matterId"]);
+            Assert.Equal("user@example.com", (string)sent["creator"]);
+            Assert.Equal(new System.DateTime(2027, 2, 1, 10, 0, 0).ToUniversalTime(), ((System.DateTime)sent["startTime"]).ToUniversalTime());
+            Assert.Equal((string)sent["id"], TCDataStore.getInstance().readEntryIDIndex(shared.EntryID));
+            Assert.Null(ServerItem("appointments", "subject", "Kept in Outlook"));
+            Assert.Null(TCDataStore.getInstance().readEntryIDIndex(local.EntryID));
+        }
+
+        [Fact]
+        public void ASharedNewTaskGoesToTheServerOnItsFirstSave()
+        {
+            var shared = Save<TaskItem>(tasks, "Task shared on save", true);
+            fixture.WaitUntil(() => ServerItem("tasks", "description", "Task shared on save") != null, "the shared task on the server");
+            Assert.Equal((string)ServerItem("tasks", "description", "Task shared on save")["id"], TCDataStore.getInstance().readEntryIDIndex(shared.EntryID));
+        }
+
+        [Fact]
+        public void DeletingASharedAppointmentDeletesItForItsCreatorOnly()
+        {
+            var mine = Save<AppointmentItem>(calendar, "Mine to delete", true);
+            var theirs = Save<AppointmentItem>(calendar, "Theirs to leave", true);
+            fixture.WaitUntil(() => ServerItem("appointments", "subject", "Theirs to leave") != null, "both appointments on the server");
+            fixture.Ui(() => mine.Delete());
+            fixture.WaitUntil(() => ServerItem("appointments", "subject", "Mine to delete") == null, "the creator's delete");
+
+            Store.Current.UserAddress = "other@example.com";
+            try
+            {
+                fixture.Ui(() => theirs.Delete());
+                fixture.WaitUntil(() => TCDataStore.getInstance().readUniqueKeyIndex(theirs.GlobalAppointmentID) == null, "the link to go");
+            }
+            finally
+            {
+                Store.Current.UserAddress = "user@example.com";
+            }
+            Assert.NotNull(ServerItem("appointments", "subject", "Theirs to leave"));
+        }
+    }
+}
