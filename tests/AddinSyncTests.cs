@@ -90,6 +90,7 @@ namespace Tests
         public void RefreshPullsNewChangedAndDeletedEvents()
         {
             var appointment = Post("appointments", new JObject { ["subject"] = "Refresh check", ["location"] = "Room 1", ["startTime"] = "2027-01-05T10:00:00Z", ["endTime"] = "2027-01-05T11:00:00Z" });
+            var allDay = Post("appointments", new JObject { ["subject"] = "Refresh all day", ["allDay"] = true, ["startTime"] = "2027-01-07T00:00:00Z", ["endTime"] = "2027-01-08T00:00:00Z" });
             var task = Post("tasks", new JObject { ["description"] = "Refresh task", ["startDate"] = "2027-01-05T09:00:00Z", ["dueDate"] = "2027-01-09T17:00:00Z", ["importance"] = "HIGH", ["status"] = "NOT_STARTED" });
             Refresh();
             var pulled = Item<Redemption.RDOAppointmentItem>(calendar, "Refresh check");
@@ -97,37 +98,53 @@ namespace Tests
             Assert.Equal(new System.DateTime(2027, 1, 5, 10, 0, 0, System.DateTimeKind.Utc).ToLocalTime(), pulled.Start);
             Assert.Equal("Back Office", pulled.Categories);
             Assert.Equal(pulled.EntryID, TCDataStore.getInstance().readSharedCalendarValue(appointment).outlookEntryID);
-            Assert.Equal(new System.DateTime(2027, 1, 5), Item<TaskItem>(tasks, "Refresh task").StartDate);
+            Assert.True(Item<Redemption.RDOAppointmentItem>(calendar, "Refresh all day").AllDayEvent);
+            var pulledTask = Item<Redemption.RDOTaskItem>(tasks, "Refresh task");
+            Assert.Equal(new System.DateTime(2027, 1, 5), pulledTask.StartDate);
+            Assert.Equal((int)OlImportance.olImportanceHigh, pulledTask.Importance);
 
             fixture.Server("PUT", "appointments/" + appointment, new JObject { ["subject"] = "Refresh check moved", ["location"] = "Room 2" });
-            fixture.Server("DELETE", "tasks/" + task);
+            fixture.Server("PUT", "appointments/" + allDay, new JObject { ["subject"] = "Refresh all day moved" });
+            fixture.Server("PUT", "tasks/" + task, new JObject { ["description"] = "Refresh task renamed", ["status"] = "IN_PROGRESS" });
             Refresh();
             var changed = Item<Redemption.RDOAppointmentItem>(calendar, "Refresh check moved");
             Assert.Equal(pulled.EntryID, changed.EntryID);
             Assert.Equal("Room 2", changed.Location);
-            Assert.Null(Item<TaskItem>(tasks, "Refresh task"));
+            Assert.NotNull(Item<AppointmentItem>(calendar, "Refresh all day moved"));
+            Assert.Null(Item<AppointmentItem>(calendar, "Refresh all day"));
+            Assert.Equal(Redemption.rdoTaskStatus.olTaskInProgress, Item<Redemption.RDOTaskItem>(tasks, "Refresh task renamed").Status);
 
             fixture.Server("DELETE", "appointments/" + appointment);
+            fixture.Server("DELETE", "tasks/" + task);
             Refresh();
             Assert.Null(Item<AppointmentItem>(calendar, "Refresh check moved"));
+            Assert.Null(Item<TaskItem>(tasks, "Refresh task renamed"));
         }
 
+        /// <summary>The timers run every SyncInterval; each is made to tick sooner, alone, until its job is done.</summary>
         [Fact]
         public void TheTimersSyncOnEachTick()
         {
             var integration = typeof(AddinModule).Assembly.GetType("SolsaRio.Integration");
-            var timers = new[] { "calendarTimer", "taskTimer" }.Select(n => (System.Timers.Timer)integration.GetField(n, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).ToList();
-            Assert.All(timers, t => Assert.True(t.Enabled && t.Interval == 300000));
+            System.Func<string, System.Timers.Timer> timer = n => (System.Timers.Timer)integration.GetField(n, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             Post("appointments", new JObject { ["subject"] = "Timer check", ["startTime"] = "2027-01-06T10:00:00Z", ["endTime"] = "2027-01-06T11:00:00Z" });
             Post("tasks", new JObject { ["description"] = "Timer task", ["startDate"] = "2027-01-06T09:00:00Z", ["importance"] = "LOW", ["status"] = "WAITING" });
-            try
+            var jobs = new[] { ("calendarTimer", (System.Func<bool>)(() => Item<AppointmentItem>(calendar, "Timer check") != null)), ("taskTimer", () => Item<TaskItem>(tasks, "Timer task") != null) };
+            foreach (var (name, done) in jobs)
             {
-                timers.ForEach(t => t.Interval = 200);
-                fixture.WaitUntil(() => Item<AppointmentItem>(calendar, "Timer check") != null && Item<TaskItem>(tasks, "Timer task") != null, "the timers' sync");
-            }
-            finally
-            {
-                timers.ForEach(t => t.Interval = 300000);
+                var tick = timer(name);
+                Assert.True(tick.Enabled && tick.Interval == 300000);
+                try
+                {
+                    tick.Interval = 200;
+                    fixture.WaitUntil(done, name + "'s sync");
+                }
+                finally
+                {
+                    tick.Interval = 300000;
+                    System.Threading.Thread.Sleep(500);
+                    fixture.WaitUntil(() => tick.Enabled, name + " to finish its run");
+                }
             }
         }
 
@@ -149,9 +166,11 @@ namespace Tests
         [Fact]
         public void ASharedNewTaskGoesToTheServerOnItsFirstSave()
         {
-            var shared = Save<TaskItem>(tasks, "Task shared on save", true);
+            var shared = Save<TaskItem>(tasks, "Task shared on save", true, "Harper");
             fixture.WaitUntil(() => ServerItem("tasks", "description", "Task shared on save") != null, "the shared task on the server");
-            Assert.Equal((string)ServerItem("tasks", "description", "Task shared on save")["id"], TCDataStore.getInstance().readEntryIDIndex(shared.EntryID));
+            var sent = ServerItem("tasks", "description", "Task shared on save");
+            Assert.Equal("M2", (string)sent["matterId"]);
+            Assert.Equal((string)sent["id"], TCDataStore.getInstance().readEntryIDIndex(shared.EntryID));
         }
 
         [Fact]
