@@ -1208,6 +1208,7 @@ namespace SolsaRio
             if (this.documentListView.SelectedItems.Count == 1 || rightClickNode != null)
             {
                 editDocumentMetadataToolStripMenuItem.Enabled = true;
+                viewDocumentVersionHistoryToolStripMenuItem.Enabled = true;
                 if (Convert.ToBoolean(settings.VersionsEnabled))
                 {
                     viewDocumentVersionHistoryToolStripMenuItem.Visible = true;
