@@ -47,9 +47,21 @@ namespace Tests
             return fixture.Server("GET", filter).Select(m => (string)m["id"]).ToArray();
         }
 
-        private void Toolbar(string text)
+        /// <summary>Starts the action on the UI thread and returns whether it has finished (it may open a modal form).</summary>
+        private Func<bool> Start(System.Action action)
         {
-            fixture.Begin(() => AddinFixture.Controls(pane).OfType<ToolStrip>().First().Items.Cast<ToolStripItem>().First(i => i.Text == text).PerformClick());
+            var done = false;
+            fixture.Begin(() =>
+            {
+                action();
+                done = true;
+            });
+            return () => done;
+        }
+
+        private Func<bool> Toolbar(string text)
+        {
+            return Start(() => AddinFixture.Controls(pane).OfType<ToolStrip>().First().Items.Cast<ToolStripItem>().First(i => i.Text == text).PerformClick());
         }
 
         /// <summary>Right-clicks the node and reads the tree menu as its Opening handler leaves it.</summary>
@@ -65,11 +77,11 @@ namespace Tests
             });
         }
 
-        /// <summary>Right-clicks the node and chooses the menu item, without waiting for what it opens.</summary>
-        private void Choose(TreeNode node, string text)
+        /// <summary>Right-clicks the node and chooses the menu item.</summary>
+        private Func<bool> Choose(TreeNode node, string text)
         {
             Assert.Equal("on", Menu(node)[text]);
-            fixture.Begin(() => pane.cmsTeamConnect.Items.Cast<ToolStripItem>().First(i => i.Text == text).PerformClick());
+            return Start(() => pane.cmsTeamConnect.Items.Cast<ToolStripItem>().First(i => i.Text == text).PerformClick());
         }
 
         private void DoubleClick(TreeNode node)
@@ -110,8 +122,7 @@ namespace Tests
             try
             {
                 Assert.Equal(new[] { "Northwind Patent Claim" }, Texts(fixture.Expand(recent)));
-                Toolbar("Refresh Documents");
-                fixture.WaitUntil(() => !pane.tvProject.Nodes[0].IsExpanded, "the rebuilt tree");
+                fixture.WaitUntil(Toolbar("Refresh Documents"), "Refresh");
                 Assert.Equal(new[] { "Harper Estate Dispute", "Northwind Patent Claim" }, Texts(fixture.Expand(recent)).Where(t => t != "next"));
             }
             finally
@@ -122,8 +133,8 @@ namespace Tests
             Global.AddInState = Global.AddinState.RESET;
             try
             {
-                Toolbar("Refresh Documents");
-                fixture.WaitUntil(() => !pane.tvProject.Enabled, "the disabled pane");
+                fixture.WaitUntil(Toolbar("Refresh Documents"), "Refresh");
+                Assert.False(fixture.Ui(() => pane.tvProject.Enabled));
                 Assert.Equal("Not connected.", fixture.Ui(() => AddinFixture.Controls(pane).OfType<ToolStrip>().First().Items.Cast<ToolStripItem>().Last().Text));
             }
             finally
@@ -160,8 +171,7 @@ namespace Tests
             Assert.Contains(id, Members(members));
             var node = Child(fixture.Expand(root, filter), name);
 
-            Choose(node, "Remove Folder");
-            fixture.WaitUntil(() => node.TreeView == null, "the removed node");
+            fixture.WaitUntil(Choose(node, "Remove Folder"), "Remove Folder");
             Assert.DoesNotContain(id, Members(members));
             var parent = fixture.Ui(() => pane.tvProject.SelectedNode);
             Assert.Equal(filter, parent.Text);
@@ -229,18 +239,18 @@ namespace Tests
         {
             var name = "Pleadings " + Guid.NewGuid().ToString("N").Substring(0, 6);
             var matter = fixture.Expand("Litigation", "My Litigation", "Harper Estate Dispute");
-            Choose(matter, "Create Sub-Folder");
+            var done = Choose(matter, "Create Sub-Folder");
             var box = Shown<Form>(f => f.Text == "Name Required");
             fixture.Ui(() => AddinFixture.Controls(box).OfType<TextBox>().Single().Text = name);
             fixture.Click(box, "OK");
-            fixture.WaitUntil(() => !box.Visible, "the name box to close");
+            fixture.WaitUntil(done, "Create Sub-Folder");
             Assert.Contains(name, fixture.Server("GET", "folders/FD-M2/children").Select(f => (string)f["name"]));
             Assert.Equal(new[] { "Correspondence", name }, Texts(fixture.Expand("Litigation", "My Litigation", "Harper Estate Dispute")));
 
-            Choose(matter, "Create Sub-Folder");
+            done = Choose(matter, "Create Sub-Folder");
             box = Shown<Form>(f => f.Text == "Name Required");
             fixture.Click(box, "Cancel");
-            fixture.WaitUntil(() => !box.Visible, "the name box to close");
+            fixture.WaitUntil(done, "Create Sub-Folder");
             Assert.Equal(2, fixture.Server("GET", "folders/FD-M2/children").Count());
         }
 
@@ -264,8 +274,9 @@ namespace Tests
                     Assert.Equal(action.Split(':')[1], (string)fixture.Server("GET", "invoices/all-invoices").First(i => (string)i["id"] == "I1")["status"]);
                     Assert.Contains(action.Split(':')[1], Page(invoice));
                 }
-                fixture.Begin(() => AddinFixture.Controls(invoice).OfType<Button>().First(b => b.Text == "Reject").PerformClick());
+                var done = Start(() => AddinFixture.Controls(invoice).OfType<Button>().First(b => b.Text == "Reject").PerformClick());
                 Assert.Equal("This action could not be completed. See your system administrator.", fixture.Answer());
+                fixture.WaitUntil(done, "the refused rejection");
                 fixture.Ui(() => AddinFixture.Controls(invoice).OfType<TextBox>().First(t => !t.ReadOnly).Text = "Rates above the agreed cap");
                 fixture.Click(invoice, "Reject");
                 var rejected = fixture.Server("GET", "invoices/all-invoices").First(i => (string)i["id"] == "I1");
@@ -286,19 +297,22 @@ namespace Tests
         public void OpenInSystemHandsOnTheRecordsPage()
         {
             fixture.Expand("Litigation", "My Litigation");
-            Toolbar("Open Back Office");
+            var done = Toolbar("Open Back Office");
             Assert.Equal("This action is not allowed.", fixture.Answer());
+            fixture.WaitUntil(done, "Open");
             fixture.Expand("Litigation", "My Litigation", "Acme Corp v. Brightline Ltd", "Correspondence");
-            Toolbar("Open Back Office");
+            done = Toolbar("Open Back Office");
             // No desktop opener here: the launcher's not-found error is what the add-in shows.
             Assert.Equal("Cannot find the specified file", fixture.Answer());
+            fixture.WaitUntil(done, "Open");
         }
 
         [Fact]
         public void ToolbarVersionAndHelp()
         {
-            Toolbar("Version");
+            var done = Toolbar("Version");
             Assert.Contains("Version", fixture.Answer());
+            fixture.WaitUntil(done, "Version");
             Toolbar("Help");
             var help = Shown<frmHelpBrowser>();
             fixture.Ui(() => help.Close());
