@@ -411,7 +411,7 @@ namespace SolsaRio
                         List<Filter> matterFilters = new List<Filter>();
                         if (matterTypes.Count > 0)
                         {
-                            matterFilters = officeService.GetMatterFilters(matterTypes[0]);
+                            matterFilters = officeService.GetMatterFilters((MatterType)selectedNode.Tag);
                         }
                         else
                         {
