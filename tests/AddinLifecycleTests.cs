@@ -79,6 +79,9 @@ namespace Tests
             fixture.WaitUntil(() => calendar.Items.Count > 0 && tasks.Items.Count > 0, "synced appointments and tasks");
             var hearing = calendar.Items.Cast<AppointmentItem>().First(a => a.Subject == "Case management hearing");
             Assert.Equal(hearing.EntryID, TCDataStore.getInstance().readSharedCalendarValue("A1").outlookEntryID);
+            var meeting = calendar.Items.Cast<Redemption.RDOAppointmentItem>().First(a => a.Subject == "Lease renewal meeting");
+            Assert.Equal(new[] { "jsmith@example.com", "facilities@contoso.example.com" }, meeting.Recipients.Cast<Redemption.RDORecipient>().Select(r => r.Address));
+            Assert.True(meeting.ReminderSet && meeting.ReminderMinutesBeforeStart == 15);
             Assert.Contains("File defence statement", tasks.Items.Cast<TaskItem>().Select(t => t.Subject));
             var listeners = ADXOutlookItemsEvents.Connections;
             Assert.Contains(listeners, l => l is CalendarItemEvents && l.FolderEntryIDs.Contains(calendar.EntryID));
