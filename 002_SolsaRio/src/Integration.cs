@@ -1090,7 +1090,7 @@ namespace SolsaRio
 
                     //Set the Importance
                     //Convert.ToString turns null into an empty string
-                    switch (Convert.ToString(task.Importance).ToUpper())
+                    switch (Convert.ToString((object)task.Importance).ToUpper())
                     {
                         case "LOW":
                             taskItem.Importance = (int)OlImportance.olImportanceLow;
@@ -1104,7 +1104,7 @@ namespace SolsaRio
 
                     }
 
-                    switch (Convert.ToString(task.Status).ToUpper())
+                    switch (Convert.ToString((object)task.Status).ToUpper())
                     {
                         case "NOT_STARTED":
                             taskItem.Status = rdoTaskStatus.olTaskNotStarted;
