@@ -121,14 +121,17 @@ namespace Tests
             Assert.Null(Item<TaskItem>(tasks, "Refresh task renamed"));
         }
 
-        /// <summary>The timers run every SyncInterval; each is made to tick sooner, alone, until its job is done.</summary>
+        /// <summary>
+        /// The timers run every SyncInterval; each is made to tick sooner, alone, until its job is done.
+        /// The task has no importance or status, which the pull takes as none.
+        /// </summary>
         [Fact]
         public void TheTimersSyncOnEachTick()
         {
             var integration = typeof(AddinModule).Assembly.GetType("SolsaRio.Integration");
             System.Func<string, System.Timers.Timer> timer = n => (System.Timers.Timer)integration.GetField(n, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             Post("appointments", new JObject { ["subject"] = "Timer check", ["startTime"] = "2027-01-06T10:00:00Z", ["endTime"] = "2027-01-06T11:00:00Z" });
-            Post("tasks", new JObject { ["description"] = "Timer task", ["startDate"] = "2027-01-06T09:00:00Z", ["importance"] = "LOW", ["status"] = "WAITING" });
+            Post("tasks", new JObject { ["description"] = "Timer task", ["startDate"] = "2027-01-06T09:00:00Z" });
             var jobs = new[] { ("calendarTimer", (System.Func<bool>)(() => Item<AppointmentItem>(calendar, "Timer check") != null)), ("taskTimer", () => Item<TaskItem>(tasks, "Timer task") != null) };
             foreach (var (name, done) in jobs)
             {
