@@ -61,7 +61,8 @@ namespace Galsator.Common.UI
         protected override void OnMouseMove(MouseEventArgs e)
         {
             base.OnMouseMove(e);
-            ListViewHitTestInfo hit = HitTest(e.Location);
+            // Under a mouse capture the point may lie outside the list, where Mono's HitTest throws.
+            ListViewHitTestInfo hit = ClientRectangle.Contains(e.Location) ? HitTest(e.Location) : new ListViewHitTestInfo(null, null, ListViewHitTestLocations.None);
             if (hit.Item != previousHoveredItem)
             {
                 if (previousHoveredItem != null)
