@@ -168,6 +168,14 @@ namespace Tests
         {
             try
             {
+                // A dialog a failed test left open would keep the UI thread, and the run, from ending.
+                for (var i = 0; i < 10; i++)
+                {
+                    var open = Ui(() => Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal));
+                    if (open == null)
+                        break;
+                    Ui(() => open.Close());
+                }
                 Ui(() => Host.Explorer.Close());
                 ui.Join(30000);
             }
