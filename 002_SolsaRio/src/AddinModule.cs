@@ -160,6 +160,12 @@ namespace SolsaRio {
 			this.detailsFormTasks.FormClassName = "frmDetailsFlat";
 			this.detailsFormTasks.InspectorItemTypes = ((AddinExpress.OL.ADXOlInspectorItemTypes)(2048));
 			this.detailsFormTasks.InspectorLayout = ((AddinExpress.OL.ADXOlInspectorLayout)(1));
+
+			this.projectTasksForm.ExplorerItemTypes = ((AddinExpress.OL.ADXOlExplorerItemTypes)(2048));
+			this.projectTasksForm.FormClassName = "frmProjectTasks";
+
+			this.projectAppointmentsForm.ExplorerItemTypes = ((AddinExpress.OL.ADXOlExplorerItemTypes)(2));
+			this.projectAppointmentsForm.FormClassName = "frmProjectAppointments";
 			//
 			// Outlook Solution module
 			//
