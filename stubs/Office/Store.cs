@@ -99,6 +99,12 @@ namespace OfficeStandIns
             remove { displayed.Remove(value); }
         }
 
+        /// <summary>The message class of the items a folder holds: IPM.Note, IPM.Appointment or IPM.Task.</summary>
+        public string FolderKind(MAPIFolder f)
+        {
+            return ((StoreFolder)f).Kind;
+        }
+
         public void SetCurrentFolder(MAPIFolder f)
         {
             lock (Sync)

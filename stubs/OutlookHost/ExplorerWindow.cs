@@ -137,9 +137,11 @@ namespace OfficeStandIns
             ADXOlFormsManager manager = host.FormsManager;
             if (manager == null)
                 return;
+            string kind = current == null ? null : Store.Current.FolderKind(current);
+            int itemType = kind == "IPM.Appointment" ? 2 : kind == "IPM.Task" ? 2048 : 1;
             foreach (ADXOlFormsCollectionItem item in manager.Items.Where(i => i.ExplorerItemTypes != 0 && !string.IsNullOrEmpty(i.FormClassName)))
             {
-                bool show = item.Enabled && (string.IsNullOrEmpty(item.FolderName) || current != null && item.FolderName == current.FolderPath);
+                bool show = item.Enabled && ((int)item.ExplorerItemTypes & itemType) != 0 && (string.IsNullOrEmpty(item.FolderName) || current != null && item.FolderName == current.FolderPath);
                 if (!panePages.TryGetValue(item, out TabPage page))
                     panePages[item] = page = new TabPage(item.FormClassName);
                 if (show)
