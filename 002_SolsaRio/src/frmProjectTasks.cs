@@ -6,6 +6,7 @@ using System.Runtime.InteropServices;
 using Microsoft.Office.Interop.Outlook;
 
 using System.Collections.Generic;
+using System.Linq;
 using Galsator.Common.UI;
 
 using log4net;
@@ -267,7 +268,7 @@ namespace SolsaRio
 
 			tvProject.Nodes.Clear();
 
-			Dictionary<string,List<Galsator.Common.Rest.Model.Task>> map = this.cacheManager.matterTasks;
+			Dictionary<string,List<Galsator.Common.Rest.Model.Task>> map = this.cacheManager.matterTasks = officeService.GetTasks(null).GroupBy(t => t.MatterId ?? CacheManager.UNASSIGNED).ToDictionary(g => g.Key, g => g.ToList());
 
             Dictionary<String, List<Galsator.Common.Rest.Model.Task>>.KeyCollection keyList = map.Keys;
 
