@@ -138,9 +138,15 @@ namespace Tests
         /// </summary>
         public TreeNode Expand(params string[] texts)
         {
+            return Expand(Projects().tvProject, texts);
+        }
+
+        /// <summary>The same in another pane's tree.</summary>
+        public TreeNode Expand(TreeView tree, params string[] texts)
+        {
             return Ui(() =>
             {
-                TreeNodeCollection nodes = Projects().tvProject.Nodes;
+                TreeNodeCollection nodes = tree.Nodes;
                 TreeNode node = null;
                 foreach (string text in texts)
                 {
