@@ -58,23 +58,6 @@ namespace Tests
             return fixture.Ui(() => nodes.Cast<TreeNode>().Select(n => n.Text).ToArray());
         }
 
-        private TreeNode Expand(TreeView tree, params string[] texts)
-        {
-            return fixture.Ui(() =>
-            {
-                TreeNodeCollection nodes = tree.Nodes;
-                TreeNode node = null;
-                foreach (string text in texts)
-                {
-                    node = nodes.Cast<TreeNode>().First(n => n.Text == text);
-                    node.Collapse();
-                    node.Expand();
-                    nodes = node.Nodes;
-                }
-                return node;
-            });
-        }
-
         /// <summary>Clicks the pane's filter button and fills the dialog through its own controls; null closes it instead.</summary>
         private FilterDialog Filter(TreeView tree, string text, string project, string name)
         {
@@ -111,19 +94,11 @@ namespace Tests
         }
 
         [Fact]
-        public void PanesShowOnlyInTheirFolders()
-        {
-            var tasks = Tasks();
-            Assert.Equal(new[] { "frmProjectTasks" }, fixture.Ui(() => fixture.Host.Explorer.Panes.Where(p => p.Visible).Select(p => p.GetType().Name).ToArray()));
-            Assert.Equal("Back Office", fixture.Ui(() => tasks.Parent.Text));
-            var appointments = Appointments();
-            Assert.Equal(new[] { "frmProjectAppointments" }, fixture.Ui(() => fixture.Host.Explorer.Panes.Where(p => p.Visible).Select(p => p.GetType().Name).ToArray()));
-        }
-
-        [Fact]
         public void TasksPaneLoadsRefreshesBrowsesAndOpensTasks()
         {
             var tree = Tasks();
+            Assert.Null(fixture.Ui(() => fixture.Host.Explorer.ShowPane("frmProjects") ?? fixture.Host.Explorer.ShowPane("frmProjectAppointments")));
+            Assert.Equal("Back Office", fixture.Ui(() => tree.Parent.Text));
             Assert.Equal(new[] { "Unassigned", "Litigation", "Contracts" }, Texts(tree.Nodes));
             Assert.Subset(Texts(tree.Nodes[0].Nodes).ToHashSet(), new[] { "Renew bar membership", "Call Contoso about lease terms" }.ToHashSet());
 
@@ -140,10 +115,16 @@ namespace Tests
                 fixture.Ui(() => Button(tree, "Refresh Tasks").PerformClick());
             }
 
-            var matter = Expand(tree, "Litigation", "My Litigation", "Acme Corp v. Brightline Ltd");
+            var matter = fixture.Expand(tree, "Litigation", "My Litigation", "Acme Corp v. Brightline Ltd");
             Assert.Equal(new[] { "Acme Corp v. Brightline Ltd", "Harper Estate Dispute", "next" }, Texts(matter.Parent.Nodes));
             Assert.Contains("File defence statement", Texts(matter.Nodes));
             Assert.Equal("File defence statement", Open(fixture.Ui(() => matter.Nodes.Cast<TreeNode>().First(n => n.Text == "File defence statement"))));
+        }
+
+        /// <summary>Focus enters the pane, as when the user clicks into it, which raises its ADXEnter.</summary>
+        private void Enter(TreeView tree)
+        {
+            fixture.Ui(() => typeof(Control).GetMethod("OnEnter", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(tree.Parent, new object[] { EventArgs.Empty }));
         }
 
         [Fact]
@@ -163,6 +144,49 @@ namespace Tests
             Filter(tree, "Filter Tasks", null, null);
             Assert.False(fixture.Ui(() => Button(tree, "Filter Tasks").Checked));
             Assert.Equal(new[] { "Unassigned", "Litigation", "Contracts" }, Texts(tree.Nodes));
+        }
+    
+        [Fact]
+        public void AppointmentsPaneLoadsRefreshesBrowsesAndOpensAppointments()
+        {
+            var tree = Appointments();
+            Assert.Equal(new[] { "Unassigned", "Litigation", "Contracts" }, Texts(tree.Nodes));
+            Assert.Contains("Lunch with Acme", fixture.Ui(() => tree.Nodes[0].Nodes.Cast<TreeNode>().Select(n => ((Appointment)n.Tag).Subject).ToArray()));
+
+            Assert.Equal(new[] { "Contoso Office Lease" }, Texts(fixture.Expand(tree, "Contracts", "Due for Renewal").Nodes));
+            fixture.Server("POST", "matters/contracts/filters/renewals/add", new JObject { ["id"] = "M4" });
+            try
+            {
+                fixture.Ui(() => Button(tree, "Refresh Appointments").PerformClick());
+                Assert.Equal(new[] { "Acme Supply Agreement", "Contoso Office Lease", "next" }, Texts(fixture.Expand(tree, "Contracts", "Due for Renewal").Nodes));
+            }
+            finally
+            {
+                fixture.Server("POST", "matters/contracts/filters/renewals/purge/M4");
+                fixture.Ui(() => Button(tree, "Refresh Appointments").PerformClick());
+            }
+
+            var matter = fixture.Expand(tree, "Contracts", "My Contracts", "Contoso Office Lease");
+            var node = fixture.Ui(() => matter.Nodes.Cast<TreeNode>().First(n => ((Appointment)n.Tag).Subject == "Lease renewal meeting"));
+            Assert.Equal("Lease renewal meeting", Open(node));
+        }
+
+        [Fact]
+        public void AppointmentsFilterShowsMatchesUntilThePaneIsEntered()
+        {
+            var tree = Appointments();
+            var dialog = Filter(tree, "Filter Appointments", "contoso", "LEASE");
+            Assert.Equal("Filter Appointments", fixture.Ui(() => AddinFixture.Controls(dialog).First(c => c.Name == "lblMain").Text));
+            Assert.Equal(new[] { "Contoso Office Lease" }, Texts(tree.Nodes));
+            var appointment = fixture.Ui(() => (Appointment)tree.Nodes[0].Nodes[0].Tag);
+            Assert.Equal(new[] { appointment.StartTime + " - " + appointment.EndTime }, Texts(tree.Nodes[0].Nodes));
+            Assert.Equal("Lease renewal meeting", appointment.Subject);
+            Assert.Equal("Remove Appointment Filter", fixture.Ui(() => Button(tree, "Filter Appointments").ToolTipText));
+
+            Enter(tree);
+            Assert.Equal(new[] { "Unassigned", "Litigation", "Contracts" }, Texts(tree.Nodes));
+            Assert.Equal("Filter Appointments", fixture.Ui(() => Button(tree, "Filter Appointments").ToolTipText));
+            fixture.Ui(() => Button(tree, "Filter Appointments").Checked = false);
         }
     }
 }
