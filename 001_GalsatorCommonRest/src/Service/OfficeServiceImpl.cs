@@ -641,8 +641,7 @@ namespace Galsator.Common.Rest.Service
 
         public List<Task> GetMatterTasks(string matterId)
         {
-            // An empty Tasks dictionary triggers a full load. ClearTasks does not empty Tasks, so
-            // a reload after clearing does not happen here.
+            // An empty Tasks dictionary, as after ClearTasks, triggers a full load.
             if (dataCache.Tasks.Count == 0)
             {
                 initializeTasksCache();
@@ -853,8 +852,7 @@ namespace Galsator.Common.Rest.Service
         /// <returns>Returns a dictionary of List<Appointment> by matter ID.</returns>
         public Dictionary<string, List<Appointment>> GetMatterMappedAppointments()
         {
-            // Loading is triggered when Appointments is empty. ClearAppointments leaves
-            // Appointments as it is, so it does not cause a reload here.
+            // Loading is triggered when Appointments is empty, as after ClearAppointments.
             if (dataCache.Appointments.Count == 0)
             {
                 initializeAppointmentCache();
