@@ -51,7 +51,7 @@ namespace Tests
         private object Synced(string folder, OlDefaultFolders parent, string subject)
         {
             object item = null;
-            fixture.WaitUntil(() => (item = AddinFixture.Folder(parent, folder)?.Items.Cast<object>().FirstOrDefault(i => ItemFields.Subject(i) == subject)) != null, subject, 60);
+            fixture.WaitUntil(() => (item = AddinFixture.Folder(parent, folder)?.Items.Cast<OutlookItem>().FirstOrDefault(i => i.Subject == subject)) != null, subject, 60);
             return item;
         }
 
@@ -124,7 +124,7 @@ namespace Tests
             });
             Assert.False(Directory.Exists(session));
             Assert.Null(CacheManager.getInstance().getAppointmentEdit(key));
-            string entryId = ItemFields.EntryID(window.Item), id = null;
+            string entryId = ((OutlookItem)window.Item).EntryID, id = null;
             fixture.WaitUntil(() => (id = TCDataStore.getInstance().readEntryIDIndex(entryId)) != null, "the server id");
             IOfficeService service = OfficeServiceImpl.GetInstance();
             var sent = service.GetAppointment(id);
@@ -173,7 +173,7 @@ namespace Tests
             {
                 Close(window);
             }
-            string entryId = ItemFields.EntryID(window.Item), id = null;
+            string entryId = ((OutlookItem)window.Item).EntryID, id = null;
             fixture.WaitUntil(() => (id = TCDataStore.getInstance().readEntryIDIndex(entryId)) != null, "the server id");
             var sent = OfficeServiceImpl.GetInstance().GetTask(id);
             Assert.Equal("Inspector task test", sent.Description);
@@ -192,7 +192,7 @@ namespace Tests
             Assert.NotNull(fixture.Ui(() => CacheManager.getInstance().getTaskEdit(key)));
             Close(window);
             Assert.Null(CacheManager.getInstance().getTaskEdit(key));
-            Assert.Null(ItemFields.EntryID(window.Item));
+            Assert.Null(((OutlookItem)window.Item).EntryID);
         }
 
         [Fact]

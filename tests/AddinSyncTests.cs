@@ -28,7 +28,7 @@ namespace Tests
 
         private static T Item<T>(MAPIFolder folder, string subject) where T : class
         {
-            return folder.Items.Cast<object>().FirstOrDefault(i => ItemFields.Subject(i) == subject) as T;
+            return folder.Items.Cast<OutlookItem>().FirstOrDefault(i => i.Subject == subject) as T;
         }
 
         private JToken ServerItem(string list, string field, string value)

@@ -120,14 +120,14 @@ namespace OfficeStandIns
             }
             if (current != null && (folders.SelectedNode == null || ((MAPIFolder)folders.SelectedNode.Tag).EntryID != current.EntryID))
                 folders.SelectedNode = Find(folders.Nodes, current.EntryID);
-            List<object> content = current == null ? new List<object>() : current.Items.Cast<object>().ToList();
-            list = string.Join("|", content.Select(i => ItemFields.EntryID(i) + ItemFields.Subject(i)));
+            List<OutlookItem> content = current == null ? new List<OutlookItem>() : current.Items.Cast<OutlookItem>().ToList();
+            list = string.Join("|", content.Select(i => i.EntryID + i.Subject));
             if (list != itemList)
             {
                 itemList = list;
                 items.Items.Clear();
-                foreach (object item in content)
-                    items.Items.Add(new ListViewItem(new[] { ItemFields.Subject(item), ItemFields.Kind(item) }) { Tag = item });
+                foreach (OutlookItem item in content)
+                    items.Items.Add(new ListViewItem(new[] { item.Subject, ItemFields.Kind(item) }) { Tag = item });
             }
             SyncPanes(current);
         }
@@ -201,14 +201,14 @@ namespace OfficeStandIns
         public void DeleteSelected()
         {
             if (SelectedItem != null)
-                ItemFields.Delete(SelectedItem);
+                ((OutlookItem)SelectedItem).Delete();
             Sync();
         }
 
         public void MoveSelected(MAPIFolder folder)
         {
             if (SelectedItem != null)
-                ItemFields.Move(SelectedItem, folder);
+                ((OutlookItem)SelectedItem).Move(folder);
             Sync();
         }
 

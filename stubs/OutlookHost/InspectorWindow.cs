@@ -24,10 +24,10 @@ namespace OfficeStandIns
             this.host = host;
             Item = item;
             Inspector = Store.Current.OpenInspector(item);
-            Text = ItemFields.Kind(item) + ": " + ItemFields.Subject(item);
+            Text = ItemFields.Kind(item) + ": " + ((OutlookItem)item).Subject;
             Size = new Size(1000, 640);
-            subject.Text = ItemFields.Subject(item);
-            body.Text = ItemFields.Body(item);
+            subject.Text = ((OutlookItem)item).Subject;
+            body.Text = ((OutlookItem)item).Body;
             DateTime[] dates = ItemFields.Dates(item);
             if (dates != null)
             {

@@ -11,21 +11,6 @@ namespace OfficeStandIns
             return item is AppointmentItem ? "appointment" : item is TaskItem ? "task" : item is DocumentItem ? "document" : "mail";
         }
 
-        public static string EntryID(object item)
-        {
-            return item is AppointmentItem a ? a.EntryID : item is TaskItem t ? t.EntryID : item is DocumentItem d ? d.EntryID : ((_MailItem)item).EntryID;
-        }
-
-        public static string Subject(object item)
-        {
-            return item is AppointmentItem a ? a.Subject : item is TaskItem t ? t.Subject : item is DocumentItem d ? d.Subject : ((_MailItem)item).Subject;
-        }
-
-        public static string Body(object item)
-        {
-            return item is AppointmentItem a ? a.Body : item is TaskItem t ? t.Body : item is DocumentItem d ? d.Body : ((_MailItem)item).Body;
-        }
-
         /// <summary>Start and end of an appointment, start and due date of a task; null for other items.</summary>
         public static DateTime[] Dates(object item)
         {
@@ -56,30 +41,6 @@ namespace OfficeStandIns
                 m.Body = body;
                 m.Save();
             }
-        }
-
-        public static void Delete(object item)
-        {
-            if (item is AppointmentItem a)
-                a.Delete();
-            else if (item is TaskItem t)
-                t.Delete();
-            else if (item is DocumentItem d)
-                d.Delete();
-            else
-                ((_MailItem)item).Delete();
-        }
-
-        public static void Move(object item, MAPIFolder folder)
-        {
-            if (item is AppointmentItem a)
-                a.Move(folder);
-            else if (item is TaskItem t)
-                t.Move(folder);
-            else if (item is DocumentItem d)
-                d.Move(folder);
-            else
-                ((_MailItem)item).Move(folder);
         }
     }
 }
