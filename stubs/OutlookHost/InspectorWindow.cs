@@ -71,12 +71,6 @@ namespace OfficeStandIns
             set { end.Value = value; }
         }
 
-        public string Body
-        {
-            get { return body.Text; }
-            set { body.Text = value; }
-        }
-
         public void Save()
         {
             ItemFields.Save(Item, subject.Text, start.Value, end.Value, body.Text);
