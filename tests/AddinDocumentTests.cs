@@ -87,14 +87,9 @@ namespace Tests
         }
 
         /// <summary>Raises a control's event the way the control itself does, through its protected On... method.</summary>
-        private static void Raise(Control control, string method, EventArgs e)
-        {
-            control.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { e.GetType() }, null).Invoke(control, new object[] { e });
-        }
-
         private void Key(Keys keys)
         {
-            fixture.Ui(() => Raise(pane.documentListView, "OnKeyDown", new KeyEventArgs(keys)));
+            fixture.Ui(() => AddinFixture.Raise(pane.documentListView, "OnKeyDown", new KeyEventArgs(keys)));
         }
 
         /// <summary>Opens a context menu with the pointer on the control, as a right-click there does.</summary>
@@ -210,12 +205,12 @@ namespace Tests
             fixture.WaitUntil(() => pane.documentListView.Items.Count == 0, "the emptied list");
             Assert.Empty(Files(folder));
 
-            fixture.Begin(() => Raise(pane.documentListView, "OnKeyDown", new KeyEventArgs(Keys.Delete)));
+            fixture.Begin(() => AddinFixture.Raise(pane.documentListView, "OnKeyDown", new KeyEventArgs(Keys.Delete)));
             Assert.Equal("Please select items for deletion.", fixture.Answer());
 
             fixture.Expand("Litigation", "My Litigation", "Harper Estate Dispute");
             Select("Notes M2.txt");
-            fixture.Begin(() => Raise(pane.documentListView, "OnKeyDown", new KeyEventArgs(Keys.Delete)));
+            fixture.Begin(() => AddinFixture.Raise(pane.documentListView, "OnKeyDown", new KeyEventArgs(Keys.Delete)));
             Assert.Equal("Are you sure you wish to delete the selected item?", fixture.Answer("Yes"));
             Assert.Contains("operation not allowed", fixture.Answer());
             Assert.Contains("- Notes M2.txt - Notes M2.txt is checked out by another user.", fixture.Answer());
@@ -316,7 +311,7 @@ namespace Tests
             fixture.Ui(() =>
             {
                 ListViewItem row = pane.documentListView.Items[0];
-                Raise(pane.documentListView, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, row.Bounds.X + 30, row.Bounds.Y + 5, 0));
+                AddinFixture.Raise(pane.documentListView, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, row.Bounds.X + 30, row.Bounds.Y + 5, 0));
                 row.BeginEdit();
             });
             frmLabelEdit edit = fixture.Ui(() => System.Windows.Forms.Application.OpenForms.OfType<frmLabelEdit>().Single());
@@ -325,7 +320,7 @@ namespace Tests
                 TextBox box = AddinFixture.Controls(edit).OfType<TextBox>().Single();
                 Assert.Equal("a.txt", box.Text);
                 box.Text = "renamed.txt";
-                Raise(box, "OnKeyDown", new KeyEventArgs(Keys.Enter));
+                AddinFixture.Raise(box, "OnKeyDown", new KeyEventArgs(Keys.Enter));
             });
             Assert.Equal(new[] { "renamed.txt" }, Names(folder));
             Assert.Equal(new[] { "renamed.txt" }, Rows());
@@ -346,7 +341,7 @@ namespace Tests
                 foreach (string name in new[] { "a.txt", "Preview me.eml" })
                 {
                     Select(name);
-                    fixture.Ui(() => Raise(pane.documentListView, "OnItemActivate", EventArgs.Empty));
+                    fixture.Ui(() => AddinFixture.Raise(pane.documentListView, "OnItemActivate", EventArgs.Empty));
                     Assert.Equal(view.EntryID, explorer.CurrentFolder.EntryID);
                     Assert.Equal(new[] { Path.GetFileNameWithoutExtension(name) }, view.Items.Cast<OutlookItem>().Select(i => Path.GetFileNameWithoutExtension(i.Subject)));
                 }
@@ -370,7 +365,7 @@ namespace Tests
             DragEventHandler enter = (s, e) => dragged = e.Data;
             fixture.Ui(() => pane.tvProject.DragEnter += enter);
             DocumentList list = pane.documentListView;
-            Drag(list, () => Raise(list, "OnItemDrag", new ItemDragEventArgs(MouseButtons.Left, list.SelectedItems[0])), Center(pane.tvProject, fixture.Ui(() => targetNode.Bounds)));
+            Drag(list, () => AddinFixture.Raise(list, "OnItemDrag", new ItemDragEventArgs(MouseButtons.Left, list.SelectedItems[0])), Center(pane.tvProject, fixture.Ui(() => targetNode.Bounds)));
             fixture.WaitUntil(() => Files(target).Count == 2, "the copies");
             fixture.Ui(() => pane.tvProject.DragEnter -= enter);
             string session = Global.WorkingPath + @"Session Documents\";
@@ -460,7 +455,7 @@ namespace Tests
             Key(Keys.Control | Keys.C);
             Func<string[]> state = () => fixture.Ui(() => pane.cmsDocumentListview.Items.Cast<ToolStripItem>().Select(i => i.Text + (i.Available ? "" : " hidden") + (i.Enabled ? "" : " off")).ToArray());
             Rectangle row = fixture.Ui(() => list.Items[0].Bounds);
-            fixture.Ui(() => Raise(list, "OnMouseDown", new MouseEventArgs(MouseButtons.Right, 1, row.X + 30, row.Y + 5, 0)));
+            fixture.Ui(() => AddinFixture.Raise(list, "OnMouseDown", new MouseEventArgs(MouseButtons.Right, 1, row.X + 30, row.Y + 5, 0)));
             Assert.Equal(new[] { list.Items[0].Text }, fixture.Ui(() => list.SelectedItems.Cast<ListViewItem>().Select(i => i.Text).ToArray()));
             Assert.Equal(new[] { "Copy", "Delete", "Save", "Paste off", "Cut", "Attach to new email", "Edit Document Metadata", "View Document Version History", "Open" }, state());
 
@@ -483,7 +478,7 @@ namespace Tests
             int column = settings.SortDocColumn, direction = settings.SortDocDirection;
             try
             {
-                fixture.Ui(() => Raise(pane.documentListView, "OnColumnClick", new ColumnClickEventArgs(column == 2 ? 3 : 2)));
+                fixture.Ui(() => AddinFixture.Raise(pane.documentListView, "OnColumnClick", new ColumnClickEventArgs(column == 2 ? 3 : 2)));
                 fixture.Ui(() =>
                 {
                     AddinExpress.OL.ADXOlFormsCollectionItem item = fixture.Host.FormsManager.Items.First(i => i.FormClassName == "frmProjects");
@@ -508,7 +503,7 @@ namespace Tests
             Func<string, string> delete = name => (string)fixture.Server("DELETE", "files/" + ((FileObject)Row(name).Tag).Id)["id"];
             delete("a.txt");
             Select("a.txt");
-            fixture.Begin(() => Raise(pane.documentListView, "OnItemActivate", EventArgs.Empty));
+            fixture.Begin(() => AddinFixture.Raise(pane.documentListView, "OnItemActivate", EventArgs.Empty));
             Assert.Equal("The resource that you were looking for could not be found.", fixture.Answer());
             Assert.Equal("This file has been deleted from the Back Office database. Please refresh your Back Office view.", fixture.Answer());
             Menu("Edit Document Metadata");

@@ -165,6 +165,12 @@ namespace Tests
             return Store.Current.GetDefaultFolder(parent).Folders.Cast<Microsoft.Office.Interop.Outlook.MAPIFolder>().FirstOrDefault(f => f.Name == name);
         }
 
+        /// <summary>Calls a control's protected On... method, as the control does when the event happens.</summary>
+        public static void Raise(Control control, string method, EventArgs e)
+        {
+            control.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { e.GetType() }, null).Invoke(control, new object[] { e });
+        }
+
         public static System.Collections.Generic.IEnumerable<Control> Controls(Control parent)
         {
             return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Controls(c)));

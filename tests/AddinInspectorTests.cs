@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using Galsator.Common.Helpers;
 using Galsator.Common.Rest.Service;
@@ -33,11 +32,6 @@ namespace Tests
         }
 
         /// <summary>Raises a control's protected event method, as its mouse or keyboard handling does.</summary>
-        private void Raise(Control control, string method, EventArgs args)
-        {
-            control.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { args.GetType() }, null).Invoke(control, new object[] { args });
-        }
-
         /// <summary>Opens the item's inspector and returns its pane once the loader has run.</summary>
         private frmDetailsFlat OpenPane(object item, out InspectorWindow window)
         {
@@ -63,7 +57,7 @@ namespace Tests
             LinkLabel project = Find<LinkLabel>(pane, "lblProjectName");
             Assert.True(fixture.Ui(() => project.Visible));
             Assert.Equal("[Select Project]", fixture.Ui(() => project.Text));
-            frmProjectSelect select = fixture.Opens<frmProjectSelect>(() => Raise(project, "OnLinkClicked", new LinkLabelLinkClickedEventArgs(project.Links[0])));
+            frmProjectSelect select = fixture.Opens<frmProjectSelect>(() => AddinFixture.Raise(project, "OnLinkClicked", new LinkLabelLinkClickedEventArgs(project.Links[0])));
             fixture.Ui(() =>
             {
                 if (entity)
@@ -154,12 +148,12 @@ namespace Tests
             {
                 LinkLabel activity = Find<LinkLabel>(pane, "lblActivity");
                 Assert.Equal("[Select Activity]", fixture.Ui(() => activity.Text));
-                frmActivitySelect select = fixture.Opens<frmActivitySelect>(() => Raise(activity, "OnLinkClicked", new LinkLabelLinkClickedEventArgs(activity.Links[0])));
+                frmActivitySelect select = fixture.Opens<frmActivitySelect>(() => AddinFixture.Raise(activity, "OnLinkClicked", new LinkLabelLinkClickedEventArgs(activity.Links[0])));
                 fixture.Ui(() =>
                 {
                     ListBox list = Find<ListBox>(select, "lstActivities");
                     list.SelectedIndex = list.FindStringExact("Telephone Call");
-                    Raise(list, "OnClick", EventArgs.Empty);
+                    AddinFixture.Raise(list, "OnClick", EventArgs.Empty);
                 });
                 fixture.WaitUntil(() => activity.Text == "Telephone Call", "the chosen activity");
                 fixture.Ui(() =>

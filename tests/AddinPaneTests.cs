@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using AddinExpress.OL;
 using Galsator.Common.Rest.Model;
@@ -85,7 +84,7 @@ namespace Tests
             var inspector = fixture.Ui(() =>
             {
                 node.TreeView.SelectedNode = node;
-                typeof(Control).GetMethod("OnDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(node.TreeView, new object[] { EventArgs.Empty });
+                AddinFixture.Raise(node.TreeView, "OnDoubleClick", EventArgs.Empty);
                 return System.Windows.Forms.Application.OpenForms.OfType<InspectorWindow>().FirstOrDefault();
             });
             Assert.NotNull(inspector);
@@ -124,7 +123,7 @@ namespace Tests
         /// <summary>Focus enters the pane, as when the user clicks into it, which raises its ADXEnter.</summary>
         private void Enter(TreeView tree)
         {
-            fixture.Ui(() => typeof(Control).GetMethod("OnEnter", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(tree.Parent, new object[] { EventArgs.Empty }));
+            fixture.Ui(() => AddinFixture.Raise(tree.Parent, "OnEnter", EventArgs.Empty));
         }
 
         [Fact]

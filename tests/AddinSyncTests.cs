@@ -66,7 +66,7 @@ namespace Tests
                 if (matter != null)
                 {
                     var link = AddinFixture.Controls(pane).OfType<LinkLabel>().First(l => l.Name == "lblProjectName");
-                    var select = fixture.Opens<frmProjectSelect>(() => typeof(LinkLabel).GetMethod("OnLinkClicked", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(link, new object[] { new LinkLabelLinkClickedEventArgs(link.Links[0]) }));
+                    var select = fixture.Opens<frmProjectSelect>(() => AddinFixture.Raise(link, "OnLinkClicked", new LinkLabelLinkClickedEventArgs(link.Links[0])));
                     fixture.Ui(() => AddinFixture.Controls(select).First(c => c.Name == "txtSearch").Text = matter);
                     fixture.Click(select, "Search");
                     fixture.Ui(() => ((ListBox)AddinFixture.Controls(select).First(c => c.Name == "lstResults")).SelectedIndex = 0);

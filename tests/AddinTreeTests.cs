@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using Galsator.Common.Helpers;
 using Galsator.Common.UI;
@@ -86,8 +85,7 @@ namespace Tests
 
         private void DoubleClick(TreeNode node)
         {
-            fixture.Ui(() => typeof(TreeView).GetMethod("OnNodeMouseDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(pane.tvProject, new object[] { new TreeNodeMouseClickEventArgs(node, MouseButtons.Left, 2, 0, 0) }));
+            fixture.Ui(() => AddinFixture.Raise(pane.tvProject, "OnNodeMouseDoubleClick", new TreeNodeMouseClickEventArgs(node, MouseButtons.Left, 2, 0, 0)));
         }
 
         private T Shown<T>(Func<T, bool> which = null) where T : Form
