@@ -125,12 +125,12 @@ namespace Galsator.Common.UI
 
         public void CreateMatterFolderNodes(TreeNode matterNode, int image)
         {
-            CreateChildFolderNodes(matterNode, officeService.GetFolder(((Matter)matterNode.Tag).FolderId), image);
+            CreateChildFolderNodes(matterNode, null, image);
         }
 
         public void CreateEntityFolderNodes(TreeNode entityNode, int image)
         {
-            CreateChildFolderNodes(entityNode, officeService.GetFolder(((Entity)entityNode.Tag).FolderId), image);
+            CreateChildFolderNodes(entityNode, null, image);
         }
 
         /// <summary>
