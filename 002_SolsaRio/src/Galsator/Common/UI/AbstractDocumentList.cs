@@ -24,13 +24,9 @@ namespace Galsator.Common.UI
         public abstract void loadDocuments(List<FileObject> versions);
 
         /// <summary>
-        /// Files dragged in from outside; by default the file-drop entries.
+        /// Files dragged in from outside.
         /// </summary>
-        protected virtual int countNewDraggedFiles(IDataObject data)
-        {
-            string[] files = data.GetData(DataFormats.FileDrop) as string[];
-            return files == null ? 0 : files.Length;
-        }
+        protected abstract int countNewDraggedFiles(IDataObject data);
 
         /// <summary>
         /// The row at a screen point (as given by drag events), or null.
