@@ -113,6 +113,7 @@ namespace Tests
             Assert.Contains("Hours are not itemised", summary);
             Assert.Equal(new[] { "I2" }, Service.searchInvoices("HARPER").Select(i => i.Id));
             Assert.Equal(new[] { "I4" }, Service.searchInvoices("0104").Select(i => i.Id));
+            Assert.Equal(new[] { "I5" }, Service.searchInvoices("northwind").Select(i => i.Id));
         }
     }
 }

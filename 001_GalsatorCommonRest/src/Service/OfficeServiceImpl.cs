@@ -1049,14 +1049,13 @@ namespace Galsator.Common.Rest.Service
             {
                 // The first search loads page 1 of every invoice filter, up to 5000 invoices each,
                 // straight from the client. It bypasses the InvoiceFilters and FilteredInvoices
-                // caches, and an invoice that appears under several filters is added once per
-                // filter.
+                // caches, and an invoice that appears under several filters is added once.
                 List<Filter> filters = this.client.GetInvoiceFilters();
                 foreach (Filter filter in filters)
                 {
-                    List<Invoice> invoices = this.client.GetFilteredInvoices(filter.Id, 1, 5000);
-                    if (invoices.Count > 0)
-                        appInvoices.AddRange(invoices);
+                    foreach (Invoice invoice in this.client.GetFilteredInvoices(filter.Id, 1, 5000))
+                        if (!appInvoices.Contains(invoice))
+                            appInvoices.Add(invoice);
                 }
             }
             foreach (Invoice invoice in appInvoices)
