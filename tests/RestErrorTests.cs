@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Net;
 using System.Text;
 using Galsator.Common.Rest.Model;
@@ -41,23 +43,32 @@ namespace Tests
         }
 
         [Fact]
-        public void ReportsAnUnavailableService()
+        public void ReportsAnUnavailableServiceAndAProxyThatRejectsTheCredentials()
         {
             var port = RestServerFixture.FreePort();
             var listener = new HttpListener();
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
             listener.Start();
-            listener.BeginGetContext(result =>
+            var answers = new Queue<(int, string)>(new[] { (503, "{\"message\":\"The back office is down for maintenance\"}"), (407, "<html><body>Proxy authentication required</body></html>") });
+            AsyncCallback answer = null;
+            answer = result =>
             {
                 var context = listener.EndGetContext(result);
-                var body = Encoding.UTF8.GetBytes("{\"message\":\"The back office is down for maintenance\"}");
-                context.Response.StatusCode = 503;
+                var (status, text) = answers.Dequeue();
+                var body = Encoding.UTF8.GetBytes(text);
+                context.Response.StatusCode = status;
                 context.Response.OutputStream.Write(body, 0, body.Length);
                 context.Response.Close();
-            }, null);
+                if (answers.Count > 0)
+                {
+                    listener.BeginGetContext(answer, null);
+                }
+            };
+            listener.BeginGetContext(answer, null);
             var service = Fixture.Connect(Fixture.SignIn(), "http://127.0.0.1:" + port + "/outlook-office/v1/~DBAlias");
             Assert.Null(service.GetSettings());
-            Assert.Equal(new[] { 503 }, Fixture.Errors);
+            Assert.Null(service.GetSettings());
+            Assert.Equal(new[] { 503, 401 }, Fixture.Errors);
             listener.Close();
         }
     }

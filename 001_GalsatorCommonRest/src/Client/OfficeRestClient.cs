@@ -1090,8 +1090,8 @@ namespace Galsator.Common.Rest.Client
                     if (!silent)
                     {
                         isValidProxy = false;
-                        authHandler.HandleAuthenticationFailure();
                     }
+                    authHandler.HandleAuthenticationFailure();
                     throw new AuthenticationFailureException(response.Content);
                 // All statuses not listed above, including any 2xx or 3xx, are treated as success
                 // and deserialized.
