@@ -26,7 +26,7 @@ namespace OfficeServer
             Map("GET", "files", (a, r) => new JArray(List("files").Where(f => (string)f["folderId"] == (string)Find("folders", r.Query["folderId"], "folder")["id"])));
             Map("POST", "files", (a, r) => CreateFile(r.Json(), r.User));
             Map("GET", "files/types", (a, r) => data["fileTypes"]);
-            Map("GET", "files/recent", (a, r) => new JArray(recent.Select(id => List("files").First(f => (string)f["id"] == id))));
+            Map("GET", "files/recent", (a, r) => new JArray(recent.SelectMany(id => List("files").Where(f => (string)f["id"] == id))));
             Map("GET", "files/{}", (a, r) => GetFile(a[0], r.Query["includeContent"] == "true"));
             Map("PUT", "files/{}", (a, r) => UpdateFile(Writable(a[0], r.User), r.Json(), r.User));
             Map("DELETE", "files/{}", (a, r) => DeleteFile(Writable(a[0], r.User)));
