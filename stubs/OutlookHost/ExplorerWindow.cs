@@ -147,7 +147,11 @@ namespace OfficeStandIns
                 if (show)
                 {
                     if (!panes.TabPages.Contains(page))
+                    {
                         panes.TabPages.Add(page);
+                        // Brought to the front, as Outlook shows a pane when its folder is entered (Mono leaves a page added beside the selected one hidden).
+                        panes.SelectedTab = page;
+                    }
                     manager.ShowForm(item, page);
                 }
                 else if (panes.TabPages.Contains(page))
