@@ -122,6 +122,12 @@ namespace OfficeStandIns
         [STAThread]
         public static void Main(string[] args)
         {
+            // As Outlook does, an exception from the add-in's forms is shown to the user and the host goes on.
+            System.Windows.Forms.Application.ThreadException += (s, e) =>
+            {
+                Console.Error.WriteLine(e.Exception);
+                MessageBox.Show(e.Exception.Message, "Outlook", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            };
             OutlookHost host = Start(args[0], args[1]);
             System.Windows.Forms.Application.Run(host.Explorer);
         }
