@@ -240,7 +240,7 @@ namespace Tests
             var help = fixture.Opens<frmHelpBrowser>(() => fixture.Host.ClickRibbonButton("Help"));
             fixture.Ui(() => help.Close());
             fixture.Begin(() => fixture.Host.ClickRibbonButton("Version"));
-            Assert.Equal("Galsator Office Link for Outlook\nVersion " + typeof(AddinModule).Assembly.GetName().Version, fixture.Answer());
+            Assert.Equal("Galsator Office Link for Outlook\nVersion 1.0.0.0", fixture.Answer());
         }
     }
 }

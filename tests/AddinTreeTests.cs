@@ -309,7 +309,7 @@ namespace Tests
         public void ToolbarVersionAndHelp()
         {
             var done = Toolbar("Version");
-            Assert.Contains("Version", fixture.Answer());
+            Assert.EndsWith("\nVersion 1.0.0.0", fixture.Answer());
             fixture.WaitUntil(done, "Version");
             Toolbar("Help");
             var help = Shown<frmHelpBrowser>();
