@@ -54,6 +54,10 @@ namespace AddinExpress.OL
                 form.Dock = DockStyle.Fill;
                 parent.Controls.Add(form);
                 item.instances.Add(form);
+                // Mono raises no Enter for a form inside another window, but does for its parent
+                // (twice): ADXEnter is raised once each time the focus comes in from outside.
+                parent.Enter += (s, e) => { if (!form.focused) { form.focused = true; form.RaiseEnter(); } };
+                parent.Leave += (s, e) => form.focused = false;
             }
             if (!form.shown)
             {
@@ -130,7 +134,7 @@ namespace AddinExpress.OL
         {
         }
 
-        internal bool shown;
+        internal bool shown, focused;
 
         public event ADXAfterFormHideEventHandler ADXAfterFormHide;
         public event AfterFormShow_EventHandler ADXAfterFormShow;
@@ -145,6 +149,11 @@ namespace AddinExpress.OL
         protected override void OnEnter(EventArgs e)
         {
             base.OnEnter(e);
+            RaiseEnter();
+        }
+
+        internal void RaiseEnter()
+        {
             ADXEnter?.Invoke(this, new ADXEnterEventArgs());
         }
 
