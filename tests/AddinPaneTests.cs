@@ -74,7 +74,8 @@ namespace Tests
                 });
                 fixture.Click(dialog, "Filter");
             }
-            fixture.WaitUntil(() => !dialog.Visible, "the filter dialog to close");
+            // The pane acts on the dialog's values after its modal loop ends, which can be after it hides.
+            fixture.WaitUntil(() => project == null ? !Button(tree, text).Checked : Button(tree, text).ToolTipText.StartsWith("Remove"), "the filter");
             return dialog;
         }
 
