@@ -57,6 +57,11 @@ namespace Tests
             return fixture.Ui(() => nodes.Cast<TreeNode>().Select(n => n.Text).ToArray());
         }
 
+        private string[] Subjects(TreeNode node)
+        {
+            return fixture.Ui(() => node.Nodes.Cast<TreeNode>().Select(n => ((Appointment)n.Tag).Subject).ToArray());
+        }
+
         /// <summary>Clicks the pane's filter button and fills the dialog through its own controls; null closes it instead.</summary>
         private FilterDialog Filter(TreeView tree, string text, string project, string name)
         {
@@ -151,17 +156,20 @@ namespace Tests
         {
             var tree = Appointments();
             Assert.Equal(new[] { "Unassigned", "Litigation", "Contracts" }, Texts(tree.Nodes));
-            Assert.Contains("Lunch with Acme", fixture.Ui(() => tree.Nodes[0].Nodes.Cast<TreeNode>().Select(n => ((Appointment)n.Tag).Subject).ToArray()));
+            Assert.Contains("Lunch with Acme", Subjects(tree.Nodes[0]));
 
             Assert.Equal(new[] { "Contoso Office Lease" }, Texts(fixture.Expand(tree, "Contracts", "Due for Renewal").Nodes));
             fixture.Server("POST", "matters/contracts/filters/renewals/add", new JObject { ["id"] = "M4" });
+            string id = (string)fixture.Server("POST", "appointments", new JObject { ["subject"] = "Pane refresh check", ["startTime"] = "2026-12-22T09:30:00Z", ["endTime"] = "2026-12-22T10:00:00Z" })["id"];
             try
             {
                 fixture.Ui(() => Button(tree, "Refresh Appointments").PerformClick());
                 Assert.Equal(new[] { "Acme Supply Agreement", "Contoso Office Lease", "next" }, Texts(fixture.Expand(tree, "Contracts", "Due for Renewal").Nodes));
+                Assert.Contains("Pane refresh check", Subjects(tree.Nodes[0]));
             }
             finally
             {
+                fixture.Server("DELETE", "appointments/" + id);
                 fixture.Server("POST", "matters/contracts/filters/renewals/purge/M4");
                 fixture.Ui(() => Button(tree, "Refresh Appointments").PerformClick());
             }
@@ -183,10 +191,20 @@ namespace Tests
             Assert.Equal("Lease renewal meeting", appointment.Subject);
             Assert.Equal("Remove Appointment Filter", fixture.Ui(() => Button(tree, "Filter Appointments").ToolTipText));
 
-            Enter(tree);
-            Assert.Equal(new[] { "Unassigned", "Litigation", "Contracts" }, Texts(tree.Nodes));
-            Assert.Equal("Filter Appointments", fixture.Ui(() => Button(tree, "Filter Appointments").ToolTipText));
-            fixture.Ui(() => Button(tree, "Filter Appointments").Checked = false);
+            string id = (string)fixture.Server("POST", "appointments", new JObject { ["subject"] = "Pane entry check", ["startTime"] = "2026-12-22T09:30:00Z", ["endTime"] = "2026-12-22T10:00:00Z" })["id"];
+            try
+            {
+                Enter(tree);
+                Assert.Equal(new[] { "Unassigned", "Litigation", "Contracts" }, Texts(tree.Nodes));
+                Assert.Equal("Filter Appointments", fixture.Ui(() => Button(tree, "Filter Appointments").ToolTipText));
+                Assert.False(fixture.Ui(() => Button(tree, "Filter Appointments").Checked));
+                Assert.Contains("Pane entry check", Subjects(tree.Nodes[0]));
+            }
+            finally
+            {
+                fixture.Server("DELETE", "appointments/" + id);
+                Enter(tree);
+            }
         }
     }
 }

@@ -143,6 +143,7 @@ namespace SolsaRio
             if (Global.AddInState == Global.AddinState.Online)
             {
                 this.officeService.ClearMatters();
+                this.officeService.ClearAppointments();
                 loadingLabel.Visible = true;
                 tvProject.Nodes.Clear();
                 this.Refresh();
@@ -309,6 +310,7 @@ namespace SolsaRio
             else
             {
                 this.officeService.ClearMatters();
+                this.officeService.ClearAppointments();
                 loadingLabel.Visible = true;
                 tvProject.Nodes.Clear();
                 this.Refresh();
@@ -498,12 +500,13 @@ namespace SolsaRio
         }
 
         /// <summary>
-        /// Every time the pane is entered, the tree is rebuilt and the filter icon and tooltip are
-        /// reset, which drops any filtered view.
+        /// Every time the pane is entered, the appointments are fetched again, the tree is rebuilt and
+        /// the filter button is reset, which drops any filtered view.
         /// </summary>
         private void frmProjectAppointments_ADXEnter(object sender, ADXEnterEventArgs e)
         {
-            officeService.GetAppointments(null);
+            officeService.ClearAppointments();
+            cbFilter.Checked = false;
             cbFilter.Image = imageList1.Images[3];
             cbFilter.ToolTipText = "Filter Appointments";
             tvProject.Nodes.Clear();
