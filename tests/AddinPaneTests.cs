@@ -113,6 +113,12 @@ namespace Tests
                 Assert.DoesNotContain("Pane refresh check", Texts(tree.Nodes[0].Nodes));
                 fixture.Ui(() => Button(tree, "Refresh Tasks").PerformClick());
                 Assert.Contains("Pane refresh check", Texts(tree.Nodes[0].Nodes));
+
+                // A change the task sync pulls shows when the pane is entered next.
+                fixture.Server("PUT", "tasks/" + id, new JObject { ["description"] = "Pane entry check" });
+                fixture.Ui(() => fixture.Host.ClickRibbonButton("Refresh"));
+                Enter(tree);
+                Assert.Contains("Pane entry check", Texts(tree.Nodes[0].Nodes));
             }
             finally
             {

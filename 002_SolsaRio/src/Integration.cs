@@ -598,6 +598,8 @@ namespace SolsaRio
                         userSettings.LastTaskSync = DateTime.Now.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ssK");
                         // get latest/changed tasks from server, using this previous sync time
                         List<Task> taskList = officeService.GetTasks(lastSync);
+                        // The tasks pane rebuilds on its next entry when changes came in.
+                        if (taskList.Count > 0) cacheManager.refreshTasks = true;
 
 
                         //for each task returned from server, add or update in the outlook tasks

@@ -518,13 +518,15 @@ namespace SolsaRio
 
         private void frmProjectTasks_ADXEnter(object sender, ADXEnterEventArgs e)
         {
-            // The tree is only rebuilt on entering the pane when the cache flags that tasks need
-            // refreshing.
+            // The tree is only rebuilt on entering the pane when the task sync has pulled changes
+            // since the last rebuild.
             if (cacheManager.refreshTasks)
             {
-                officeService.GetTasks(null);
+                cacheManager.refreshTasks = false;
+                officeService.ClearTasks();
                 // Rebuilding drops any filtered view, so the filter button is reset to its
                 // unfiltered look.
+                cbFilter.Checked = false;
                 cbFilter.Image = imageList1.Images[3];
                 cbFilter.ToolTipText = "Filter Tasks";
 
