@@ -63,7 +63,7 @@ namespace Tests
         }
 
         /// <summary>Clicks the pane's filter button and fills the dialog through its own controls; null closes it instead.</summary>
-        private FilterDialog Filter(TreeView tree, string text, string project, string name)
+        private FilterDialog Filter(TreeView tree, string text, string project, string name, string start = null, string due = null)
         {
             var dialog = fixture.Opens<FilterDialog>(() => Button(tree, text).PerformClick());
             if (project == null)
@@ -76,6 +76,10 @@ namespace Tests
                 {
                     AddinFixture.Controls(dialog).First(c => c.Name == "txtProjectName").Text = project;
                     AddinFixture.Controls(dialog).First(c => c.Name == "txtTaskName").Text = name;
+                    if (start != null)
+                        AddinFixture.Controls(dialog).First(c => c.Name == "txtStartDate").Text = start;
+                    if (due != null)
+                        AddinFixture.Controls(dialog).First(c => c.Name == "txtDueDate").Text = due;
                 });
                 fixture.Click(dialog, "Filter");
             }
@@ -142,7 +146,7 @@ namespace Tests
         public void TasksFilterShowsMatchingTasksByMatter()
         {
             var tree = Tasks();
-            Filter(tree, "Filter Tasks", "acme", "DEFENCE");
+            Filter(tree, "Filter Tasks", "acme", "DEFENCE", null, "12/22/2026");
             Assert.Equal(new[] { "Acme Corp v. Brightline Ltd" }, Texts(tree.Nodes));
             var task = fixture.Ui(() => (Task)tree.Nodes[0].Nodes[0].Tag);
             Assert.Equal(new[] { "File defence statement - " + task.DueDate }, Texts(tree.Nodes[0].Nodes));
@@ -189,7 +193,7 @@ namespace Tests
         public void AppointmentsFilterShowsMatchesUntilThePaneIsEntered()
         {
             var tree = Appointments();
-            var dialog = Filter(tree, "Filter Appointments", "contoso", "LEASE");
+            var dialog = Filter(tree, "Filter Appointments", "contoso", "LEASE", "12/18/2026");
             Assert.Equal("Filter Appointments", fixture.Ui(() => AddinFixture.Controls(dialog).First(c => c.Name == "lblMain").Text));
             Assert.Equal(new[] { "Contoso Office Lease" }, Texts(tree.Nodes));
             var appointment = fixture.Ui(() => (Appointment)tree.Nodes[0].Nodes[0].Tag);

@@ -373,10 +373,9 @@ namespace SolsaRio
                         if(appointment.Subject.ToLower().Contains(taskName.ToLower()))
                         {
                             DateTime dtStart = (DateTime)appointment.StartTime;
-                            // An empty startDate lets every date through. Otherwise the match is
-                            // exact, time included. A date-only string parses to midnight, so only
-                            // appointments starting exactly at midnight on that day match.
-                            if (startDate.Equals(string.Empty) || dtStart.Equals(DateTime.Parse(startDate)))
+                            // An empty startDate lets every date through. Otherwise the appointment
+                            // must start on that day, at any time.
+                            if (startDate.Equals(string.Empty) || dtStart.Date.Equals(DateTime.Parse(startDate)))
                             {
                                 TreeNode taskTreeNode = new TreeNode();
                                 taskTreeNode.Tag = appointment;

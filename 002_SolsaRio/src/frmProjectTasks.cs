@@ -305,9 +305,8 @@ namespace SolsaRio
                         if (task.Description.ToLower().Contains(taskName.ToLower()))
                         {
                             // An empty date string means no constraint on that date. Otherwise the
-                            // task date must equal the parsed value exactly, so a date with a time
-                            // part must match that time too.
-                            if ((startDate == String.Empty || task.StartDate.Equals(DateTime.Parse(startDate))) && (dueDate == String.Empty || task.DueDate.Equals(DateTime.Parse(dueDate))))
+                            // task date must fall on the parsed day, at any time.
+                            if ((startDate == String.Empty || task.StartDate?.Date == DateTime.Parse(startDate)) && (dueDate == String.Empty || task.DueDate?.Date == DateTime.Parse(dueDate)))
                             {
                                 TreeNode childNode = new TreeNode();
                                 childNode.Tag = task;
