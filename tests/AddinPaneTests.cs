@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using AddinExpress.OL;
 using Galsator.Common.Rest.Model;
@@ -187,6 +188,13 @@ namespace Tests
             var matter = fixture.Expand(tree, "Contracts", "My Contracts", "Contoso Office Lease");
             var node = fixture.Ui(() => matter.Nodes.Cast<TreeNode>().First(n => ((Appointment)n.Tag).Subject == "Lease renewal meeting"));
             Assert.Equal("Lease renewal meeting", Open(node));
+
+            // The right-click menu opens the clicked node's record, not the one selected before.
+            fixture.Ui(() => tree.SelectedNode = matter);
+            var menu = (ContextMenuStrip)tree.Parent.GetType().GetField("cmsTeamConnect", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(tree.Parent);
+            fixture.Ui(() => AddinFixture.Raise(tree, "OnNodeMouseClick", new TreeNodeMouseClickEventArgs(node, MouseButtons.Right, 1, 0, 0)));
+            Assert.Same(node, fixture.Ui(() => tree.SelectedNode));
+            fixture.Ui(() => menu.Close());
         }
 
         [Fact]

@@ -479,6 +479,8 @@ namespace SolsaRio
                 // only kinds openTeamConnect can resolve to a URL.
                 if (e.Node.Tag is Matter || e.Node.Tag is Appointment)
                 {
+                    // The menu acts on the selected node, so the clicked one is selected first.
+                    tvProject.SelectedNode = e.Node;
                     cmsTeamConnect.Show(new Point(Control.MousePosition.X, Control.MousePosition.Y));
                 }
             }
