@@ -89,15 +89,21 @@ namespace Tests
             return dialog;
         }
 
-        /// <summary>Double-clicks the node, as the user does, and returns the inspector it opened (closed again).</summary>
-        private string Open(TreeNode node)
+        /// <summary>Double-clicks the node, as the user does.</summary>
+        private void DoubleClick(TreeNode node)
         {
-            var inspector = fixture.Ui(() =>
+            fixture.Ui(() =>
             {
                 node.TreeView.SelectedNode = node;
                 AddinFixture.Raise(node.TreeView, "OnDoubleClick", EventArgs.Empty);
-                return System.Windows.Forms.Application.OpenForms.OfType<InspectorWindow>().FirstOrDefault();
             });
+        }
+
+        /// <summary>Double-clicks the node and returns the inspector it opened (closed again).</summary>
+        private string Open(TreeNode node)
+        {
+            DoubleClick(node);
+            var inspector = fixture.Ui(() => System.Windows.Forms.Application.OpenForms.OfType<InspectorWindow>().FirstOrDefault());
             Assert.NotNull(inspector);
             fixture.Ui(() => inspector.Close());
             return inspector.Subject;
@@ -132,7 +138,12 @@ namespace Tests
             }
 
             var matter = fixture.Expand(tree, "Litigation", "My Litigation", "Acme Corp v. Brightline Ltd");
-            Assert.Equal(new[] { "Acme Corp v. Brightline Ltd", "Harper Estate Dispute", "next" }, Texts(matter.Parent.Nodes));
+            var filter = fixture.Ui(() => matter.Parent);
+            Assert.Equal(new[] { "Acme Corp v. Brightline Ltd", "Harper Estate Dispute", "next" }, Texts(filter.Nodes));
+            DoubleClick(fixture.Ui(() => filter.LastNode));
+            Assert.Equal(new[] { "Northwind Patent Claim", "previous" }, Texts(filter.Nodes));
+            DoubleClick(fixture.Ui(() => filter.LastNode));
+            matter = fixture.Expand(tree, "Litigation", "My Litigation", "Acme Corp v. Brightline Ltd");
             Assert.Contains("File defence statement", Texts(matter.Nodes));
             Assert.Equal("File defence statement", Open(fixture.Ui(() => matter.Nodes.Cast<TreeNode>().First(n => n.Text == "File defence statement"))));
         }
@@ -185,6 +196,10 @@ namespace Tests
                 fixture.Ui(() => Button(tree, "Refresh Appointments").PerformClick());
             }
 
+            var filter = fixture.Expand(tree, "Contracts", "My Contracts");
+            DoubleClick(fixture.Ui(() => filter.LastNode));
+            Assert.Equal(new[] { "Fabrikam Distribution Deal", "previous" }, Texts(filter.Nodes));
+            DoubleClick(fixture.Ui(() => filter.LastNode));
             var matter = fixture.Expand(tree, "Contracts", "My Contracts", "Contoso Office Lease");
             var node = fixture.Ui(() => matter.Nodes.Cast<TreeNode>().First(n => ((Appointment)n.Tag).Subject == "Lease renewal meeting"));
             Assert.Equal("Lease renewal meeting", Open(node));

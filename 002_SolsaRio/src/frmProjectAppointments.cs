@@ -185,8 +185,9 @@ namespace SolsaRio
                     }
                     else if (parentNode.Tag is Filter)
                     {
-                        // Matter nodes are paged with pageSize and currentPage. currentPage is
-                        // never changed in this form, so it stays at page 1.
+                        // Matter nodes are paged with pageSize and currentPage. Opening a filter
+                        // starts at its first page; the paging nodes change it.
+                        this.currentPage = 1;
                         treeBuilder.CreateMatterNodes(parentNode, this.pageSize, this.currentPage, 2);
                     }
                     else if (parentNode.Tag is Matter)
@@ -234,6 +235,15 @@ namespace SolsaRio
             if (selectedNode != null && selectedNode.Tag is Appointment)
             {
                 displaySelectedAppointment(selectedNode);
+            }
+            else if (selectedNode != null && (selectedNode.Text == "next" || selectedNode.Text == "previous"))
+            {
+                // A paging node rebuilds its filter's matters with the page after or before. The
+                // filter is selected first: the rebuild drops the paging node, and the node the
+                // tree would select instead may be a filter that loads at page 1.
+                currentPage = selectedNode.Text == "next" ? currentPage + 1 : currentPage - 1;
+                tvProject.SelectedNode = selectedNode.Parent;
+                new Galsator.Common.UI.TreeBuilder(officeService).CreateMatterNodes(selectedNode.Parent, this.pageSize, this.currentPage, 2);
             }
         }
 

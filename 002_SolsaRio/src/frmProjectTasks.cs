@@ -206,6 +206,8 @@ namespace SolsaRio
                     }
                     else if (selectedNode.Tag is Filter)
                     {
+                        // Opening a filter starts at its first page; the paging nodes change it.
+                        currentPage = 1;
                         treeBuilder.CreateMatterNodes(selectedNode, pageSize, currentPage, 2);
                     }
                     else if (selectedNode.Tag is Matter)
@@ -338,6 +340,15 @@ namespace SolsaRio
             if (selectedNode != null && selectedNode.Tag is Galsator.Common.Rest.Model.Task)
             {
                 displaySelectedTask(selectedNode);
+            }
+            else if (selectedNode != null && (selectedNode.Text == "next" || selectedNode.Text == "previous"))
+            {
+                // A paging node rebuilds its filter's matters with the page after or before. The
+                // filter is selected first: the rebuild drops the paging node, and the node the
+                // tree would select instead may be a filter that loads at page 1.
+                currentPage = selectedNode.Text == "next" ? currentPage + 1 : currentPage - 1;
+                tvProject.SelectedNode = selectedNode.Parent;
+                treeBuilder.CreateMatterNodes(selectedNode.Parent, pageSize, currentPage, 2);
             }
 		}
 
