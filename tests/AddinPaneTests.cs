@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using AddinExpress.OL;
 using Galsator.Common.Rest.Model;
@@ -57,8 +58,13 @@ namespace Tests
             return fixture.Ui(() => nodes.Cast<TreeNode>().Select(n => n.Text).ToArray());
         }
 
+        private string[] Subjects(TreeNode node)
+        {
+            return fixture.Ui(() => node.Nodes.Cast<TreeNode>().Select(n => ((Appointment)n.Tag).Subject).ToArray());
+        }
+
         /// <summary>Clicks the pane's filter button and fills the dialog through its own controls; null closes it instead.</summary>
-        private FilterDialog Filter(TreeView tree, string text, string project, string name)
+        private FilterDialog Filter(TreeView tree, string text, string project, string name, string start = null, string due = null)
         {
             var dialog = fixture.Opens<FilterDialog>(() => Button(tree, text).PerformClick());
             if (project == null)
@@ -71,22 +77,33 @@ namespace Tests
                 {
                     AddinFixture.Controls(dialog).First(c => c.Name == "txtProjectName").Text = project;
                     AddinFixture.Controls(dialog).First(c => c.Name == "txtTaskName").Text = name;
+                    if (start != null)
+                        AddinFixture.Controls(dialog).First(c => c.Name == "txtStartDate").Text = start;
+                    if (due != null)
+                        AddinFixture.Controls(dialog).First(c => c.Name == "txtDueDate").Text = due;
                 });
                 fixture.Click(dialog, "Filter");
             }
-            fixture.WaitUntil(() => !dialog.Visible, "the filter dialog to close");
+            // The pane acts on the dialog's values after its modal loop ends, which can be after it hides.
+            fixture.WaitUntil(() => project == null ? !Button(tree, text).Checked : Button(tree, text).ToolTipText.StartsWith("Remove"), "the filter");
             return dialog;
         }
 
-        /// <summary>Double-clicks the node, as the user does, and returns the inspector it opened (closed again).</summary>
-        private string Open(TreeNode node)
+        /// <summary>Double-clicks the node, as the user does.</summary>
+        private void DoubleClick(TreeNode node)
         {
-            var inspector = fixture.Ui(() =>
+            fixture.Ui(() =>
             {
                 node.TreeView.SelectedNode = node;
                 AddinFixture.Raise(node.TreeView, "OnDoubleClick", EventArgs.Empty);
-                return System.Windows.Forms.Application.OpenForms.OfType<InspectorWindow>().FirstOrDefault();
             });
+        }
+
+        /// <summary>Double-clicks the node and returns the inspector it opened (closed again).</summary>
+        private string Open(TreeNode node)
+        {
+            DoubleClick(node);
+            var inspector = fixture.Ui(() => System.Windows.Forms.Application.OpenForms.OfType<InspectorWindow>().FirstOrDefault());
             Assert.NotNull(inspector);
             fixture.Ui(() => inspector.Close());
             return inspector.Subject;
@@ -107,6 +124,12 @@ namespace Tests
                 Assert.DoesNotContain("Pane refresh check", Texts(tree.Nodes[0].Nodes));
                 fixture.Ui(() => Button(tree, "Refresh Tasks").PerformClick());
                 Assert.Contains("Pane refresh check", Texts(tree.Nodes[0].Nodes));
+
+                // A change the task sync pulls shows when the pane is entered next.
+                fixture.Server("PUT", "tasks/" + id, new JObject { ["description"] = "Pane entry check" });
+                fixture.Ui(() => fixture.Host.ClickRibbonButton("Refresh"));
+                Enter(tree);
+                Assert.Contains("Pane entry check", Texts(tree.Nodes[0].Nodes));
             }
             finally
             {
@@ -115,7 +138,12 @@ namespace Tests
             }
 
             var matter = fixture.Expand(tree, "Litigation", "My Litigation", "Acme Corp v. Brightline Ltd");
-            Assert.Equal(new[] { "Acme Corp v. Brightline Ltd", "Harper Estate Dispute", "next" }, Texts(matter.Parent.Nodes));
+            var filter = fixture.Ui(() => matter.Parent);
+            Assert.Equal(new[] { "Acme Corp v. Brightline Ltd", "Harper Estate Dispute", "next" }, Texts(filter.Nodes));
+            DoubleClick(fixture.Ui(() => filter.LastNode));
+            Assert.Equal(new[] { "Northwind Patent Claim", "previous" }, Texts(filter.Nodes));
+            DoubleClick(fixture.Ui(() => filter.LastNode));
+            matter = fixture.Expand(tree, "Litigation", "My Litigation", "Acme Corp v. Brightline Ltd");
             Assert.Contains("File defence statement", Texts(matter.Nodes));
             Assert.Equal("File defence statement", Open(fixture.Ui(() => matter.Nodes.Cast<TreeNode>().First(n => n.Text == "File defence statement"))));
         }
@@ -130,7 +158,7 @@ namespace Tests
         public void TasksFilterShowsMatchingTasksByMatter()
         {
             var tree = Tasks();
-            Filter(tree, "Filter Tasks", "acme", "DEFENCE");
+            Filter(tree, "Filter Tasks", "acme", "DEFENCE", null, "12/22/2026");
             Assert.Equal(new[] { "Acme Corp v. Brightline Ltd" }, Texts(tree.Nodes));
             var task = fixture.Ui(() => (Task)tree.Nodes[0].Nodes[0].Tag);
             Assert.Equal(new[] { "File defence statement - " + task.DueDate }, Texts(tree.Nodes[0].Nodes));
@@ -150,31 +178,45 @@ namespace Tests
         {
             var tree = Appointments();
             Assert.Equal(new[] { "Unassigned", "Litigation", "Contracts" }, Texts(tree.Nodes));
-            Assert.Contains("Lunch with Acme", fixture.Ui(() => tree.Nodes[0].Nodes.Cast<TreeNode>().Select(n => ((Appointment)n.Tag).Subject).ToArray()));
+            Assert.Contains("Lunch with Acme", Subjects(tree.Nodes[0]));
 
             Assert.Equal(new[] { "Contoso Office Lease" }, Texts(fixture.Expand(tree, "Contracts", "Due for Renewal").Nodes));
             fixture.Server("POST", "matters/contracts/filters/renewals/add", new JObject { ["id"] = "M4" });
+            string id = (string)fixture.Server("POST", "appointments", new JObject { ["subject"] = "Pane refresh check", ["startTime"] = "2026-12-22T09:30:00Z", ["endTime"] = "2026-12-22T10:00:00Z" })["id"];
             try
             {
                 fixture.Ui(() => Button(tree, "Refresh Appointments").PerformClick());
                 Assert.Equal(new[] { "Acme Supply Agreement", "Contoso Office Lease", "next" }, Texts(fixture.Expand(tree, "Contracts", "Due for Renewal").Nodes));
+                Assert.Contains("Pane refresh check", Subjects(tree.Nodes[0]));
             }
             finally
             {
+                fixture.Server("DELETE", "appointments/" + id);
                 fixture.Server("POST", "matters/contracts/filters/renewals/purge/M4");
                 fixture.Ui(() => Button(tree, "Refresh Appointments").PerformClick());
             }
 
+            var filter = fixture.Expand(tree, "Contracts", "My Contracts");
+            DoubleClick(fixture.Ui(() => filter.LastNode));
+            Assert.Equal(new[] { "Fabrikam Distribution Deal", "previous" }, Texts(filter.Nodes));
+            DoubleClick(fixture.Ui(() => filter.LastNode));
             var matter = fixture.Expand(tree, "Contracts", "My Contracts", "Contoso Office Lease");
             var node = fixture.Ui(() => matter.Nodes.Cast<TreeNode>().First(n => ((Appointment)n.Tag).Subject == "Lease renewal meeting"));
             Assert.Equal("Lease renewal meeting", Open(node));
+
+            // The right-click menu opens the clicked node's record, not the one selected before.
+            fixture.Ui(() => tree.SelectedNode = matter);
+            var menu = (ContextMenuStrip)tree.Parent.GetType().GetField("cmsTeamConnect", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(tree.Parent);
+            fixture.Ui(() => AddinFixture.Raise(tree, "OnNodeMouseClick", new TreeNodeMouseClickEventArgs(node, MouseButtons.Right, 1, 0, 0)));
+            Assert.Same(node, fixture.Ui(() => tree.SelectedNode));
+            fixture.Ui(() => menu.Close());
         }
 
         [Fact]
         public void AppointmentsFilterShowsMatchesUntilThePaneIsEntered()
         {
             var tree = Appointments();
-            var dialog = Filter(tree, "Filter Appointments", "contoso", "LEASE");
+            var dialog = Filter(tree, "Filter Appointments", "contoso", "LEASE", "12/18/2026");
             Assert.Equal("Filter Appointments", fixture.Ui(() => AddinFixture.Controls(dialog).First(c => c.Name == "lblMain").Text));
             Assert.Equal(new[] { "Contoso Office Lease" }, Texts(tree.Nodes));
             var appointment = fixture.Ui(() => (Appointment)tree.Nodes[0].Nodes[0].Tag);
@@ -182,10 +224,20 @@ namespace Tests
             Assert.Equal("Lease renewal meeting", appointment.Subject);
             Assert.Equal("Remove Appointment Filter", fixture.Ui(() => Button(tree, "Filter Appointments").ToolTipText));
 
-            Enter(tree);
-            Assert.Equal(new[] { "Unassigned", "Litigation", "Contracts" }, Texts(tree.Nodes));
-            Assert.Equal("Filter Appointments", fixture.Ui(() => Button(tree, "Filter Appointments").ToolTipText));
-            fixture.Ui(() => Button(tree, "Filter Appointments").Checked = false);
+            string id = (string)fixture.Server("POST", "appointments", new JObject { ["subject"] = "Pane entry check", ["startTime"] = "2026-12-22T09:30:00Z", ["endTime"] = "2026-12-22T10:00:00Z" })["id"];
+            try
+            {
+                Enter(tree);
+                Assert.Equal(new[] { "Unassigned", "Litigation", "Contracts" }, Texts(tree.Nodes));
+                Assert.Equal("Filter Appointments", fixture.Ui(() => Button(tree, "Filter Appointments").ToolTipText));
+                Assert.False(fixture.Ui(() => Button(tree, "Filter Appointments").Checked));
+                Assert.Contains("Pane entry check", Subjects(tree.Nodes[0]));
+            }
+            finally
+            {
+                fixture.Server("DELETE", "appointments/" + id);
+                Enter(tree);
+            }
         }
     }
 }

@@ -143,6 +143,7 @@ namespace SolsaRio
             if (Global.AddInState == Global.AddinState.Online)
             {
                 this.officeService.ClearMatters();
+                this.officeService.ClearAppointments();
                 loadingLabel.Visible = true;
                 tvProject.Nodes.Clear();
                 this.Refresh();
@@ -184,8 +185,9 @@ namespace SolsaRio
                     }
                     else if (parentNode.Tag is Filter)
                     {
-                        // Matter nodes are paged with pageSize and currentPage. currentPage is
-                        // never changed in this form, so it stays at page 1.
+                        // Matter nodes are paged with pageSize and currentPage. Opening a filter
+                        // starts at its first page; the paging nodes change it.
+                        this.currentPage = 1;
                         treeBuilder.CreateMatterNodes(parentNode, this.pageSize, this.currentPage, 2);
                     }
                     else if (parentNode.Tag is Matter)
@@ -233,6 +235,15 @@ namespace SolsaRio
             if (selectedNode != null && selectedNode.Tag is Appointment)
             {
                 displaySelectedAppointment(selectedNode);
+            }
+            else if (selectedNode != null && (selectedNode.Text == "next" || selectedNode.Text == "previous"))
+            {
+                // A paging node rebuilds its filter's matters with the page after or before. The
+                // filter is selected first: the rebuild drops the paging node, and the node the
+                // tree would select instead may be a filter that loads at page 1.
+                currentPage = selectedNode.Text == "next" ? currentPage + 1 : currentPage - 1;
+                tvProject.SelectedNode = selectedNode.Parent;
+                new Galsator.Common.UI.TreeBuilder(officeService).CreateMatterNodes(selectedNode.Parent, this.pageSize, this.currentPage, 2);
             }
         }
 
@@ -309,6 +320,7 @@ namespace SolsaRio
             else
             {
                 this.officeService.ClearMatters();
+                this.officeService.ClearAppointments();
                 loadingLabel.Visible = true;
                 tvProject.Nodes.Clear();
                 this.Refresh();
@@ -371,10 +383,9 @@ namespace SolsaRio
                         if(appointment.Subject.ToLower().Contains(taskName.ToLower()))
                         {
                             DateTime dtStart = (DateTime)appointment.StartTime;
-                            // An empty startDate lets every date through. Otherwise the match is
-                            // exact, time included. A date-only string parses to midnight, so only
-                            // appointments starting exactly at midnight on that day match.
-                            if (startDate.Equals(string.Empty) || dtStart.Equals(DateTime.Parse(startDate)))
+                            // An empty startDate lets every date through. Otherwise the appointment
+                            // must start on that day, at any time.
+                            if (startDate.Equals(string.Empty) || dtStart.Date.Equals(DateTime.Parse(startDate)))
                             {
                                 TreeNode taskTreeNode = new TreeNode();
                                 taskTreeNode.Tag = appointment;
@@ -478,6 +489,8 @@ namespace SolsaRio
                 // only kinds openTeamConnect can resolve to a URL.
                 if (e.Node.Tag is Matter || e.Node.Tag is Appointment)
                 {
+                    // The menu acts on the selected node, so the clicked one is selected first.
+                    tvProject.SelectedNode = e.Node;
                     cmsTeamConnect.Show(new Point(Control.MousePosition.X, Control.MousePosition.Y));
                 }
             }
@@ -498,12 +511,13 @@ namespace SolsaRio
         }
 
         /// <summary>
-        /// Every time the pane is entered, the tree is rebuilt and the filter icon and tooltip are
-        /// reset, which drops any filtered view.
+        /// Every time the pane is entered, the appointments are fetched again, the tree is rebuilt and
+        /// the filter button is reset, which drops any filtered view.
         /// </summary>
         private void frmProjectAppointments_ADXEnter(object sender, ADXEnterEventArgs e)
         {
-            officeService.GetAppointments(null);
+            officeService.ClearAppointments();
+            cbFilter.Checked = false;
             cbFilter.Image = imageList1.Images[3];
             cbFilter.ToolTipText = "Filter Appointments";
             tvProject.Nodes.Clear();

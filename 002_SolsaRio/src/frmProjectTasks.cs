@@ -206,6 +206,8 @@ namespace SolsaRio
                     }
                     else if (selectedNode.Tag is Filter)
                     {
+                        // Opening a filter starts at its first page; the paging nodes change it.
+                        currentPage = 1;
                         treeBuilder.CreateMatterNodes(selectedNode, pageSize, currentPage, 2);
                     }
                     else if (selectedNode.Tag is Matter)
@@ -305,9 +307,8 @@ namespace SolsaRio
                         if (task.Description.ToLower().Contains(taskName.ToLower()))
                         {
                             // An empty date string means no constraint on that date. Otherwise the
-                            // task date must equal the parsed value exactly, so a date with a time
-                            // part must match that time too.
-                            if ((startDate == String.Empty || task.StartDate.Equals(DateTime.Parse(startDate))) && (dueDate == String.Empty || task.DueDate.Equals(DateTime.Parse(dueDate))))
+                            // task date must fall on the parsed day, at any time.
+                            if ((startDate == String.Empty || task.StartDate?.Date == DateTime.Parse(startDate)) && (dueDate == String.Empty || task.DueDate?.Date == DateTime.Parse(dueDate)))
                             {
                                 TreeNode childNode = new TreeNode();
                                 childNode.Tag = task;
@@ -339,6 +340,15 @@ namespace SolsaRio
             if (selectedNode != null && selectedNode.Tag is Galsator.Common.Rest.Model.Task)
             {
                 displaySelectedTask(selectedNode);
+            }
+            else if (selectedNode != null && (selectedNode.Text == "next" || selectedNode.Text == "previous"))
+            {
+                // A paging node rebuilds its filter's matters with the page after or before. The
+                // filter is selected first: the rebuild drops the paging node, and the node the
+                // tree would select instead may be a filter that loads at page 1.
+                currentPage = selectedNode.Text == "next" ? currentPage + 1 : currentPage - 1;
+                tvProject.SelectedNode = selectedNode.Parent;
+                treeBuilder.CreateMatterNodes(selectedNode.Parent, pageSize, currentPage, 2);
             }
 		}
 
@@ -518,13 +528,15 @@ namespace SolsaRio
 
         private void frmProjectTasks_ADXEnter(object sender, ADXEnterEventArgs e)
         {
-            // The tree is only rebuilt on entering the pane when the cache flags that tasks need
-            // refreshing.
+            // The tree is only rebuilt on entering the pane when the task sync has pulled changes
+            // since the last rebuild.
             if (cacheManager.refreshTasks)
             {
-                officeService.GetTasks(null);
+                cacheManager.refreshTasks = false;
+                officeService.ClearTasks();
                 // Rebuilding drops any filtered view, so the filter button is reset to its
                 // unfiltered look.
+                cbFilter.Checked = false;
                 cbFilter.Image = imageList1.Images[3];
                 cbFilter.ToolTipText = "Filter Tasks";
 
