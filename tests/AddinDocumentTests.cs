@@ -119,6 +119,29 @@ namespace Tests
             });
         }
 
+        /// <summary>
+        /// A real press, move or release of a button on a row. Mono's list takes the mouse in the child that holds
+        /// its rows, which raises the list's own mouse events at the pointer.
+        /// </summary>
+        private void Mouse(string method, string name, MouseButtons button, int dx = 0)
+        {
+            Control rows = (Control)typeof(ListView).GetField("item_control", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pane.documentListView);
+            Rectangle bounds = Row(name).Bounds;
+            Point at = rows.PointToClient(pane.documentListView.PointToScreen(new Point(bounds.X + 30 + dx, bounds.Y + bounds.Height / 2)));
+            AddinFixture.Raise(rows, method, new MouseEventArgs(button, method == "OnMouseMove" ? 0 : 1, at.X, at.Y, 0));
+        }
+
+        /// <summary>A click of a real mouse button on a row, with the pointer on it; its release is queued before the press is handled.</summary>
+        private void Click(string name, MouseButtons button = MouseButtons.Left)
+        {
+            fixture.Ui(() =>
+            {
+                Cursor.Position = Center(pane.documentListView, Row(name).Bounds) + new Size(20, 0);
+                pane.BeginInvoke(new Action(() => Mouse("OnMouseUp", name, button)));
+                Mouse("OnMouseDown", name, button);
+            });
+        }
+
         private Point Center(Control control, Rectangle bounds)
         {
             return fixture.Ui(() => control.PointToScreen(new Point(bounds.X + 10, bounds.Y + bounds.Height / 2)));
@@ -307,14 +330,10 @@ namespace Tests
         {
             string[] folder = NewFolder("a.txt");
             Open(folder);
-            Select("a.txt");
-            fixture.Ui(() =>
-            {
-                ListViewItem row = pane.documentListView.Items[0];
-                AddinFixture.Raise(pane.documentListView, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, row.Bounds.X + 30, row.Bounds.Y + 5, 0));
-                row.BeginEdit();
-            });
-            frmLabelEdit edit = fixture.Ui(() => System.Windows.Forms.Application.OpenForms.OfType<frmLabelEdit>().Single());
+            Click("a.txt");
+            Click("a.txt");
+            frmLabelEdit edit = null;
+            fixture.WaitUntil(() => (edit = System.Windows.Forms.Application.OpenForms.OfType<frmLabelEdit>().SingleOrDefault()) != null, "the rename box");
             fixture.Ui(() =>
             {
                 TextBox box = AddinFixture.Controls(edit).OfType<TextBox>().Single();
@@ -365,7 +384,11 @@ namespace Tests
             DragEventHandler enter = (s, e) => dragged = e.Data;
             fixture.Ui(() => pane.tvProject.DragEnter += enter);
             DocumentList list = pane.documentListView;
-            Drag(list, () => AddinFixture.Raise(list, "OnItemDrag", new ItemDragEventArgs(MouseButtons.Left, list.SelectedItems[0])), Center(pane.tvProject, fixture.Ui(() => targetNode.Bounds)));
+            Drag(list, () =>
+            {
+                Mouse("OnMouseDown", "b.txt", MouseButtons.Left);
+                Mouse("OnMouseMove", "b.txt", MouseButtons.Left, 20);
+            }, Center(pane.tvProject, fixture.Ui(() => targetNode.Bounds)));
             fixture.WaitUntil(() => Files(target).Count == 2, "the copies");
             fixture.Ui(() => pane.tvProject.DragEnter -= enter);
             string session = Global.WorkingPath + @"Session Documents\";
@@ -389,9 +412,9 @@ namespace Tests
             DropIn(new DataObject(DataFormats.FileDrop, new[] { notes, noDot, big }), DragDropEffects.Copy, at);
             Assert.Equal("Action not allowed.", fixture.Answer());
             Assert.Equal("Size of big.bin (26 MB) exceeds the file upload limit of 25 MB", fixture.Answer());
-            fixture.WaitUntil(() => Files(folder).Count == 1, "the uploaded file");
+            fixture.WaitUntil(() => Rows().SequenceEqual(new[] { "notes.txt" }), "the uploaded file in the list");
             DropIn(VirtualFile("scan.pdf", "attached scan"), DragDropEffects.Copy, at);
-            fixture.WaitUntil(() => Files(folder).Count == 2, "the uploaded attachment");
+            fixture.WaitUntil(() => Rows().Length == 2, "the uploaded attachment in the list");
             Assert.Equal(new[] { "notes.txt", "scan.pdf" }, Names(folder));
             string id = (string)Files(folder).First(f => (string)f["name"] == "scan.pdf")["id"];
             Assert.Equal(Base64("attached scan"), (string)fixture.Server("GET", "files/" + id + "?includeContent=true")["content"]);
@@ -442,8 +465,9 @@ namespace Tests
             fixture.Server("POST", "files/" + other + "/checkOut");
             DropIn(VirtualFile("b.txt", "my copy"), DragDropEffects.Copy, Center(list, fixture.Ui(() => Row("b.txt").Bounds)));
             Assert.Equal("This document is already checked out by jsmith. Would you like to upload this file as \"b (1).txt\"?", fixture.Answer("Yes"));
-            fixture.WaitUntil(() => Files(folder).Count == 3, "the uploaded copy");
+            fixture.WaitUntil(() => Rows().Length == 3, "the uploaded copy in the list");
             Assert.Equal(new[] { "a.txt", "b (1).txt", "b.txt" }, Names(folder));
+            Assert.Equal(new[] { "a.txt", "b (1).txt", "b.txt" }, Rows());
         }
 
         [Fact]
@@ -454,8 +478,7 @@ namespace Tests
             Select();
             Key(Keys.Control | Keys.C);
             Func<string[]> state = () => fixture.Ui(() => pane.cmsDocumentListview.Items.Cast<ToolStripItem>().Select(i => i.Text + (i.Available ? "" : " hidden") + (i.Enabled ? "" : " off")).ToArray());
-            Rectangle row = fixture.Ui(() => list.Items[0].Bounds);
-            fixture.Ui(() => AddinFixture.Raise(list, "OnMouseDown", new MouseEventArgs(MouseButtons.Right, 1, row.X + 30, row.Y + 5, 0)));
+            Click(fixture.Ui(() => list.Items[0].Text), MouseButtons.Right);
             Assert.Equal(new[] { list.Items[0].Text }, fixture.Ui(() => list.SelectedItems.Cast<ListViewItem>().Select(i => i.Text).ToArray()));
             Assert.Equal(new[] { "Copy", "Delete", "Save", "Paste off", "Cut", "Attach to new email", "Edit Document Metadata", "View Document Version History", "Open" }, state());
 

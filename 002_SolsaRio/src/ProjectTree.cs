@@ -241,7 +241,8 @@ namespace SolsaRio
         {
             var dataObject = e.Data;
             OutlookDataObject od = new OutlookDataObject(dataObject);
-            var node = GetNodeAt(PointToClient(new Point(e.X, e.Y)));
+            // A drop on the document list is not over a node; it goes to the node the list shows.
+            var node = GetNodeAt(PointToClient(new Point(e.X, e.Y))) ?? SelectedNode;
 
             List<FileTransferManager.IFileUploadInfo> filesToUpload = new List<FileTransferManager.IFileUploadInfo>();
 
@@ -399,8 +400,12 @@ namespace SolsaRio
                 }
                 SelectedNode = node;
                 // Collapsing before expanding makes the node expand again even if it was already
-                // open.
-                if (SelectedNode.IsExpanded)
+                // open. A node without child folders does not expand, so its documents are loaded.
+                if (SelectedNode.Nodes.Count == 0)
+                {
+                    form.loadDocuments(node);
+                }
+                else if (SelectedNode.IsExpanded)
                 {
                     SelectedNode.Collapse();
                 }

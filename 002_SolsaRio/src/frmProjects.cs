@@ -179,6 +179,14 @@ namespace SolsaRio
         private void documentListView_MouseClick(object sender, MouseEventArgs e)
         {
             this.eMouse = e;
+            // A second left click on the one selected row renames it. The list's own label edit is
+            // off, as Mono starts it on the press, before this click is known.
+            ListViewItem row = e.Button == MouseButtons.Left ? documentListView.GetItemAt(e.X, e.Y) : null;
+            if (row != null && row == clickedRow && documentListView.SelectedItems.Count == 1 && row.Selected)
+            {
+                BeginInvoke(new Action(() => documentListView_BeforeLabelEdit(documentListView, new LabelEditEventArgs(row.Index))));
+            }
+            clickedRow = row;
         }
 
         private void documentListView_BeforeLabelEdit(object sender, LabelEditEventArgs e)
@@ -2338,7 +2346,6 @@ namespace SolsaRio
             this.documentListView.FullRowSelect = true;
             this.documentListView.GridLines = true;
             this.documentListView.HideSelection = false;
-            this.documentListView.LabelEdit = true;
             this.documentListView.Location = new System.Drawing.Point(0, 0);
             this.documentListView.Name = "documentListView";
             this.documentListView.Size = new System.Drawing.Size(334, 139);
@@ -2392,6 +2399,7 @@ namespace SolsaRio
 
         //cmsDocumentList documentListView droplist actions
         public MouseEventArgs eMouse;
+        private ListViewItem clickedRow;
         private System.Windows.Forms.ImageList iconImageList;
         private System.Windows.Forms.ToolStripMenuItem viewInPlugInToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem createNewFolderStripMenuItem;

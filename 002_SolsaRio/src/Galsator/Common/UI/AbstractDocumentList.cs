@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using Galsator.Common.Helpers;
 using Galsator.Common.Rest.Model;
@@ -52,6 +53,27 @@ namespace Galsator.Common.UI
             settings.SortDocColumn = e.Column;
             settings.SortDocDirection = (int)(ascending ? SortOrder.Ascending : SortOrder.Descending);
             sort(e.Column, ascending);
+        }
+
+        /// <summary>
+        /// The rows selected when the button went down. Mono narrows a selection to the pressed row
+        /// on the press, so a drag that starts on one of them selects them all again.
+        /// </summary>
+        private List<ListViewItem> pressedSelection = new List<ListViewItem>();
+
+        protected override void OnMouseDown(MouseEventArgs e)
+        {
+            pressedSelection = SelectedItems.Cast<ListViewItem>().ToList();
+            base.OnMouseDown(e);
+        }
+
+        protected override void OnItemDrag(ItemDragEventArgs e)
+        {
+            if (pressedSelection.Contains(e.Item))
+            {
+                pressedSelection.ForEach(item => item.Selected = true);
+            }
+            base.OnItemDrag(e);
         }
 
         protected override void OnMouseMove(MouseEventArgs e)
