@@ -31,6 +31,12 @@ namespace Tests
             return fixture.Ui(() => node.Nodes.Cast<TreeNode>().Select(n => n.Text).OrderBy(t => t, StringComparer.Ordinal).ToArray());
         }
 
+        /// <summary>The node's children as the tree shows them.</summary>
+        private string[] Shown(TreeNode node)
+        {
+            return fixture.Ui(() => node.Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray());
+        }
+
         private TreeNode Child(TreeNode node, string text)
         {
             return fixture.Ui(() => node.Nodes.Cast<TreeNode>().First(n => n.Text == text));
@@ -190,17 +196,25 @@ namespace Tests
             Assert.Equal(new[] { "Notes E1.txt:10" }, Documents());
             Assert.Equal(new[] { "All Invoices", "Awaiting Approval", "On Hold" }, Texts(fixture.Expand("Invoices")));
             Assert.Equal(new[] { "INV-2026-0101", "INV-2026-0102", "next" }, Texts(fixture.Expand("Invoices", "All Invoices")));
+
+            // A long list keeps the server's order.
+            var parent = "Long " + Guid.NewGuid().ToString("N").Substring(0, 6);
+            var id = (string)fixture.Server("POST", "folders", new Newtonsoft.Json.Linq.JObject { ["name"] = parent, ["parentId"] = "FD-M4" })["id"];
+            var names = Enumerable.Range(1, 30).Select(i => "Part " + (31 - i)).ToArray();
+            foreach (var name in names)
+                fixture.Server("POST", "folders", new Newtonsoft.Json.Linq.JObject { ["name"] = name, ["parentId"] = id });
+            Assert.Equal(names, Shown(fixture.Expand("Contracts", "My Contracts", "Acme Supply Agreement", parent)));
         }
 
         [Fact]
         public void NextAndPreviousPageThroughAFilter()
         {
             var filter = fixture.Expand("Contracts", "My Contracts");
-            Assert.Equal(new[] { "Acme Supply Agreement", "Contoso Office Lease", "next" }, Texts(filter));
+            Assert.Equal(new[] { "Acme Supply Agreement", "Contoso Office Lease", "next" }, Shown(filter));
             DoubleClick(Child(filter, "next"));
-            Assert.Equal(new[] { "Fabrikam Distribution Deal", "previous" }, Texts(filter));
+            Assert.Equal(new[] { "previous", "Fabrikam Distribution Deal" }, Shown(filter));
             DoubleClick(Child(filter, "previous"));
-            Assert.Equal(new[] { "Acme Supply Agreement", "Contoso Office Lease", "next" }, Texts(filter));
+            Assert.Equal(new[] { "Acme Supply Agreement", "Contoso Office Lease", "next" }, Shown(filter));
         }
 
         [Fact]

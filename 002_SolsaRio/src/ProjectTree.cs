@@ -457,35 +457,32 @@ namespace SolsaRio
         private class NodeSorter : IComparer
         {
             /// <summary>
-            /// Outlook Folder tags sort before other nodes. A "next" node on either side forces -1.
-            /// "previous" adds 1. Any other pair compares equal, so no alphabetical ordering
-            /// happens here.
+            /// Outlook Folder tags sort before other nodes, then a "previous" node, and a "next" node
+            /// sorts last. Any other pair keeps the order in which the nodes were added, so no
+            /// alphabetical ordering happens here. Mono sorts a node list again, unstably, after each
+            /// addition, so the order of adding is the order in which nodes are first compared: the
+            /// node just added is the only one not compared yet.
             /// </summary>
             public int Compare(object tn1, object tn2)
             {
                 TreeNode tresss1 = tn1 as TreeNode;
                 TreeNode tresss2 = tn2 as TreeNode;
 
-                int sortOrder = 0;
-                if (tresss1.Tag is Microsoft.Office.Interop.Outlook.Folder)
-                {
-                    sortOrder = -1;
-                }
+                int sortOrder = rank(tresss1) - rank(tresss2);
+                return sortOrder != 0 ? sortOrder : added(tresss1) - added(tresss2);
+            }
 
-                if (tresss2.Tag is Microsoft.Office.Interop.Outlook.Folder)
-                {
-                    sortOrder = sortOrder + 1;
-                }
+            private static int rank(TreeNode node)
+            {
+                return node.Tag is Microsoft.Office.Interop.Outlook.Folder ? 0 : node.Text.ToLower() == "previous" ? 1 : node.Text.ToLower() == "next" ? 3 : 2;
+            }
 
-                if (tresss1.Text.ToLower() == "next" || tresss2.Text.ToLower() == "next")
-                {
-                    sortOrder = -1;
-                }
-                else if (tresss1.Text.ToLower() == "previous" || tresss2.Text.ToLower() == "previous")
-                {
-                    sortOrder = sortOrder + 1;
-                }
-                return sortOrder;
+            private readonly System.Runtime.CompilerServices.ConditionalWeakTable<TreeNode, object> order = new System.Runtime.CompilerServices.ConditionalWeakTable<TreeNode, object>();
+            private int count;
+
+            private int added(TreeNode node)
+            {
+                return (int)order.GetValue(node, n => count++);
             }
         }
 
