@@ -212,7 +212,7 @@ namespace Tests
             var filter = fixture.Expand("Contracts", "My Contracts");
             Assert.Equal(new[] { "Acme Supply Agreement", "Contoso Office Lease", "next" }, Shown(filter));
             DoubleClick(Child(filter, "next"));
-            Assert.Equal(new[] { "previous", "Fabrikam Distribution Deal" }, Shown(filter));
+            Assert.Equal(new[] { "Fabrikam Distribution Deal", "previous" }, Shown(filter));
             DoubleClick(Child(filter, "previous"));
             Assert.Equal(new[] { "Acme Supply Agreement", "Contoso Office Lease", "next" }, Shown(filter));
         }

@@ -457,8 +457,8 @@ namespace SolsaRio
         private class NodeSorter : IComparer
         {
             /// <summary>
-            /// Outlook Folder tags sort before other nodes, then a "previous" node, and a "next" node
-            /// sorts last. Any other pair keeps the order in which the nodes were added, so no
+            /// Outlook Folder tags sort before other nodes, and the paging nodes ("next", "previous")
+            /// sort last. Any other pair keeps the order in which the nodes were added, so no
             /// alphabetical ordering happens here. Mono sorts a node list again, unstably, after each
             /// addition, so the order of adding is the order in which nodes are first compared: the
             /// node just added is the only one not compared yet.
@@ -474,7 +474,7 @@ namespace SolsaRio
 
             private static int rank(TreeNode node)
             {
-                return node.Tag is Microsoft.Office.Interop.Outlook.Folder ? 0 : node.Text.ToLower() == "previous" ? 1 : node.Text.ToLower() == "next" ? 3 : 2;
+                return node.Tag is Microsoft.Office.Interop.Outlook.Folder ? 0 : node.Text.ToLower() == "next" || node.Text.ToLower() == "previous" ? 2 : 1;
             }
 
             private readonly System.Runtime.CompilerServices.ConditionalWeakTable<TreeNode, object> order = new System.Runtime.CompilerServices.ConditionalWeakTable<TreeNode, object>();
