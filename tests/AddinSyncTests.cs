@@ -89,7 +89,8 @@ namespace Tests
         [Fact]
         public void RefreshPullsNewChangedAndDeletedEvents()
         {
-            var appointment = Post("appointments", new JObject { ["subject"] = "Refresh check", ["location"] = "Room 1", ["startTime"] = "2027-01-05T10:00:00Z", ["endTime"] = "2027-01-05T11:00:00Z" });
+            var contacts = "Agenda\n--****Non TeamConnect attendees. Please do not edit this section.****--\ncourt.reporter@example.com;clerk@example.com\n--****--\n\n";
+            var appointment = Post("appointments", new JObject { ["subject"] = "Refresh check", ["location"] = "Room 1", ["notes"] = contacts, ["startTime"] = "2027-01-05T10:00:00Z", ["endTime"] = "2027-01-05T11:00:00Z" });
             var allDay = Post("appointments", new JObject { ["subject"] = "Refresh all day", ["allDay"] = true, ["startTime"] = "2027-01-07T00:00:00Z", ["endTime"] = "2027-01-08T00:00:00Z" });
             var task = Post("tasks", new JObject { ["description"] = "Refresh task", ["startDate"] = "2027-01-05T09:00:00Z", ["dueDate"] = "2027-01-09T17:00:00Z", ["importance"] = "HIGH", ["status"] = "NOT_STARTED" });
             Refresh();
@@ -97,6 +98,7 @@ namespace Tests
             Assert.Equal("Room 1", pulled.Location);
             Assert.Equal(new System.DateTime(2027, 1, 5, 10, 0, 0, System.DateTimeKind.Utc).ToLocalTime(), pulled.Start);
             Assert.Equal("Back Office", pulled.Categories);
+            Assert.Equal(new[] { "court.reporter@example.com", "clerk@example.com" }, pulled.Recipients.Cast<Redemption.RDORecipient>().Select(r => r.Address));
             Assert.Equal(pulled.EntryID, TCDataStore.getInstance().readSharedCalendarValue(appointment).outlookEntryID);
             Assert.True(Item<Redemption.RDOAppointmentItem>(calendar, "Refresh all day").AllDayEvent);
             var pulledTask = Item<Redemption.RDOTaskItem>(tasks, "Refresh task");

@@ -33,7 +33,8 @@ namespace SolsaRio.Manager
             if (note.IndexOf("****--") >= 0)
             {
                 contactsNotes = note.Substring(note.IndexOf("****--") + 6);
-                contactsNotes = contactsNotes.Substring(0, contactsNotes.IndexOf("--****") - 1);
+                // Trimmed, as the section starts with the line break that ends NOTE_HEADER.
+                contactsNotes = contactsNotes.Substring(0, contactsNotes.IndexOf("--****") - 1).Trim();
             }
 
             return contactsNotes;
