@@ -86,6 +86,20 @@ namespace Tests
             return fixture.Ui(() => Item<T>(folder, subject));
         }
 
+        /// <summary>Opens a saved item's inspector, gives it this subject, saves and closes it once its pane has loaded.</summary>
+        private void Edit(object item, string subject)
+        {
+            var inspector = fixture.Ui(() => fixture.Host.OpenInspector(item));
+            var pane = fixture.Ui(() => inspector.Panes.First(p => p is frmDetailsFlat));
+            fixture.WaitUntil(() => AddinFixture.Controls(pane).OfType<Button>().First(b => b.Name == "cbShare").Visible, "the pane's loader");
+            fixture.Ui(() =>
+            {
+                inspector.Subject = subject;
+                inspector.Save();
+                inspector.Close();
+            });
+        }
+
         [Fact]
         public void RefreshPullsNewChangedAndDeletedEvents()
         {
@@ -112,6 +126,8 @@ namespace Tests
             var changed = Item<Redemption.RDOAppointmentItem>(calendar, "Refresh check moved");
             Assert.Equal(pulled.EntryID, changed.EntryID);
             Assert.Equal("Room 2", changed.Location);
+            // The sync's own write of the changed item is not sent back.
+            Assert.Equal(2, (int)fixture.Ui(() => fixture.Server("GET", "appointments/" + appointment))["version"]);
             Assert.NotNull(Item<AppointmentItem>(calendar, "Refresh all day moved"));
             Assert.Null(Item<AppointmentItem>(calendar, "Refresh all day"));
             Assert.Equal(Redemption.rdoTaskStatus.olTaskInProgress, Item<Redemption.RDOTaskItem>(tasks, "Refresh task renamed").Status);
@@ -166,16 +182,29 @@ namespace Tests
             Assert.Equal((string)sent["id"], TCDataStore.getInstance().readEntryIDIndex(shared.EntryID));
             Assert.Null(ServerItem("appointments", "subject", "Kept in Outlook"));
             Assert.Null(TCDataStore.getInstance().readEntryIDIndex(local.EntryID));
+
+            // Later saves of the linked item send its changes.
+            Edit(shared, "Shared on save, moved");
+            fixture.WaitUntil(() => (string)fixture.Server("GET", "appointments/" + sent["id"])["subject"] == "Shared on save, moved", "the change on the server");
         }
 
+        /// <summary>
+        /// The first save has no subject, which the server refuses; the saves after it, in inspectors
+        /// opened again, send the task and then its change.
+        /// </summary>
         [Fact]
         public void ASharedNewTaskGoesToTheServerOnItsFirstSave()
         {
-            var shared = Save<TaskItem>(tasks, "Task shared on save", true, "Harper");
+            var shared = Save<TaskItem>(tasks, "", true, "Harper");
+            Assert.Equal("This action could not be completed. See your system administrator.", fixture.Answer());
+            Assert.Equal("Task Id was not created properly, check logs for more Information", fixture.Answer());
+            Edit(shared, "Task shared on save");
             fixture.WaitUntil(() => ServerItem("tasks", "description", "Task shared on save") != null, "the shared task on the server");
             var sent = ServerItem("tasks", "description", "Task shared on save");
             Assert.Equal("M2", (string)sent["matterId"]);
             Assert.Equal((string)sent["id"], TCDataStore.getInstance().readEntryIDIndex(shared.EntryID));
+            Edit(shared, "Task shared on save, renamed");
+            fixture.WaitUntil(() => (string)fixture.Server("GET", "tasks/" + sent["id"])["description"] == "Task shared on save, renamed", "the change on the server");
         }
 
         [Fact]

@@ -991,6 +991,8 @@ namespace SolsaRio
                         appointmentItem.ReminderSet = appointment.Reminder == true ? true : false;
                         appointmentItem.ReminderMinutesBeforeStart = appointment.ReminderMinutesBefore;
 
+                        // The change event of this save is not sent back to the server.
+                        if (appointmentItem.EntryID != null) GalsatorItemEvents.SyncSaves[appointmentItem.EntryID] = true;
                         appointmentItem.Save();
 
                         //save to datastore
@@ -1154,6 +1156,7 @@ namespace SolsaRio
 
                     try
                     {
+                        if (taskItem.EntryID != null) GalsatorItemEvents.SyncSaves[taskItem.EntryID] = true;
                         taskItem.Save();
 
 

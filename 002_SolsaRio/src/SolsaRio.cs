@@ -83,6 +83,18 @@ namespace SolsaRio
                 }
             }
         }
+
+        /// <summary>
+        /// Sends a change of a saved appointment through AppointmentManager.update, which sends only
+        /// what differs from the server copy (see GalsatorItemEvents.ProcessChange).
+        /// </summary>
+        public override void ProcessItemChange(object item)
+        {
+            if (item is Outlook.AppointmentItem obj)
+            {
+                ProcessChange(item, obj.EntryID, rdo => new AppointmentManager(officeService).update((RDOAppointmentItem)rdo));
+            }
+        }
 	}
 }
 // ==========================================================================
@@ -150,6 +162,17 @@ namespace SolsaRio
                 }
             }
         }
+
+        /// <summary>
+        /// Follows the same flow as the calendar handler, through TaskManager.update.
+        /// </summary>
+        public override void ProcessItemChange(object item)
+        {
+            if (item is Outlook.TaskItem obj)
+            {
+                ProcessChange(item, obj.EntryID, rdo => new TaskManager(officeService).update((RDOTaskItem)rdo));
+            }
+        }
     }
 }
 // ==========================================================================
@@ -177,8 +200,14 @@ namespace SolsaRio
     public class GalsatorItemEvents : ADXOutlookItemsEvents
     {
         /// <summary>
+        /// EntryIDs of items the sync has just saved with the server copy. The change event of such a
+        /// save is the sync's own write, so ProcessChange drops the entry and sends nothing back.
+        /// </summary>
+        public static readonly System.Collections.Concurrent.ConcurrentDictionary<string, bool> SyncSaves = new System.Collections.Concurrent.ConcurrentDictionary<string, bool>();
+
+        /// <summary>
         /// Base for the calendar and task handlers. Both handlers below do nothing, so an event is
-        /// ignored unless a subclass overrides it. Neither subclass overrides ProcessItemChange.
+        /// ignored unless a subclass overrides it.
         /// </summary>
         public GalsatorItemEvents(ADXAddinModule module) : base(module)
         {
@@ -191,6 +220,27 @@ namespace SolsaRio
         public override void ProcessItemChange(object item)
         {
 
+        }
+
+        /// <summary>
+        /// A change of a saved item: a linked one (its EntryID in the data store's index) goes to
+        /// update as its Redemption item; an unlinked one goes through ProcessItemAdd, which sends it
+        /// only when an edit is cached for it. The change of a save by the sync is skipped.
+        /// </summary>
+        protected void ProcessChange(object item, string entryID, Action<object> update)
+        {
+            if (SyncSaves.TryRemove(entryID, out _))
+            {
+                return;
+            }
+            if (Galsator.Common.Helpers.TCDataStore.getInstance().readEntryIDIndex(entryID) == null)
+            {
+                ProcessItemAdd(item);
+            }
+            else
+            {
+                update(SolsaRio.Integration.Session().GetMessageFromID(entryID, Type.Missing, Type.Missing));
+            }
         }
     }
 }

@@ -344,10 +344,11 @@ namespace SolsaRio
         {
             // When the pane closes, edits cached under a temporary creationKey are moved to the
             // EntryID the item received on save. If the item was never saved, the temporary entry
-            // is dropped and not re-added.
+            // is dropped and not re-added. A saved item's creationKey is its EntryID already, and
+            // its pending edit stays as it is (this pane's data item is null unless shared here).
             if (currentItem is Outlook.TaskItem)
             {
-                if (null != creationKey)
+                if (null != creationKey && creationKey != taskItem.EntryID)
                 {
                     if (null != Manager.CacheManager.getInstance().getTaskEdit(creationKey))
                     {
@@ -361,7 +362,7 @@ namespace SolsaRio
             } 
             else if (currentItem is Outlook.AppointmentItem)
             {
-                if (null != creationKey)
+                if (null != creationKey && creationKey != apptItem.EntryID)
                 {
                     if (null != Manager.CacheManager.getInstance().getAppointmentEdit(creationKey))
                     {
