@@ -76,6 +76,21 @@ namespace Tests
             fixture.Ui(() => window.Close());
         }
 
+        /// <summary>Ticks these types, and only these, in frmCategorySelect opened from the pane's category link.</summary>
+        private void ChooseCategories(frmDetailsFlat pane, params string[] names)
+        {
+            LinkLabel link = Find<LinkLabel>(pane, "lblCategory");
+            frmCategorySelect select = fixture.Opens<frmCategorySelect>(() => AddinFixture.Raise(link, "OnLinkClicked", new LinkLabelLinkClickedEventArgs(link.Links[0])));
+            fixture.Ui(() =>
+            {
+                CheckedListBox list = Find<CheckedListBox>(select, "lstTypes");
+                for (int i = 0; i < list.Items.Count; i++)
+                    list.SetItemChecked(i, names.Contains(list.Items[i].ToString()));
+            });
+            fixture.Click(select, "OK");
+            fixture.WaitUntil(() => !select.Visible && link.Text == string.Join(", ", names), "the chosen categories");
+        }
+
         [Theory]
         [InlineData("appointment", "Case management hearing", "Hearing", null)]
         [InlineData("task", "File defence statement", "Court Filing", "Drafting")]
@@ -108,6 +123,8 @@ namespace Tests
             string key = window.Inspector.GetHashCode().ToString();
             Assert.NotNull(fixture.Ui(() => CacheManager.getInstance().getAppointmentEdit(key)));
             Assert.Equal("Harper Estate Dispute", fixture.Ui(() => Find<LinkLabel>(pane, "lblProjectName").Text));
+            Assert.Equal("[Select Category]", fixture.Ui(() => Find<LinkLabel>(pane, "lblCategory").Text));
+            ChooseCategories(pane, "Hearing");
             string session = Global.WorkingPath + "Session Documents\\";
             Directory.CreateDirectory(session);
             fixture.Ui(() =>
@@ -124,6 +141,19 @@ namespace Tests
             var sent = service.GetAppointment(id);
             Assert.Equal("Inspector share test", sent.Subject);
             Assert.Equal("M2", sent.MatterId);
+            Assert.Equal(new[] { "hearing" }, sent.Types);
+
+            // Once linked, other categories go out with the next save.
+            pane = OpenPane(window.Item, out InspectorWindow linked);
+            Assert.Equal("Hearing", fixture.Ui(() => Find<LinkLabel>(pane, "lblCategory").Text));
+            ChooseCategories(pane, "Client Meeting", "Deadline");
+            fixture.Ui(() =>
+            {
+                linked.Save();
+                linked.Close();
+            });
+            fixture.WaitUntil(() => service.GetAppointment(id).Types.Count == 2, "the new categories on the server");
+            Assert.Equal(new[] { "meeting", "deadline" }, service.GetAppointment(id).Types);
 
             Assert.True(service.DeleteAppointment(sent));
             fixture.Begin(() => fixture.Host.OpenInspector(window.Item));

@@ -40,7 +40,7 @@ namespace SolsaRio
         private System.Windows.Forms.LinkLabel lblProjectName;
         private System.Windows.Forms.Label lblProjectSelected;
         private System.Windows.Forms.CheckBox chkAttachOnly;
-        private System.Windows.Forms.Label lblCategory;
+        private System.Windows.Forms.LinkLabel lblCategory;
         private System.Windows.Forms.Label lbDelete;
         private System.ComponentModel.IContainer components = null;
 
@@ -170,7 +170,6 @@ namespace SolsaRio
                             }
                         }
 
-                        lblCategory.Text = "";
                         selectedCategories = new List<SelectedType>();
                         bool first = true;
                         foreach (string typeId in task.Types)
@@ -181,7 +180,7 @@ namespace SolsaRio
                             // selection in lblCategory_LinkClicked, so the label format changes
                             // once the user edits categories. Example: two types "Call" and "Memo"
                             // read "Call; Memo" on load and "Call, Memo" after selection.
-                            if (0 == lblCategory.Text.Length)
+                            if (first)
                                 lblCategory.Text = taskType.Description;
                             else
                                 lblCategory.Text += "; " + taskType.Description;
@@ -280,14 +279,13 @@ namespace SolsaRio
                             }
                         }
 
-                        lblCategory.Text = "";
                         selectedCategories = new List<SelectedType>();
                         bool first = true;
                         foreach (string typeId in appt.Types)
                         {
                             AppointmentType apptype = officeService.GetAppointmentType(typeId);
 
-                            if (0 == lblCategory.Text.Length)
+                            if (first)
                                 lblCategory.Text = apptype.Description;
                             else
                                 lblCategory.Text += "; " + apptype.Description;
@@ -753,7 +751,7 @@ namespace SolsaRio
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(frmDetailsFlat));
             this.mainPanel = new System.Windows.Forms.Panel();
             this.updatesPanel = new System.Windows.Forms.Panel();
-            this.lblCategory = new System.Windows.Forms.Label();
+            this.lblCategory = new System.Windows.Forms.LinkLabel();
             this.chkAttachOnly = new System.Windows.Forms.CheckBox();
             this.lblProjectSelected = new System.Windows.Forms.Label();
             this.lblProjectName = new System.Windows.Forms.LinkLabel();
@@ -803,11 +801,16 @@ namespace SolsaRio
             this.lblCategory.AutoSize = true;
             this.lblCategory.Font = new System.Drawing.Font("Calibri", 14.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(204)));
             this.lblCategory.ForeColor = System.Drawing.Color.Gainsboro;
+            this.lblCategory.LinkBehavior = System.Windows.Forms.LinkBehavior.HoverUnderline;
+            this.lblCategory.LinkColor = System.Drawing.Color.Gainsboro;
             this.lblCategory.Location = new System.Drawing.Point(3, 25);
             this.lblCategory.Name = "lblCategory";
             this.lblCategory.Size = new System.Drawing.Size(0, 23);
             this.lblCategory.TabIndex = 33;
+            this.lblCategory.TabStop = true;
+            this.lblCategory.Text = "[Select Category]";
             this.lblCategory.Visible = false;
+            this.lblCategory.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.lblCategory_LinkClicked);
             // 
             // chkAttachOnly
             // 
@@ -860,7 +863,7 @@ namespace SolsaRio
             this.lblActivity.ImageAlign = System.Drawing.ContentAlignment.MiddleLeft;
             this.lblActivity.LinkBehavior = System.Windows.Forms.LinkBehavior.HoverUnderline;
             this.lblActivity.LinkColor = System.Drawing.Color.Gainsboro;
-            this.lblActivity.Location = new System.Drawing.Point(3, 40);
+            this.lblActivity.Location = new System.Drawing.Point(3, 48);
             this.lblActivity.Name = "lblActivity";
             this.lblActivity.Size = new System.Drawing.Size(90, 15);
             this.lblActivity.TabIndex = 29;
