@@ -86,10 +86,25 @@ namespace Tests
             return fixture.Ui(() => Item<T>(folder, subject));
         }
 
+        /// <summary>Opens a saved item's inspector, gives it this subject, saves and closes it once its pane has loaded.</summary>
+        private void Edit(object item, string subject)
+        {
+            var inspector = fixture.Ui(() => fixture.Host.OpenInspector(item));
+            var pane = fixture.Ui(() => inspector.Panes.First(p => p is frmDetailsFlat));
+            fixture.WaitUntil(() => AddinFixture.Controls(pane).OfType<Button>().First(b => b.Name == "cbShare").Visible, "the pane's loader");
+            fixture.Ui(() =>
+            {
+                inspector.Subject = subject;
+                inspector.Save();
+                inspector.Close();
+            });
+        }
+
         [Fact]
         public void RefreshPullsNewChangedAndDeletedEvents()
         {
-            var appointment = Post("appointments", new JObject { ["subject"] = "Refresh check", ["location"] = "Room 1", ["startTime"] = "2027-01-05T10:00:00Z", ["endTime"] = "2027-01-05T11:00:00Z" });
+            var contacts = "Agenda\n--****Non TeamConnect attendees. Please do not edit this section.****--\ncourt.reporter@example.com;clerk@example.com\n--****--\n\n";
+            var appointment = Post("appointments", new JObject { ["subject"] = "Refresh check", ["location"] = "Room 1", ["notes"] = contacts, ["startTime"] = "2027-01-05T10:00:00Z", ["endTime"] = "2027-01-05T11:00:00Z" });
             var allDay = Post("appointments", new JObject { ["subject"] = "Refresh all day", ["allDay"] = true, ["startTime"] = "2027-01-07T00:00:00Z", ["endTime"] = "2027-01-08T00:00:00Z" });
             var task = Post("tasks", new JObject { ["description"] = "Refresh task", ["startDate"] = "2027-01-05T09:00:00Z", ["dueDate"] = "2027-01-09T17:00:00Z", ["importance"] = "HIGH", ["status"] = "NOT_STARTED" });
             Refresh();
@@ -97,6 +112,7 @@ namespace Tests
             Assert.Equal("Room 1", pulled.Location);
             Assert.Equal(new System.DateTime(2027, 1, 5, 10, 0, 0, System.DateTimeKind.Utc).ToLocalTime(), pulled.Start);
             Assert.Equal("Back Office", pulled.Categories);
+            Assert.Equal(new[] { "court.reporter@example.com", "clerk@example.com" }, pulled.Recipients.Cast<Redemption.RDORecipient>().Select(r => r.Address));
             Assert.Equal(pulled.EntryID, TCDataStore.getInstance().readSharedCalendarValue(appointment).outlookEntryID);
             Assert.True(Item<Redemption.RDOAppointmentItem>(calendar, "Refresh all day").AllDayEvent);
             var pulledTask = Item<Redemption.RDOTaskItem>(tasks, "Refresh task");
@@ -110,6 +126,8 @@ namespace Tests
             var changed = Item<Redemption.RDOAppointmentItem>(calendar, "Refresh check moved");
             Assert.Equal(pulled.EntryID, changed.EntryID);
             Assert.Equal("Room 2", changed.Location);
+            // The sync's own write of the changed item is not sent back.
+            Assert.Equal(2, (int)fixture.Ui(() => fixture.Server("GET", "appointments/" + appointment))["version"]);
             Assert.NotNull(Item<AppointmentItem>(calendar, "Refresh all day moved"));
             Assert.Null(Item<AppointmentItem>(calendar, "Refresh all day"));
             Assert.Equal(Redemption.rdoTaskStatus.olTaskInProgress, Item<Redemption.RDOTaskItem>(tasks, "Refresh task renamed").Status);
@@ -164,16 +182,29 @@ namespace Tests
             Assert.Equal((string)sent["id"], TCDataStore.getInstance().readEntryIDIndex(shared.EntryID));
             Assert.Null(ServerItem("appointments", "subject", "Kept in Outlook"));
             Assert.Null(TCDataStore.getInstance().readEntryIDIndex(local.EntryID));
+
+            // Later saves of the linked item send its changes.
+            Edit(shared, "Shared on save, moved");
+            fixture.WaitUntil(() => (string)fixture.Server("GET", "appointments/" + sent["id"])["subject"] == "Shared on save, moved", "the change on the server");
         }
 
+        /// <summary>
+        /// The first save has no subject, which the server refuses; the saves after it, in inspectors
+        /// opened again, send the task and then its change.
+        /// </summary>
         [Fact]
         public void ASharedNewTaskGoesToTheServerOnItsFirstSave()
         {
-            var shared = Save<TaskItem>(tasks, "Task shared on save", true, "Harper");
+            var shared = Save<TaskItem>(tasks, "", true, "Harper");
+            Assert.Equal("This action could not be completed. See your system administrator.", fixture.Answer());
+            Assert.Equal("Task Id was not created properly, check logs for more Information", fixture.Answer());
+            Edit(shared, "Task shared on save");
             fixture.WaitUntil(() => ServerItem("tasks", "description", "Task shared on save") != null, "the shared task on the server");
             var sent = ServerItem("tasks", "description", "Task shared on save");
             Assert.Equal("M2", (string)sent["matterId"]);
             Assert.Equal((string)sent["id"], TCDataStore.getInstance().readEntryIDIndex(shared.EntryID));
+            Edit(shared, "Task shared on save, renamed");
+            fixture.WaitUntil(() => (string)fixture.Server("GET", "tasks/" + sent["id"])["description"] == "Task shared on save, renamed", "the change on the server");
         }
 
         [Fact]
