@@ -426,12 +426,11 @@ namespace SolsaRio
                         {
 
                             DateTime lastWithBuffer = Convert.ToDateTime(lastSync);
-                            var settings = officeService.GetSettings();
                             // The previous sync time is moved back by one sync interval so changes
                             // made near the boundary are fetched again. Example: last sync
                             // 10:00:00 with a 300000 ms interval asks the server for changes since
                             // 09:55:00.
-                            lastSync = lastWithBuffer.Subtract(TimeSpan.FromMilliseconds(settings.SyncInterval)).ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ssK");
+                            lastSync = lastWithBuffer.Subtract(TimeSpan.FromMilliseconds(sm.SyncInterval())).ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ssK");
                         }
                         // The new sync time is recorded before the server call, so anything
                         // changed during this fetch falls after it and is picked up on the next
@@ -589,10 +588,9 @@ namespace SolsaRio
                         {
 
                             DateTime lastWithBuffer = Convert.ToDateTime(lastSync);
-                            var settings = officeService.GetSettings();
                             // The same one-interval overlap as the calendar sync. Example: last
                             // sync 14:30:00 with a 60000 ms interval queries from 14:29:00.
-                            lastSync = lastWithBuffer.Subtract(TimeSpan.FromMilliseconds(settings.SyncInterval)).ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ssK");
+                            lastSync = lastWithBuffer.Subtract(TimeSpan.FromMilliseconds(sm.SyncInterval())).ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ssK");
                         }
                         // The new sync time is stamped before the fetch, matching LoadCalendar.
                         userSettings.LastTaskSync = DateTime.Now.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ssK");
