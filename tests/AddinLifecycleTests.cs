@@ -150,6 +150,53 @@ namespace Tests
             LogInAgain(login);
         }
 
+        /// <summary>
+        /// Both sync timers meet a refused token on their pool threads: one login dialog opens on the UI thread
+        /// and no tick runs while it shows; signing in lets them sync again, Cancel leaves them idle.
+        /// </summary>
+        [Fact]
+        public void ARefusedTokenMetByTheTimersAsksOnceOnTheUiThread()
+        {
+            var integration = typeof(AddinModule).Assembly.GetType("SolsaRio.Integration");
+            var timers = new[] { "calendarTimer", "taskTimer" }.Select(n => (System.Timers.Timer)integration.GetField(n, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).ToList();
+            var calendar = AddinFixture.Folder(OlDefaultFolders.olFolderCalendar, Global.GALSATOR_CALENDAR);
+            System.Func<string, bool> pulled = subject => fixture.Ui(() => calendar.Items.Cast<AppointmentItem>().Any(a => a.Subject == subject));
+            System.Func<Form[]> dialogs = () => fixture.Ui(() => System.Windows.Forms.Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToArray());
+            var settings = UserSettings.getInstance();
+            try
+            {
+                foreach (var answer in new[] { "Login", "Cancel" })
+                {
+                    var login = fixture.Opens<frmAuthentication>(() =>
+                    {
+                        OfficeServiceImpl.GetInstance().UpdateSettings("forged", settings.Url, settings.proxyParams);
+                        timers.ForEach(t => t.Interval = 200);
+                    });
+                    Thread.Sleep(1500);
+                    Assert.Equal(new Form[] { login }, dialogs());
+                    Assert.Equal(Global.AddinState.RESET, Global.AddInState);
+                    if (answer == "Login")
+                        LogInAgain(login);
+                    else
+                        fixture.Click(login, "Cancel");
+                    var subject = "Timer after " + answer;
+                    fixture.Server("POST", "appointments", new Newtonsoft.Json.Linq.JObject { ["subject"] = subject, ["startTime"] = "2027-01-08T10:00:00Z", ["endTime"] = "2027-01-08T11:00:00Z" });
+                    if (answer == "Login")
+                        fixture.WaitUntil(() => pulled(subject), "the timers' sync");
+                }
+                Thread.Sleep(1500);
+                Assert.False(pulled("Timer after Cancel") || Button("Login").Image == 5 || Button("Refresh").Enabled);
+                Assert.Empty(dialogs());
+                LogInAgain(fixture.Opens<frmAuthentication>(() => fixture.Host.ClickRibbonButton("Login")));
+            }
+            finally
+            {
+                timers.ForEach(t => t.Interval = 300000);
+                Thread.Sleep(500);
+                fixture.WaitUntil(() => timers.All(t => t.Enabled), "the timers to finish their runs");
+            }
+        }
+
         [Fact]
         public void AnUnavailableServiceHidesTheAddinUntilRestored()
         {
@@ -167,11 +214,13 @@ namespace Tests
             var items = fixture.Host.FormsManager.Items.ToDictionary(i => i, i => i.Enabled);
             try
             {
-                fixture.Begin(() =>
+                // On a pool thread, as the sync timers meet it; the box shows on the UI thread.
+                ThreadPool.QueueUserWorkItem(state =>
                 {
                     OfficeServiceImpl.GetInstance().UpdateSettings(settings.AccessToken, url + "outlook-office/v1/~DBAlias", settings.proxyParams);
                     OfficeServiceImpl.GetInstance().GetMatterTypes();
                 });
+                fixture.WaitUntil(() => System.Windows.Forms.Application.OpenForms.Cast<Form>().Any(f => f.Visible && !f.InvokeRequired && f.GetType().Name == "MessageBoxForm"), "the box on the UI thread");
                 Assert.Equal("Your Back Office add-in is unavailable.  Please contact your system administrator.", fixture.Answer());
                 Assert.False(Tab.Visible);
                 Assert.All(items.Keys, i => Assert.False(i.Enabled));
@@ -199,6 +248,7 @@ namespace Tests
             fixture.Begin(() => fixture.Host.ClickRibbonButton("Logout"));
             fixture.Answer();
             var login = fixture.Opens<frmAuthentication>(() => { });
+            Assert.Equal(Global.AddinState.RESET, Global.AddInState);
             Assert.Contains("\"AccessToken\": \"\"", File.ReadAllText(Path.Combine(Global.WorkingPath, "UserSettings.json")));
             fixture.Click(login, "Cancel");
             fixture.WaitUntil(() => Global.AddInState == Global.AddinState.RESET, "the cancelled login");

@@ -58,6 +58,7 @@ namespace SolsaRio {
 		private ADXRibbonButton auth;
 		private System.ComponentModel.IContainer components;
 		private bool isInitialized = false;
+		private System.Threading.SynchronizationContext uiContext;
 
 		private System.ComponentModel.BackgroundWorker projectFormDetector;
 		private DeletedItemsEvents deletedItemsEvents;
@@ -372,6 +373,7 @@ namespace SolsaRio {
 			if (!String.IsNullOrWhiteSpace(userSettings.AccessToken)) {
 				DialogResult logout = MessageBox.Show("Are you sure you want to log out?", "Logout", MessageBoxButtons.OKCancel);
 				if (logout == DialogResult.OK) {
+					Global.AddInState = Global.AddinState.RESET;
 					userSettings.AccessToken = "";
 					userSettings.save(true);
 					officeService.UpdateSettings(userSettings.AccessToken, userSettings.Url, userSettings.proxyParams);
@@ -416,17 +418,18 @@ namespace SolsaRio {
 			if (String.IsNullOrEmpty(userSettings.Url)) {
 				userSettings.Url = defaultUrl;
 			}
+			uiContext = System.Threading.SynchronizationContext.Current;
 			OfficeServiceImpl.Init(
 				userSettings.AccessToken,
 				userSettings.Url,
 				userSettings.proxyParams,
 				GetUserAgentString(),
-				new ServiceUnavailableHandler(HandleUnavailableService),
-				new AuthenticationFailureHandler(HandleAuthFailure),
-				new MethodNotAllowedHandler(HandleNotAllowedMethod),
-				new ForbiddenExceptionHandler(handleForbiddenException),
-				new NotFoundExceptionHandler(handleNotFoundException),
-				new BadRequestExceptionHandler(handleBadRequestException)
+				new ServiceUnavailableHandler(OnUiThread(HandleUnavailableService)),
+				new AuthenticationFailureHandler(OnUiThread(HandleAuthFailure)),
+				new MethodNotAllowedHandler(OnUiThread(HandleNotAllowedMethod)),
+				new ForbiddenExceptionHandler(OnUiThread(handleForbiddenException)),
+				new NotFoundExceptionHandler(OnUiThread(handleNotFoundException)),
+				new BadRequestExceptionHandler(OnUiThread(handleBadRequestException))
 				);
 			officeService = OfficeServiceImpl.GetInstance();
 			try {
@@ -633,6 +636,20 @@ namespace SolsaRio {
 
 		private string GetUserAgentString() => "galsator-outlook";
 
+		/// <summary>
+		/// The server error handlers show dialogs and change the ribbon, so a call from another
+		/// thread (the sync timers) is queued to the add-in's UI thread.
+		/// </summary>
+		private Action OnUiThread(Action handler) {
+			return () => {
+				if (System.Threading.SynchronizationContext.Current == uiContext) {
+					handler();
+				} else {
+					uiContext.Post(state => handler(), null);
+				}
+			};
+		}
+
 
 		private void ApplyBranding() {
 			adxRibbonTab1.Caption = SystemName;
@@ -641,10 +658,14 @@ namespace SolsaRio {
 		/// <summary>
 		/// Clears the stored token and pushes it to the service; with a proxy enabled but invalid
 		/// it stays logged out instead of prompting, and marks itself initialized so a later login
-		/// does not run initialize.
+		/// does not run initialize. A failure met while the login dialog is showing is left to it.
 		/// </summary>
 		public void HandleAuthFailure() {
+			if (System.Windows.Forms.Application.OpenForms.OfType<frmAuthentication>().Any()) {
+				return;
+			}
 			UserSettings userSettings = UserSettings.getInstance(false);
+			Global.AddInState = Global.AddinState.RESET;
 			userSettings.AccessToken = "";
 			userSettings.save(true);
 			officeService.UpdateSettings(userSettings.AccessToken, userSettings.Url, userSettings.proxyParams);
@@ -652,7 +673,6 @@ namespace SolsaRio {
 				auth.Caption = "Login";
 				refresh.Enabled = false;
 				isInitialized = true;
-				Global.AddInState = Global.AddinState.RESET;
 			} else {
 				LoadAuthenticateWindow();
 			}
