@@ -31,6 +31,20 @@ namespace Tests
             return folder.Items.Cast<OutlookItem>().FirstOrDefault(i => i.Subject == subject) as T;
         }
 
+        private string Log()
+        {
+            return string.Concat(System.IO.Directory.GetFiles(Global.WorkingPath, "GalsatorOfficeLinkOutlook*").Select(f =>
+            {
+                using (var log = new System.IO.StreamReader(new System.IO.FileStream(f, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite)))
+                    return log.ReadToEnd();
+            }));
+        }
+
+        private int Ticks()
+        {
+            return Log().Split(new[] { "auto refresh finished" }, System.StringSplitOptions.None).Length;
+        }
+
         private JToken ServerItem(string list, string field, string value)
         {
             return fixture.Server("GET", list).FirstOrDefault(x => (string)x[field] == value);
@@ -158,7 +172,9 @@ namespace Tests
                 try
                 {
                     tick.Interval = 200;
-                    fixture.WaitUntil(done, name + "'s sync");
+                    // Three ticks, so that a pool thread runs more than one.
+                    var ticks = Ticks() + 3;
+                    fixture.WaitUntil(() => done() && Ticks() >= ticks, name + "'s sync");
                 }
                 finally
                 {
@@ -167,6 +183,8 @@ namespace Tests
                     fixture.WaitUntil(() => tick.Enabled, name + " to finish its run");
                 }
             }
+            // Each tick logs in the context "auto refresh" alone.
+            Assert.DoesNotContain("auto refresh auto refresh", Log());
         }
 
         [Fact]

@@ -341,6 +341,7 @@ namespace SolsaRio
                 LoadTasks(threadSession);
                 
                 taskTimer.Start();
+                log4net.NDC.Pop();
             }
         }
 
@@ -355,6 +356,7 @@ namespace SolsaRio
                 LoadCalendar(threadSession);
                 
                 calendarTimer.Start();
+                log4net.NDC.Pop();
             }
         }
 
