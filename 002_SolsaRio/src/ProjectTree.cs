@@ -468,8 +468,11 @@ namespace SolsaRio
                 TreeNode tresss1 = tn1 as TreeNode;
                 TreeNode tresss2 = tn2 as TreeNode;
 
+                // Both are numbered on every comparison, so a node is numbered when it is added
+                // whatever its rank.
+                int addedOrder = added(tresss1) - added(tresss2);
                 int sortOrder = rank(tresss1) - rank(tresss2);
-                return sortOrder != 0 ? sortOrder : added(tresss1) - added(tresss2);
+                return sortOrder != 0 ? sortOrder : addedOrder;
             }
 
             private static int rank(TreeNode node)
