@@ -359,13 +359,16 @@ namespace Tests
             {
                 foreach (string name in new[] { "a.txt", "Preview me.eml" })
                 {
-                    Select(name);
+                    Click(name);
+                    Click(name);
                     fixture.Ui(() => AddinFixture.Raise(pane.documentListView, "OnItemActivate", EventArgs.Empty));
                     Assert.Equal(view.EntryID, explorer.CurrentFolder.EntryID);
                     Assert.Equal(new[] { Path.GetFileNameWithoutExtension(name) }, view.Items.Cast<OutlookItem>().Select(i => Path.GetFileNameWithoutExtension(i.Subject)));
                 }
                 Assert.IsAssignableFrom<Outlook.MailItem>(view.Items[1]);
                 Assert.False(Directory.Exists(Global.WorkingPath + @"TempDownload\"));
+                System.Threading.Thread.Sleep(2 * SystemInformation.DoubleClickTime);
+                Assert.Empty(fixture.Ui(() => System.Windows.Forms.Application.OpenForms.OfType<frmLabelEdit>().ToArray()));
             }
             finally
             {

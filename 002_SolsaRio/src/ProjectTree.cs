@@ -241,8 +241,9 @@ namespace SolsaRio
         {
             var dataObject = e.Data;
             OutlookDataObject od = new OutlookDataObject(dataObject);
-            // A drop on the document list is not over a node; it goes to the node the list shows.
-            var node = GetNodeAt(PointToClient(new Point(e.X, e.Y))) ?? SelectedNode;
+            // A drop outside the tree, as on the document list, goes to the node the list shows.
+            var point = PointToClient(new Point(e.X, e.Y));
+            var node = (ClientRectangle.Contains(point) ? GetNodeAt(point) : null) ?? SelectedNode;
 
             List<FileTransferManager.IFileUploadInfo> filesToUpload = new List<FileTransferManager.IFileUploadInfo>();
 

@@ -92,6 +92,8 @@ namespace SolsaRio
             this.treeBuilder = new TreeBuilder(officeService);
             this.cacheManager = CacheManager.getInstance();
             InitializeComponent();
+            renameTimer.Tick += (s, e) => { renameTimer.Stop(); documentListView_BeforeLabelEdit(documentListView, new LabelEditEventArgs(clickedRow.Index)); };
+            documentListView.ItemActivate += (s, e) => { renameTimer.Stop(); clickedRow = null; };
             UserSettings settings = UserSettings.getInstance();
             pageSize = settings.PageSize;
             // Captures the SynchronizationContext of the thread that builds the form, so transfer
@@ -179,12 +181,14 @@ namespace SolsaRio
         private void documentListView_MouseClick(object sender, MouseEventArgs e)
         {
             this.eMouse = e;
-            // A second left click on the one selected row renames it. The list's own label edit is
-            // off, as Mono starts it on the press, before this click is known.
+            // A second left click on the one selected row renames it, once no double-click follows
+            // within the double-click time. The list's own label edit is off, as Mono starts it on
+            // the press, before this click is known.
+            renameTimer.Stop();
             ListViewItem row = e.Button == MouseButtons.Left ? documentListView.GetItemAt(e.X, e.Y) : null;
             if (row != null && row == clickedRow && documentListView.SelectedItems.Count == 1 && row.Selected)
             {
-                BeginInvoke(new Action(() => documentListView_BeforeLabelEdit(documentListView, new LabelEditEventArgs(row.Index))));
+                renameTimer.Start();
             }
             clickedRow = row;
         }
@@ -2400,6 +2404,7 @@ namespace SolsaRio
         //cmsDocumentList documentListView droplist actions
         public MouseEventArgs eMouse;
         private ListViewItem clickedRow;
+        private readonly System.Windows.Forms.Timer renameTimer = new System.Windows.Forms.Timer { Interval = SystemInformation.DoubleClickTime };
         private System.Windows.Forms.ImageList iconImageList;
         private System.Windows.Forms.ToolStripMenuItem viewInPlugInToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem createNewFolderStripMenuItem;
