@@ -91,6 +91,20 @@ namespace Tests
             fixture.WaitUntil(() => !select.Visible && link.Text == string.Join(", ", names), "the chosen categories");
         }
 
+        /// <summary>Chooses this activity in frmActivitySelect opened from the pane's activity link.</summary>
+        private void ChooseActivity(frmDetailsFlat pane, string name)
+        {
+            LinkLabel activity = Find<LinkLabel>(pane, "lblActivity");
+            frmActivitySelect select = fixture.Opens<frmActivitySelect>(() => AddinFixture.Raise(activity, "OnLinkClicked", new LinkLabelLinkClickedEventArgs(activity.Links[0])));
+            fixture.Ui(() =>
+            {
+                ListBox list = Find<ListBox>(select, "lstActivities");
+                list.SelectedIndex = list.FindStringExact(name);
+                AddinFixture.Raise(list, "OnClick", EventArgs.Empty);
+            });
+            fixture.WaitUntil(() => activity.Text == name, "the chosen activity");
+        }
+
         [Theory]
         [InlineData("appointment", "Case management hearing", "Hearing", null)]
         [InlineData("task", "File defence statement", "Court Filing", "Drafting")]
@@ -176,16 +190,8 @@ namespace Tests
             frmDetailsFlat pane = ShareNew(AddinFixture.Folder(OlDefaultFolders.olFolderTasks, Global.GALSATOR_TASKS), "task", true, "Contoso", out InspectorWindow window);
             try
             {
-                LinkLabel activity = Find<LinkLabel>(pane, "lblActivity");
-                Assert.Equal("[Select Activity]", fixture.Ui(() => activity.Text));
-                frmActivitySelect select = fixture.Opens<frmActivitySelect>(() => AddinFixture.Raise(activity, "OnLinkClicked", new LinkLabelLinkClickedEventArgs(activity.Links[0])));
-                fixture.Ui(() =>
-                {
-                    ListBox list = Find<ListBox>(select, "lstActivities");
-                    list.SelectedIndex = list.FindStringExact("Telephone Call");
-                    AddinFixture.Raise(list, "OnClick", EventArgs.Empty);
-                });
-                fixture.WaitUntil(() => activity.Text == "Telephone Call", "the chosen activity");
+                Assert.Equal("[Select Activity]", fixture.Ui(() => Find<LinkLabel>(pane, "lblActivity").Text));
+                ChooseActivity(pane, "Telephone Call");
                 fixture.Ui(() =>
                 {
                     window.Subject = "Inspector task test";
@@ -203,7 +209,19 @@ namespace Tests
             Assert.Equal("Inspector task test", sent.Description);
             Assert.Equal("E4", sent.EntityId);
             Assert.Equal("call", sent.ActivityId);
-            OfficeServiceImpl.GetInstance().DeleteTask(sent);
+
+            // Once linked, chosen categories, then a chosen activity alone, go out with the next save.
+            IOfficeService service = OfficeServiceImpl.GetInstance();
+            pane = OpenPane(window.Item, out InspectorWindow linked);
+            ChooseCategories(pane, "Court Filing", "Document Review");
+            fixture.Ui(() => { linked.Save(); linked.Close(); });
+            fixture.WaitUntil(() => service.GetTask(id).Types.Count == 2, "the new categories on the server");
+            pane = OpenPane(window.Item, out linked);
+            ChooseActivity(pane, "Research");
+            fixture.Ui(() => { linked.Save(); linked.Close(); });
+            fixture.WaitUntil(() => service.GetTask(id).ActivityId == "research", "the new activity on the server");
+            Assert.Equal(new[] { "filing", "review" }, service.GetTask(id).Types);
+            service.DeleteTask(sent);
         }
 
         [Fact]

@@ -622,9 +622,6 @@ namespace SolsaRio
             if (!frm.isCancelled)
             {
                 Activity newSelection = frm.newSelection;
-                // The activity goes to the task data item but is not written to the cache here; it
-                // reaches the cache only through a later project or category edit, or the move on
-                // hide.
                 selectedActivity = newSelection;
                 if (null != currentItem)
                 {
@@ -632,6 +629,7 @@ namespace SolsaRio
                     lblActivity.Text = selectedActivity.Description;
                     // Activities exist only for tasks; this assumes taskDataItem is already set.
                     taskDataItem.Activity = selectedActivity;
+                    Manager.CacheManager.getInstance().addTaskEdit(taskItem.EntryID ?? creationKey, taskDataItem);
                 }
             }
         }

@@ -132,6 +132,7 @@ namespace SolsaRio.Manager
                     newTask.MatterId = (newTask.MatterId == null) ? suiteTask.MatterId : newTask.MatterId;
                     newTask.EntityId = (newTask.EntityId == null) ? suiteTask.EntityId : newTask.EntityId;
                     newTask.Types = (newTask.Types.Count == 0) ? suiteTask.Types : newTask.Types;
+                    newTask.ActivityId = (newTask.ActivityId == null) ? suiteTask.ActivityId : newTask.ActivityId;
 
                     // hasChanged compares the remote dates, converted to local dates, with the
                     // still-local Outlook dates. setDatesForSuite then converts only the changed
@@ -435,8 +436,7 @@ namespace SolsaRio.Manager
 
 
             // string.Compare treats null and "" as different. An empty Outlook body is always sent
-            // as "", so a remote null Notes counts as a change. Types and ActivityId are not
-            // compared.
+            // as "", so a remote null Notes counts as a change. Types are compared in order.
             if (
                 (originalTask == null) ||
                 (originalStartDate != newTask.StartDate) ||
@@ -446,10 +446,8 @@ namespace SolsaRio.Manager
                 (string.Compare(originalTask.Description, newTask.Description) != 0) ||
                 (newTask.Reminder != originalTask.Reminder) ||
                 (originalTask.ReminderDate != newTask.ReminderDate) ||
-
-                //Not sure if we should compare any of these attributes because 360 might not care of about it
-                //It might not be a good idea to compare Activity and Types, because they do not exist in Outlook
-                //We could lose this data
+                (string.Compare(originalTask.ActivityId, newTask.ActivityId) != 0) ||
+                !originalTask.Types.SequenceEqual(newTask.Types) ||
                 (string.Compare(originalTask.MatterId, newTask.MatterId) != 0) ||
                 (string.Compare(originalTask.EntityId, newTask.EntityId) != 0) ||
                 (string.Compare(originalTask.Importance, newTask.Importance) != 0) ||
