@@ -49,6 +49,8 @@ namespace OfficeStandIns
                 {
                     Store.Current.SetCurrentFolder((MAPIFolder)e.Node.Tag);
                     Sync();
+                    // As in Outlook the focus stays in the folder list (Mono moved it into the pane shown).
+                    ActiveControl = folders;
                 }
             };
             items.Dock = DockStyle.Fill;

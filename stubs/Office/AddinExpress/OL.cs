@@ -54,10 +54,18 @@ namespace AddinExpress.OL
                 form.Dock = DockStyle.Fill;
                 parent.Controls.Add(form);
                 item.instances.Add(form);
-                // Mono raises no Enter for a form inside another window, but does for its parent
-                // (twice): ADXEnter is raised once each time the focus comes in from outside.
-                parent.Enter += (s, e) => { if (!form.focused) { form.focused = true; form.RaiseEnter(); } };
-                parent.Leave += (s, e) => form.focused = false;
+                // Mono raises no Enter for a form inside another window, but does for its parent, also when the
+                // host only selects, adds or removes the page: once the event is handled, ADXEnter is raised
+                // if the focus has come into the form from outside it.
+                EventHandler moved = (s, e) => form.BeginInvoke(new Action(() =>
+                {
+                    bool entered = !form.focused && form.ContainsFocus;
+                    form.focused = form.ContainsFocus;
+                    if (entered)
+                        form.RaiseEnter();
+                }));
+                parent.Enter += moved;
+                parent.Leave += moved;
             }
             if (!form.shown)
             {
