@@ -148,10 +148,21 @@ namespace Tests
             Assert.Equal("File defence statement", Open(fixture.Ui(() => matter.Nodes.Cast<TreeNode>().First(n => n.Text == "File defence statement"))));
         }
 
-        /// <summary>Focus enters the pane, as when the user clicks into it, which raises its ADXEnter.</summary>
+        /// <summary>The user clicks into the folder list, then into the pane's tree, which raises the pane's ADXEnter (once the focus events are handled).</summary>
         private void Enter(TreeView tree)
         {
-            fixture.Ui(() => AddinFixture.Raise(tree.Parent, "OnEnter", EventArgs.Empty));
+            fixture.Ui(() => { Folders().Focus(); System.Windows.Forms.Application.DoEvents(); tree.Focus(); System.Windows.Forms.Application.DoEvents(); });
+        }
+
+        private TreeView Folders()
+        {
+            return fixture.Host.Explorer.Controls.OfType<TreeView>().First();
+        }
+
+        /// <summary>The user clicks the folder in the explorer's folder list.</summary>
+        private void Click(MAPIFolder folder)
+        {
+            fixture.Ui(() => { AddinFixture.Raise(Folders(), "OnAfterSelect", new TreeViewEventArgs(new TreeNode { Tag = folder }, TreeViewAction.ByMouse)); System.Windows.Forms.Application.DoEvents(); });
         }
 
         [Fact]
@@ -227,6 +238,10 @@ namespace Tests
             string id = (string)fixture.Server("POST", "appointments", new JObject { ["subject"] = "Pane entry check", ["startTime"] = "2026-12-22T09:30:00Z", ["endTime"] = "2026-12-22T10:00:00Z" })["id"];
             try
             {
+                // Leaving the folder and coming back is no entry of the pane: the filtered view stays.
+                Click(Store.Current.GetDefaultFolder(OlDefaultFolders.olFolderInbox));
+                Click(AddinFixture.Folder(OlDefaultFolders.olFolderCalendar, "Galsator Calendar"));
+                Assert.Equal(new[] { "Contoso Office Lease" }, Texts(tree.Nodes));
                 Enter(tree);
                 Assert.Equal(new[] { "Unassigned", "Litigation", "Contracts" }, Texts(tree.Nodes));
                 Assert.Equal("Filter Appointments", fixture.Ui(() => Button(tree, "Filter Appointments").ToolTipText));
