@@ -56,14 +56,15 @@ namespace AddinExpress.OL
                 item.instances.Add(form);
                 // Mono raises no Enter for a form inside another window, but does for its parent, also when the
                 // host only selects, adds or removes the page: once the event is handled, ADXEnter is raised
-                // if the focus has come into the form from outside it.
-                EventHandler moved = (s, e) => form.BeginInvoke(new Action(() =>
+                // if the focus has come into the form from outside it (a form without a window has no focus).
+                Action check = () =>
                 {
                     bool entered = !form.focused && form.ContainsFocus;
                     form.focused = form.ContainsFocus;
                     if (entered)
                         form.RaiseEnter();
-                }));
+                };
+                EventHandler moved = (s, e) => { if (form.IsHandleCreated) form.BeginInvoke(check); else form.focused = false; };
                 parent.Enter += moved;
                 parent.Leave += moved;
             }
