@@ -328,7 +328,14 @@ namespace Tests
         [Fact]
         public void RenameInPlaceRenamesTheDocument()
         {
-            string[] folder = NewFolder("a.txt");
+            string[] folder = NewFolder("a.txt"), other = NewFolder("b.txt");
+            Open(folder);
+            Click("a.txt");
+            Click("a.txt");
+            Open(other);
+            System.Threading.Thread.Sleep(2 * SystemInformation.DoubleClickTime);
+            Assert.Empty(fixture.Ui(() => System.Windows.Forms.Application.OpenForms.OfType<frmLabelEdit>().ToArray()));
+            Assert.Equal(new[] { "b.txt" }, Rows());
             Open(folder);
             Click("a.txt");
             Click("a.txt");

@@ -92,7 +92,7 @@ namespace SolsaRio
             this.treeBuilder = new TreeBuilder(officeService);
             this.cacheManager = CacheManager.getInstance();
             InitializeComponent();
-            renameTimer.Tick += (s, e) => { renameTimer.Stop(); documentListView_BeforeLabelEdit(documentListView, new LabelEditEventArgs(clickedRow.Index)); };
+            renameTimer.Tick += (s, e) => { renameTimer.Stop(); if (clickedRow != null && clickedRow.ListView == documentListView && documentListView.SelectedItems.Count == 1 && clickedRow.Selected) documentListView_BeforeLabelEdit(documentListView, new LabelEditEventArgs(clickedRow.Index)); };
             documentListView.ItemActivate += (s, e) => { renameTimer.Stop(); clickedRow = null; };
             UserSettings settings = UserSettings.getInstance();
             pageSize = settings.PageSize;
