@@ -92,7 +92,7 @@ namespace SolsaRio
             this.treeBuilder = new TreeBuilder(officeService);
             this.cacheManager = CacheManager.getInstance();
             InitializeComponent();
-            renameTimer.Tick += (s, e) => { renameTimer.Stop(); if (clickedRow != null && clickedRow.ListView == documentListView && documentListView.SelectedItems.Count == 1 && clickedRow.Selected) documentListView_BeforeLabelEdit(documentListView, new LabelEditEventArgs(clickedRow.Index)); };
+            renameTimer.Tick += (s, e) => { renameTimer.Stop(); if (isOnlySelectedRow(clickedRow)) documentListView_BeforeLabelEdit(documentListView, new LabelEditEventArgs(clickedRow.Index)); };
             documentListView.ItemActivate += (s, e) => { renameTimer.Stop(); clickedRow = null; };
             UserSettings settings = UserSettings.getInstance();
             pageSize = settings.PageSize;
@@ -186,11 +186,19 @@ namespace SolsaRio
             // the press, before this click is known.
             renameTimer.Stop();
             ListViewItem row = e.Button == MouseButtons.Left ? documentListView.GetItemAt(e.X, e.Y) : null;
-            if (row != null && row == clickedRow && documentListView.SelectedItems.Count == 1 && row.Selected)
+            if (row == clickedRow && isOnlySelectedRow(row))
             {
                 renameTimer.Start();
             }
             clickedRow = row;
+        }
+
+        /// <summary>
+        /// Whether the row is still in the document list and is its one selected row.
+        /// </summary>
+        private bool isOnlySelectedRow(ListViewItem row)
+        {
+            return row != null && row.ListView == documentListView && documentListView.SelectedItems.Count == 1 && row.Selected;
         }
 
         private void documentListView_BeforeLabelEdit(object sender, LabelEditEventArgs e)
