@@ -47,10 +47,11 @@ namespace SolsaRio
 
         /// <summary>
         /// Losing focus counts as a cancel: values are cleared and applyFilter is false, as with
-        /// the close button.
+        /// the close button. The dialog also loses focus as it closes, which is no cancel.
         /// </summary>
         private void FilterDialog_Leave(object sender, EventArgs e)
         {
+            if (DialogResult != DialogResult.None) return;
             projectName = string.Empty;
             taskName = string.Empty;
             startDate = string.Empty;
@@ -78,10 +79,10 @@ namespace SolsaRio
             // real entry beginning with "[" is dropped too.
             projectName = txtProjectName.Text.StartsWith("[") ? "" : txtProjectName.Text;
             taskName = txtTaskName.Text.StartsWith("[") ? "" : txtTaskName.Text;
-            // A masked date with unfilled leading positions shows spaces there, so it also counts
-            // as empty.
-            startDate = txtStartDate.Text.StartsWith("[") || txtStartDate.Text.StartsWith(" ") ? "" : txtStartDate.Text;
-            dueDate = txtDueDate.Text.StartsWith("[") || txtDueDate.Text.StartsWith(" ") ? "" : txtDueDate.Text;
+            // A partly typed masked date counts as empty, as on leaving its box (Enter clicks
+            // Filter without leaving it).
+            startDate = txtStartDate.Text.StartsWith("[") || (txtStartDate.Mask.Length > 0 && !txtStartDate.MaskFull) ? "" : txtStartDate.Text;
+            dueDate = txtDueDate.Text.StartsWith("[") || (txtDueDate.Mask.Length > 0 && !txtDueDate.MaskFull) ? "" : txtDueDate.Text;
             applyFilter = true;
             Close();
         }
@@ -365,7 +366,7 @@ namespace SolsaRio
             StartPosition = FormStartPosition.Manual;
             Text = "FilterDialog";
             Load += FilterDialog_Load;
-            Leave += FilterDialog_Leave;
+            Deactivate += FilterDialog_Leave;
             panel1.ResumeLayout(false);
             panel1.PerformLayout();
             ResumeLayout(false);
