@@ -404,6 +404,8 @@ namespace SolsaRio
                         break;
                     }
                 }
+                // A matter none of whose appointments passes the subject and date filter is not shown.
+                if (matterTreeNode.Nodes.Count == 0) tvProject.Nodes.Remove(matterTreeNode);
             }
 
             tvProject.ExpandAll();

@@ -328,6 +328,8 @@ namespace SolsaRio
 						break;
 					}
 				}
+                // A matter none of whose tasks passes the description and date filter is not shown.
+                if (parentNode.Nodes.Count == 0) tvProject.Nodes.Remove(parentNode);
 			}
 
 			tvProject.ExpandAll();
