@@ -144,6 +144,7 @@ namespace SolsaRio
             {
                 this.officeService.ClearMatters();
                 this.officeService.ClearAppointments();
+                loadingLabel.Text = "Loading...please wait.";
                 loadingLabel.Visible = true;
                 tvProject.Nodes.Clear();
                 this.Refresh();
@@ -321,6 +322,7 @@ namespace SolsaRio
             {
                 this.officeService.ClearMatters();
                 this.officeService.ClearAppointments();
+                loadingLabel.Text = "Loading...please wait.";
                 loadingLabel.Visible = true;
                 tvProject.Nodes.Clear();
                 this.Refresh();

@@ -171,6 +171,7 @@ namespace SolsaRio
 				officeService.ClearTasks();
             }
 
+            loadingLabel.Text = "Loading...please wait.";
             loadingLabel.Visible = true;
             tvProject.Nodes.Clear();
             // Paints the cleared tree and the loading label before the synchronous load in
