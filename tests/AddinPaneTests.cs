@@ -63,10 +63,11 @@ namespace Tests
             return fixture.Ui(() => node.Nodes.Cast<TreeNode>().Select(n => ((Appointment)n.Tag).Subject).ToArray());
         }
 
-        /// <summary>Clicks the pane's filter button and fills the dialog through its own controls; null closes it instead.</summary>
-        private FilterDialog Filter(TreeView tree, string text, string project, string name, string start = null, string due = null)
+        /// <summary>Clicks the pane's filter button and fills the dialog through its own controls (null closes it instead); returns its heading.</summary>
+        private string Filter(TreeView tree, string text, string project, string name, string start = null, string due = null)
         {
             var dialog = fixture.Opens<FilterDialog>(() => Button(tree, text).PerformClick());
+            string heading = fixture.Ui(() => AddinFixture.Controls(dialog).First(c => c.Name == "lblMain").Text);
             if (project == null)
             {
                 fixture.Ui(() => ((Button)AddinFixture.Controls(dialog).First(c => c.Name == "closeButton")).PerformClick());
@@ -86,7 +87,7 @@ namespace Tests
             }
             // The pane acts on the dialog's values after its modal loop ends, which can be after it hides.
             fixture.WaitUntil(() => project == null ? !Button(tree, text).Checked : Button(tree, text).ToolTipText.StartsWith("Remove"), "the filter");
-            return dialog;
+            return heading;
         }
 
         /// <summary>Double-clicks the node, as the user does.</summary>
@@ -227,8 +228,7 @@ namespace Tests
         public void AppointmentsFilterShowsMatchesUntilThePaneIsEntered()
         {
             var tree = Appointments();
-            var dialog = Filter(tree, "Filter Appointments", "contoso", "LEASE", "12/18/2026");
-            Assert.Equal("Filter Appointments", fixture.Ui(() => AddinFixture.Controls(dialog).First(c => c.Name == "lblMain").Text));
+            Assert.Equal("Filter Appointments", Filter(tree, "Filter Appointments", "contoso", "LEASE", "12/18/2026"));
             Assert.Equal(new[] { "Contoso Office Lease" }, Texts(tree.Nodes));
             var appointment = fixture.Ui(() => (Appointment)tree.Nodes[0].Nodes[0].Tag);
             Assert.Equal(new[] { appointment.StartTime + " - " + appointment.EndTime }, Texts(tree.Nodes[0].Nodes));

@@ -308,6 +308,7 @@ namespace SolsaRio
             {
                 refresh();
             }
+            frmSettings.Dispose();
         }
 
         public void refresh()
@@ -423,6 +424,9 @@ namespace SolsaRio
                 Point location = new Point(Control.MousePosition.X - fd.Width, Control.MousePosition.Y);
                 fd.Location = location;
                 fd.ShowDialog();
+                // Only the dialog's properties are read below, which stay readable once it is
+                // disposed.
+                fd.Dispose();
 
                 if (fd.applyFilter)
                 {

@@ -414,6 +414,7 @@ namespace SolsaRio
             {
                 refresh();
             }
+			authenticate.Dispose();
 		}
         public void refresh()
         {
@@ -461,6 +462,9 @@ namespace SolsaRio
                 Point location = new Point(Control.MousePosition.X - dialog.Width, Control.MousePosition.Y);
                 dialog.Location = location;
                 dialog.ShowDialog();
+                // Only the dialog's properties are read below, which stay readable once it is
+                // disposed.
+                dialog.Dispose();
                 if (dialog.applyFilter)
                 {
                     // Image 4 marks an active filter and image 3 the unfiltered state. These
