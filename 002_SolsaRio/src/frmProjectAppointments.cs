@@ -144,6 +144,7 @@ namespace SolsaRio
             {
                 this.officeService.ClearMatters();
                 this.officeService.ClearAppointments();
+                loadingLabel.Text = "Loading...please wait.";
                 loadingLabel.Visible = true;
                 tvProject.Nodes.Clear();
                 this.Refresh();
@@ -307,6 +308,7 @@ namespace SolsaRio
             {
                 refresh();
             }
+            frmSettings.Dispose();
         }
 
         public void refresh()
@@ -321,6 +323,7 @@ namespace SolsaRio
             {
                 this.officeService.ClearMatters();
                 this.officeService.ClearAppointments();
+                loadingLabel.Text = "Loading...please wait.";
                 loadingLabel.Visible = true;
                 tvProject.Nodes.Clear();
                 this.Refresh();
@@ -404,6 +407,8 @@ namespace SolsaRio
                         break;
                     }
                 }
+                // A matter none of whose appointments passes the subject and date filter is not shown.
+                if (matterTreeNode.Nodes.Count == 0) tvProject.Nodes.Remove(matterTreeNode);
             }
 
             tvProject.ExpandAll();
@@ -419,6 +424,9 @@ namespace SolsaRio
                 Point location = new Point(Control.MousePosition.X - fd.Width, Control.MousePosition.Y);
                 fd.Location = location;
                 fd.ShowDialog();
+                // Only the dialog's properties are read below, which stay readable once it is
+                // disposed.
+                fd.Dispose();
 
                 if (fd.applyFilter)
                 {

@@ -171,6 +171,7 @@ namespace SolsaRio
 				officeService.ClearTasks();
             }
 
+            loadingLabel.Text = "Loading...please wait.";
             loadingLabel.Visible = true;
             tvProject.Nodes.Clear();
             // Paints the cleared tree and the loading label before the synchronous load in
@@ -328,6 +329,8 @@ namespace SolsaRio
 						break;
 					}
 				}
+                // A matter none of whose tasks passes the description and date filter is not shown.
+                if (parentNode.Nodes.Count == 0) tvProject.Nodes.Remove(parentNode);
 			}
 
 			tvProject.ExpandAll();
@@ -411,6 +414,7 @@ namespace SolsaRio
             {
                 refresh();
             }
+			authenticate.Dispose();
 		}
         public void refresh()
         {
@@ -458,6 +462,9 @@ namespace SolsaRio
                 Point location = new Point(Control.MousePosition.X - dialog.Width, Control.MousePosition.Y);
                 dialog.Location = location;
                 dialog.ShowDialog();
+                // Only the dialog's properties are read below, which stay readable once it is
+                // disposed.
+                dialog.Dispose();
                 if (dialog.applyFilter)
                 {
                     // Image 4 marks an active filter and image 3 the unfiltered state. These
