@@ -215,6 +215,12 @@ namespace Tests
             Assert.Equal(new[] { "b.txt" }, Names(target));
             Assert.Equal(new[] { "a.txt", "a.txt", "b.txt" }, Names(source));
             Assert.Equal(new[] { "a.txt", "a.txt", "b.txt" }, Rows());
+
+            Select("b.txt");
+            Key(Keys.Control | Keys.C);
+            fixture.Expand("Entities", "My Contacts", "Ellen Harper");
+            Key(Keys.Control | Keys.V);
+            Assert.Contains("b.txt", Rows());
         }
 
         [Fact]

@@ -264,6 +264,13 @@ namespace Tests
             fixture.Click(box, "Cancel");
             fixture.WaitUntil(done, "Create Sub-Folder");
             Assert.Equal(2, fixture.Server("GET", "folders/FD-M2/children").Count());
+
+            done = Choose(fixture.Expand("Entities", "My Contacts", "Ellen Harper"), "Create Sub-Folder");
+            box = Shown<Form>(f => f.Text == "Name Required");
+            fixture.Ui(() => AddinFixture.Controls(box).OfType<TextBox>().Single().Text = name);
+            fixture.Click(box, "OK");
+            fixture.WaitUntil(done, "Create Sub-Folder");
+            Assert.Contains(name, fixture.Server("GET", "folders/FD-E2/children").Select(f => (string)f["name"]));
         }
 
         [Fact]

@@ -979,9 +979,9 @@ namespace SolsaRio
         private void createNewFolder(TreeNode node)
         {
             FolderManager fm = new FolderManager(officeService);
-            // Matter nodes resolve to the matter's root folder. Any other node's Tag is treated as
-            // a folder.
-            FolderObject parentFolder = (node.Tag is Matter) ? officeService.GetFolder(((Matter)node.Tag).FolderId) : (FolderObject)node.Tag;
+            // Matter and entity nodes resolve to their root folder. Any other node's Tag is treated
+            // as a folder.
+            FolderObject parentFolder = (node.Tag is Matter) ? officeService.GetFolder(((Matter)node.Tag).FolderId) : (node.Tag is Entity) ? officeService.GetFolder(((Entity)node.Tag).FolderId) : (FolderObject)node.Tag;
             string message = "New Folder";
             FolderManager.CreateSubFolder result = FolderManager.CreateSubFolder.FAILED_NAME;
             // Prompts again while the server rejects the name, showing the last attempt as the
@@ -1780,8 +1780,9 @@ namespace SolsaRio
                 if (copiedDocuments.Count != 0)
                 {
                     TreeNode node = tvProject.SelectedNode;
-                    // The keyboard paste treats any non-matter Tag as the target folder.
-                    FolderObject folder = (node.Tag is Matter) ? officeService.GetFolder(((Matter)node.Tag).FolderId) : (FolderObject)node.Tag;
+                    // The keyboard paste treats any Tag other than a matter or entity as the target
+                    // folder.
+                    FolderObject folder = (node.Tag is Matter) ? officeService.GetFolder(((Matter)node.Tag).FolderId) : (node.Tag is Entity) ? officeService.GetFolder(((Entity)node.Tag).FolderId) : (FolderObject)node.Tag;
                     DocumentMover documentMover = new DocumentMover();
                     documentMover.moveDocuments(officeService, copiedDocuments, folder, cutAction, loadDocuments, node);
                 }
