@@ -252,11 +252,15 @@ namespace Tests
             string[] folder = NewFolder("a.txt", "b.txt");
             string chosen = Directory.CreateDirectory(Path.Combine(fixture.ConfigHome, "saved " + folder[0])).FullName;
             Open(folder);
-            Select("a.txt", "b.txt");
-            Menu("Save");
-            Form browse = OpenForm("Browse For Folder");
-            fixture.Ui(() => ((FolderBrowserDialog)browse.GetType().GetField("owner", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(browse)).SelectedPath = chosen);
-            fixture.Click(browse, "OK");
+            Action save = () =>
+            {
+                Select("a.txt", "b.txt");
+                Menu("Save");
+                Form browse = OpenForm("Browse For Folder");
+                fixture.Ui(() => ((FolderBrowserDialog)browse.GetType().GetField("owner", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(browse)).SelectedPath = chosen);
+                fixture.Click(browse, "OK");
+            };
+            save();
             OpenForm("", "MessageBoxForm");
             Assert.False(fixture.Ui(() => pane.tvProject.Enabled || pane.documentListView.Enabled));
             Assert.Contains("File Transfer In Progress...", fixture.Ui(() => AddinFixture.Controls(pane).OfType<ToolStrip>().First().Items.Cast<ToolStripItem>().Select(i => i.Text)));
@@ -264,6 +268,12 @@ namespace Tests
             fixture.WaitUntil(() => pane.tvProject.Enabled && pane.documentListView.Enabled, "the pane enabled again");
             Assert.Equal("text of a.txt", File.ReadAllText(Path.Combine(chosen, "a.txt")));
             Assert.Equal("text of b.txt", File.ReadAllText(Path.Combine(chosen, "b.txt")));
+
+            File.Delete(Path.Combine(chosen, "b.txt"));
+            Directory.CreateDirectory(Path.Combine(chosen, "b.txt"));
+            save();
+            Assert.Equal("Some documents may not have been downloaded correctly, try again later or check with your system administrator.", fixture.Answer());
+            fixture.Click(OpenForm("File Transfer Results"), "Close");
         }
 
         [Fact]

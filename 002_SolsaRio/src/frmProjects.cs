@@ -1323,18 +1323,18 @@ namespace SolsaRio
         /// <param name="e">Arguments that have a list of the downloads as well as information on the success/failure of that downloads and an argument for external callback objects</param>
         private void downloadFinished(object sender, FileTransferManager.FileDownloadEventArgs e)
         {
-            // callbackargs[0] is the number of downloads queued and [1] is the number of selected
-            // rows, as set in saveSelectedDocuments.
-            int success = (int)((List<object>)e.callbackArguments)[0];
-            int target = (int)((List<object>)e.callbackArguments)[1];
+            // success counts the downloads that completed; callbackargs[0] is the number of
+            // downloads queued, as set in saveSelectedDocuments.
+            int success = e.transferResults.Count(r => r.success);
+            int target = (int)((List<object>)e.callbackArguments)[0];
 
-            // Success is reported only when the queued count matches the selection and is
-            // non-zero.
+            // Success is reported only when every queued download completed and at least one was
+            // queued.
             if (success == target && success > 0)
             {
                 MessageBox.Show("Documents downloaded successfully");
             }
-            else if (success > target)
+            else if (success < target)
             {
                 MessageBox.Show("Some documents may not have been downloaded correctly, try again later or check with your system administrator.", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
             }
