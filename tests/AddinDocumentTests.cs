@@ -402,10 +402,11 @@ namespace Tests
         [Fact]
         public void DraggingRowsOntoAFolderCopiesThemThereAndLeavesTheFilesForTheDrop()
         {
-            string[] source = NewFolder("a.txt", "b.txt"), target = NewFolder();
+            string session = Global.WorkingPath + @"Session Documents\", longName = new string('n', 250 - session.Length - 4) + ".txt";
+            string[] source = NewFolder("a.txt", "b.txt", longName), target = NewFolder();
             TreeNode node = Open(source);
             TreeNode targetNode = fixture.Ui(() => node.Parent.Nodes.Cast<TreeNode>().First(n => n.Text == target[1]));
-            Select("a.txt", "b.txt");
+            Select("a.txt", "b.txt", longName);
             IDataObject dragged = null;
             DragEventHandler enter = (s, e) => dragged = e.Data;
             fixture.Ui(() => pane.tvProject.DragEnter += enter);
@@ -415,13 +416,14 @@ namespace Tests
                 Mouse("OnMouseDown", "b.txt", MouseButtons.Left);
                 Mouse("OnMouseMove", "b.txt", MouseButtons.Left, 20);
             }, Center(pane.tvProject, fixture.Ui(() => targetNode.Bounds)));
-            fixture.WaitUntil(() => Files(target).Count == 2, "the copies");
+            fixture.WaitUntil(() => Files(target).Count == 3, "the copies");
             fixture.Ui(() => pane.tvProject.DragEnter -= enter);
-            string session = Global.WorkingPath + @"Session Documents\";
-            Assert.Equal(new[] { session + "a.txt", session + "b.txt" }, ((System.Collections.IEnumerable)dragged.GetData(DataFormats.FileDrop)).Cast<string>().OrderBy(p => p));
+            string[] dropped = ((System.Collections.IEnumerable)dragged.GetData(DataFormats.FileDrop)).Cast<string>().OrderBy(p => p).ToArray();
+            Assert.Equal(new[] { session + "a.txt", session + "b.txt" }, dropped.Take(2));
             Assert.Equal("text of b.txt", File.ReadAllText(session + "b.txt"));
-            Assert.Equal(new[] { "a.txt", "b.txt" }, Names(source));
-            fixture.WaitUntil(() => pane.tvProject.SelectedNode == targetNode && pane.documentListView.Items.Count == 2, "the target's documents");
+            Assert.Equal("text of " + longName, File.ReadAllText(dropped[2]));
+            Assert.Equal(new[] { "a.txt", "b.txt", longName }, Names(source));
+            fixture.WaitUntil(() => pane.tvProject.SelectedNode == targetNode && pane.documentListView.Items.Count == 3, "the target's documents");
         }
 
         [Fact]

@@ -1356,8 +1356,7 @@ namespace SolsaRio
                     String projName = Global.WorkingPath + @"Session Documents\" + doc.Name;
                     // Windows paths are limited to 260 characters. Long names are cut to 259
                     // characters in total, with the extension kept. The document's Name is changed
-                    // to match, so the file downloaded below has the same name as the path in the
-                    // drop list.
+                    // to match, and the file downloaded below takes that name.
                     if (projName.Length >= 260)
                     {
                         string extension = projName.Substring(projName.LastIndexOf('.'));
@@ -1385,8 +1384,9 @@ namespace SolsaRio
             {
 
                 // Files must be on disk before DoDragDrop, because the drop target reads them from
-                // the file drop list. This call blocks until every download finishes.
-                downloadDocumentsToFolder(docsDrag);
+                // the file drop list, which holds the paths the files were written to. This call
+                // blocks until every download finishes.
+                paths = downloadDocumentsToFolder(docsDrag);
                 data.SetFileDropList(paths);
                 documentListView.DoDragDrop(data, (data.GetFileDropList() != null) ? DragDropEffects.All : (DragDropEffects.Move | DragDropEffects.Scroll));
             }
