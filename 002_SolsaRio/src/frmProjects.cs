@@ -1827,11 +1827,12 @@ namespace SolsaRio
         private void openToolStripMenuItem_Click(object sender, EventArgs e)
         {
             // A pending tree right-click decides the source. The list selection is used only when
-            // no tree node was right-clicked.
+            // no tree node was right-clicked. The right-click is used once and then cleared.
             if (documentListView.SelectedItems.Count != 0 && rightClickNode == null)
                 openDocument(this.documentListView.SelectedItems[0].Tag as FileObject);
             else if (tvProject.SelectedNode.Tag is FileObject && rightClickNode != null)
                 openDocument(tvProject.SelectedNode.Tag as FileObject);
+            rightClickNode = null;
         }
 
         private void openDocument(FileObject doc)
