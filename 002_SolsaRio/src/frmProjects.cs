@@ -898,7 +898,7 @@ namespace SolsaRio
                 // Size is shown in whole KB.
                 edit.sizeField.Text = (doc.Size/1024).ToString() + "KB";
                 edit.authorNameTextBox.Text = doc.AuthorName;
-                edit.createdDatePicker.Value = (DateTime)doc.CreatedOn;
+                edit.createdDatePicker.Value = doc.CreatedOn ?? edit.createdDatePicker.Value;
                 if (doc.ModifiedOn != null)
                 {
                     edit.modifiedOnPicker.Value = (DateTime)doc.ModifiedOn;
@@ -1623,9 +1623,9 @@ namespace SolsaRio
                 }
                 else
                 {
-                    // Replaces the previous "(n)" marker, which is three characters long, so
-                    // "report(1).pdf" becomes "report(2).pdf" rather than "report(1)(2).pdf".
-                    fileName = fileName.Remove(loc, 3);
+                    // Replaces the previous "(n)" marker, so "report(1).pdf" becomes "report(2).pdf"
+                    // rather than "report(1)(2).pdf", and "report(9).pdf" becomes "report(10).pdf".
+                    fileName = fileName.Remove(loc, ("(" + (labelAppendCounter - 1) + ")").Length);
                     fileName = fileName.Insert(loc, "(" + labelAppendCounter + ")");
                 }
 
@@ -1868,8 +1868,10 @@ namespace SolsaRio
                     {
                         w.Write(doc.Content.Content);
                     }
-                    // Opens the file with the program Windows associates with its extension. A
-                    // document with no content still opens as an empty file.
+                    // The file is closed first, so the program finds it complete and free. Opens
+                    // the file with the program Windows associates with its extension. A document
+                    // with no content still opens as an empty file.
+                    w.Close();
                     System.Diagnostics.Process.Start(folder);
                 }
                 catch (Exception ex)
