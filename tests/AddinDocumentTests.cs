@@ -215,6 +215,12 @@ namespace Tests
             Assert.Equal(new[] { "b.txt" }, Names(target));
             Assert.Equal(new[] { "a.txt", "a.txt", "b.txt" }, Names(source));
             Assert.Equal(new[] { "a.txt", "a.txt", "b.txt" }, Rows());
+
+            Select("b.txt");
+            Key(Keys.Control | Keys.C);
+            fixture.Expand("Entities", "My Contacts", "Ellen Harper");
+            Key(Keys.Control | Keys.V);
+            Assert.Contains("b.txt", Rows());
         }
 
         [Fact]
@@ -246,11 +252,15 @@ namespace Tests
             string[] folder = NewFolder("a.txt", "b.txt");
             string chosen = Directory.CreateDirectory(Path.Combine(fixture.ConfigHome, "saved " + folder[0])).FullName;
             Open(folder);
-            Select("a.txt", "b.txt");
-            Menu("Save");
-            Form browse = OpenForm("Browse For Folder");
-            fixture.Ui(() => ((FolderBrowserDialog)browse.GetType().GetField("owner", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(browse)).SelectedPath = chosen);
-            fixture.Click(browse, "OK");
+            Action save = () =>
+            {
+                Select("a.txt", "b.txt");
+                Menu("Save");
+                Form browse = OpenForm("Browse For Folder");
+                fixture.Ui(() => ((FolderBrowserDialog)browse.GetType().GetField("owner", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(browse)).SelectedPath = chosen);
+                fixture.Click(browse, "OK");
+            };
+            save();
             OpenForm("", "MessageBoxForm");
             Assert.False(fixture.Ui(() => pane.tvProject.Enabled || pane.documentListView.Enabled));
             Assert.Contains("File Transfer In Progress...", fixture.Ui(() => AddinFixture.Controls(pane).OfType<ToolStrip>().First().Items.Cast<ToolStripItem>().Select(i => i.Text)));
@@ -258,6 +268,12 @@ namespace Tests
             fixture.WaitUntil(() => pane.tvProject.Enabled && pane.documentListView.Enabled, "the pane enabled again");
             Assert.Equal("text of a.txt", File.ReadAllText(Path.Combine(chosen, "a.txt")));
             Assert.Equal("text of b.txt", File.ReadAllText(Path.Combine(chosen, "b.txt")));
+
+            File.Delete(Path.Combine(chosen, "b.txt"));
+            Directory.CreateDirectory(Path.Combine(chosen, "b.txt"));
+            save();
+            Assert.Equal("Some documents may not have been downloaded correctly, try again later or check with your system administrator.", fixture.Answer());
+            fixture.Click(OpenForm("File Transfer Results"), "Close");
         }
 
         [Fact]
@@ -386,10 +402,11 @@ namespace Tests
         [Fact]
         public void DraggingRowsOntoAFolderCopiesThemThereAndLeavesTheFilesForTheDrop()
         {
-            string[] source = NewFolder("a.txt", "b.txt"), target = NewFolder();
+            string session = Global.WorkingPath + @"Session Documents\", longName = new string('n', 250 - session.Length - 4) + ".txt";
+            string[] source = NewFolder("a.txt", "b.txt", longName), target = NewFolder();
             TreeNode node = Open(source);
             TreeNode targetNode = fixture.Ui(() => node.Parent.Nodes.Cast<TreeNode>().First(n => n.Text == target[1]));
-            Select("a.txt", "b.txt");
+            Select("a.txt", "b.txt", longName);
             IDataObject dragged = null;
             DragEventHandler enter = (s, e) => dragged = e.Data;
             fixture.Ui(() => pane.tvProject.DragEnter += enter);
@@ -399,13 +416,14 @@ namespace Tests
                 Mouse("OnMouseDown", "b.txt", MouseButtons.Left);
                 Mouse("OnMouseMove", "b.txt", MouseButtons.Left, 20);
             }, Center(pane.tvProject, fixture.Ui(() => targetNode.Bounds)));
-            fixture.WaitUntil(() => Files(target).Count == 2, "the copies");
+            fixture.WaitUntil(() => Files(target).Count == 3, "the copies");
             fixture.Ui(() => pane.tvProject.DragEnter -= enter);
-            string session = Global.WorkingPath + @"Session Documents\";
-            Assert.Equal(new[] { session + "a.txt", session + "b.txt" }, ((System.Collections.IEnumerable)dragged.GetData(DataFormats.FileDrop)).Cast<string>().OrderBy(p => p));
+            string[] dropped = ((System.Collections.IEnumerable)dragged.GetData(DataFormats.FileDrop)).Cast<string>().OrderBy(p => p).ToArray();
+            Assert.Equal(new[] { session + "a.txt", session + "b.txt" }, dropped.Take(2));
             Assert.Equal("text of b.txt", File.ReadAllText(session + "b.txt"));
-            Assert.Equal(new[] { "a.txt", "b.txt" }, Names(source));
-            fixture.WaitUntil(() => pane.tvProject.SelectedNode == targetNode && pane.documentListView.Items.Count == 2, "the target's documents");
+            Assert.Equal("text of " + longName, File.ReadAllText(dropped[2]));
+            Assert.Equal(new[] { "a.txt", "b.txt", longName }, Names(source));
+            fixture.WaitUntil(() => pane.tvProject.SelectedNode == targetNode && pane.documentListView.Items.Count == 3, "the target's documents");
         }
 
         [Fact]

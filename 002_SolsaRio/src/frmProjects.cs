@@ -898,7 +898,7 @@ namespace SolsaRio
                 // Size is shown in whole KB.
                 edit.sizeField.Text = (doc.Size/1024).ToString() + "KB";
                 edit.authorNameTextBox.Text = doc.AuthorName;
-                edit.createdDatePicker.Value = (DateTime)doc.CreatedOn;
+                edit.createdDatePicker.Value = doc.CreatedOn ?? edit.createdDatePicker.Value;
                 if (doc.ModifiedOn != null)
                 {
                     edit.modifiedOnPicker.Value = (DateTime)doc.ModifiedOn;
@@ -979,9 +979,9 @@ namespace SolsaRio
         private void createNewFolder(TreeNode node)
         {
             FolderManager fm = new FolderManager(officeService);
-            // Matter nodes resolve to the matter's root folder. Any other node's Tag is treated as
-            // a folder.
-            FolderObject parentFolder = (node.Tag is Matter) ? officeService.GetFolder(((Matter)node.Tag).FolderId) : (FolderObject)node.Tag;
+            // Matter and entity nodes resolve to their root folder. Any other node's Tag is treated
+            // as a folder.
+            FolderObject parentFolder = (node.Tag is Matter) ? officeService.GetFolder(((Matter)node.Tag).FolderId) : (node.Tag is Entity) ? officeService.GetFolder(((Entity)node.Tag).FolderId) : (FolderObject)node.Tag;
             string message = "New Folder";
             FolderManager.CreateSubFolder result = FolderManager.CreateSubFolder.FAILED_NAME;
             // Prompts again while the server rejects the name, showing the last attempt as the
@@ -1323,18 +1323,18 @@ namespace SolsaRio
         /// <param name="e">Arguments that have a list of the downloads as well as information on the success/failure of that downloads and an argument for external callback objects</param>
         private void downloadFinished(object sender, FileTransferManager.FileDownloadEventArgs e)
         {
-            // callbackargs[0] is the number of downloads queued and [1] is the number of selected
-            // rows, as set in saveSelectedDocuments.
-            int success = (int)((List<object>)e.callbackArguments)[0];
-            int target = (int)((List<object>)e.callbackArguments)[1];
+            // success counts the downloads that completed; callbackargs[0] is the number of
+            // downloads queued, as set in saveSelectedDocuments.
+            int success = e.transferResults.Count(r => r.success);
+            int target = (int)((List<object>)e.callbackArguments)[0];
 
-            // Success is reported only when the queued count matches the selection and is
-            // non-zero.
+            // Success is reported only when every queued download completed and at least one was
+            // queued.
             if (success == target && success > 0)
             {
                 MessageBox.Show("Documents downloaded successfully");
             }
-            else if (success > target)
+            else if (success < target)
             {
                 MessageBox.Show("Some documents may not have been downloaded correctly, try again later or check with your system administrator.", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
             }
@@ -1356,8 +1356,7 @@ namespace SolsaRio
                     String projName = Global.WorkingPath + @"Session Documents\" + doc.Name;
                     // Windows paths are limited to 260 characters. Long names are cut to 259
                     // characters in total, with the extension kept. The document's Name is changed
-                    // to match, so the file downloaded below has the same name as the path in the
-                    // drop list.
+                    // to match, and the file downloaded below takes that name.
                     if (projName.Length >= 260)
                     {
                         string extension = projName.Substring(projName.LastIndexOf('.'));
@@ -1385,8 +1384,9 @@ namespace SolsaRio
             {
 
                 // Files must be on disk before DoDragDrop, because the drop target reads them from
-                // the file drop list. This call blocks until every download finishes.
-                downloadDocumentsToFolder(docsDrag);
+                // the file drop list, which holds the paths the files were written to. This call
+                // blocks until every download finishes.
+                paths = downloadDocumentsToFolder(docsDrag);
                 data.SetFileDropList(paths);
                 documentListView.DoDragDrop(data, (data.GetFileDropList() != null) ? DragDropEffects.All : (DragDropEffects.Move | DragDropEffects.Scroll));
             }
@@ -1623,9 +1623,9 @@ namespace SolsaRio
                 }
                 else
                 {
-                    // Replaces the previous "(n)" marker, which is three characters long, so
-                    // "report(1).pdf" becomes "report(2).pdf" rather than "report(1)(2).pdf".
-                    fileName = fileName.Remove(loc, 3);
+                    // Replaces the previous "(n)" marker, so "report(1).pdf" becomes "report(2).pdf"
+                    // rather than "report(1)(2).pdf", and "report(9).pdf" becomes "report(10).pdf".
+                    fileName = fileName.Remove(loc, ("(" + (labelAppendCounter - 1) + ")").Length);
                     fileName = fileName.Insert(loc, "(" + labelAppendCounter + ")");
                 }
 
@@ -1780,8 +1780,9 @@ namespace SolsaRio
                 if (copiedDocuments.Count != 0)
                 {
                     TreeNode node = tvProject.SelectedNode;
-                    // The keyboard paste treats any non-matter Tag as the target folder.
-                    FolderObject folder = (node.Tag is Matter) ? officeService.GetFolder(((Matter)node.Tag).FolderId) : (FolderObject)node.Tag;
+                    // The keyboard paste treats any Tag other than a matter or entity as the target
+                    // folder.
+                    FolderObject folder = (node.Tag is Matter) ? officeService.GetFolder(((Matter)node.Tag).FolderId) : (node.Tag is Entity) ? officeService.GetFolder(((Entity)node.Tag).FolderId) : (FolderObject)node.Tag;
                     DocumentMover documentMover = new DocumentMover();
                     documentMover.moveDocuments(officeService, copiedDocuments, folder, cutAction, loadDocuments, node);
                 }
@@ -1826,11 +1827,12 @@ namespace SolsaRio
         private void openToolStripMenuItem_Click(object sender, EventArgs e)
         {
             // A pending tree right-click decides the source. The list selection is used only when
-            // no tree node was right-clicked.
+            // no tree node was right-clicked. The right-click is used once and then cleared.
             if (documentListView.SelectedItems.Count != 0 && rightClickNode == null)
                 openDocument(this.documentListView.SelectedItems[0].Tag as FileObject);
             else if (tvProject.SelectedNode.Tag is FileObject && rightClickNode != null)
                 openDocument(tvProject.SelectedNode.Tag as FileObject);
+            rightClickNode = null;
         }
 
         private void openDocument(FileObject doc)
@@ -1866,8 +1868,10 @@ namespace SolsaRio
                     {
                         w.Write(doc.Content.Content);
                     }
-                    // Opens the file with the program Windows associates with its extension. A
-                    // document with no content still opens as an empty file.
+                    // The file is closed first, so the program finds it complete and free. Opens
+                    // the file with the program Windows associates with its extension. A document
+                    // with no content still opens as an empty file.
+                    w.Close();
                     System.Diagnostics.Process.Start(folder);
                 }
                 catch (Exception ex)
