@@ -89,6 +89,38 @@ namespace Tests
             Assert.Contains(listeners, l => l.GetType().Name == "DeletedItemsEvents" && l.FolderEntryIDs.Contains(Store.Current.GetDefaultFolder(OlDefaultFolders.olFolderDeletedItems).EntryID));
         }
 
+        /// <summary>
+        /// A start while another program holds a bundled library file open: the error is shown and the add-in's
+        /// instance is still created.
+        /// </summary>
+        [Fact]
+        public void StartupGoesOnWhenALibraryFileIsLocked()
+        {
+            var integration = typeof(AddinModule).Assembly.GetType("SolsaRio.Integration");
+            var instance = integration.GetField("instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            var first = instance.GetValue(null);
+            System.Exception error = null;
+            try
+            {
+                using (new FileStream(Path.Combine(Global.WorkingPath, "Resources", "Redemption.dll"), FileMode.Open, FileAccess.Read, FileShare.Read))
+                {
+                    instance.SetValue(null, null);
+                    fixture.Begin(() =>
+                    {
+                        try { integration.GetMethod("CreateInstance").Invoke(null, new object[] { fixture.Module.OutlookApp }); }
+                        catch (System.Exception e) { error = e.InnerException; }
+                    });
+                    Assert.Equal("Error creating files at location, " + Path.Combine(Global.WorkingPath, "Resources"), fixture.Answer());
+                }
+                fixture.WaitUntil(() => error != null || instance.GetValue(null) != null, "the instance");
+                Assert.Null(error);
+            }
+            finally
+            {
+                instance.SetValue(null, first);
+            }
+        }
+
         [Fact]
         public void QuitEmptiesTheTempFoldersAndShutdownDetachesTheListeners()
         {

@@ -250,6 +250,7 @@ namespace SolsaRio
             {
                 Global.ShowError("Error creating files at location, " + resourcesFile);
                 Global.HandleError(ex.Message);
+                return;
             }
 
 
