@@ -1145,9 +1145,8 @@ namespace SolsaRio
 
                     taskItem.ActualWork = Convert.ToInt32(task.ActualWork);
                     taskItem.Categories = officeService.GetSettings().SystemName ?? "System";
-                    // This cast throws when Reminder is null, and the outer catch then skips the
-                    // whole task.
-                    taskItem.ReminderSet = (bool)task.Reminder;
+                    // A null Reminder counts as no reminder, as for appointments.
+                    taskItem.ReminderSet = task.Reminder == true ? true : false;
 
                     if (task.ReminderDate != null)
                     {
