@@ -1169,6 +1169,7 @@ namespace SolsaRio
                     }
                     catch (Exception e)
                     {
+                        Global.HandleError(e);
                         // If Save fails, the item's EntryID is recorded as a deleted key instead
                         // of being written to the task map.
                         TCDataStore.getInstance().storeDeletedKey(taskItem.EntryID);
@@ -1411,9 +1412,8 @@ namespace SolsaRio
                         documentItem.SetDocument(fileLocation);
                         documentItem.SentOnBehalfOfName = file.AuthorName;
 
-                        // The check is on ModifiedBy, but ModifiedOn is what gets read;
-                        // ModifiedOn.Value throws if it is null.
-                        if (file.ModifiedBy != null)
+                        // The dates are set only when both the modifier and the modified date are given.
+                        if (file.ModifiedBy != null && file.ModifiedOn.HasValue)
                         {
                             documentItem.SentOn = file.ModifiedOn.Value;
                             documentItem.LastSaveDateTime = file.ModifiedOn.Value;
