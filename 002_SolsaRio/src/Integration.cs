@@ -250,6 +250,7 @@ namespace SolsaRio
             {
                 Global.ShowError("Error creating files at location, " + resourcesFile);
                 Global.HandleError(ex.Message);
+                return;
             }
 
 
@@ -1144,9 +1145,8 @@ namespace SolsaRio
 
                     taskItem.ActualWork = Convert.ToInt32(task.ActualWork);
                     taskItem.Categories = officeService.GetSettings().SystemName ?? "System";
-                    // This cast throws when Reminder is null, and the outer catch then skips the
-                    // whole task.
-                    taskItem.ReminderSet = (bool)task.Reminder;
+                    // A null Reminder counts as no reminder, as for appointments.
+                    taskItem.ReminderSet = task.Reminder == true ? true : false;
 
                     if (task.ReminderDate != null)
                     {
@@ -1169,6 +1169,7 @@ namespace SolsaRio
                     }
                     catch (Exception e)
                     {
+                        Global.HandleError(e);
                         // If Save fails, the item's EntryID is recorded as a deleted key instead
                         // of being written to the task map.
                         TCDataStore.getInstance().storeDeletedKey(taskItem.EntryID);
@@ -1411,9 +1412,8 @@ namespace SolsaRio
                         documentItem.SetDocument(fileLocation);
                         documentItem.SentOnBehalfOfName = file.AuthorName;
 
-                        // The check is on ModifiedBy, but ModifiedOn is what gets read;
-                        // ModifiedOn.Value throws if it is null.
-                        if (file.ModifiedBy != null)
+                        // The dates are set only when both the modifier and the modified date are given.
+                        if (file.ModifiedBy != null && file.ModifiedOn.HasValue)
                         {
                             documentItem.SentOn = file.ModifiedOn.Value;
                             documentItem.LastSaveDateTime = file.ModifiedOn.Value;
