@@ -43,13 +43,13 @@ namespace Tests
         }
 
         [Fact]
-        public void ReportsAnUnavailableServiceAndAProxyThatRejectsTheCredentials()
+        public void ReportsAnUnavailableServiceAProxyThatRejectsTheCredentialsAndAConflict()
         {
             var port = RestServerFixture.FreePort();
             var listener = new HttpListener();
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
             listener.Start();
-            var answers = new Queue<(int, string)>(new[] { (503, "{\"message\":\"The back office is down for maintenance\"}"), (407, "<html><body>Proxy authentication required</body></html>") });
+            var answers = new Queue<(int, string)>(new[] { (503, "{\"message\":\"The back office is down for maintenance\"}"), (407, "<html><body>Proxy authentication required</body></html>"), (409, "{\"message\":\"The appointment was changed by another user\"}"), (422, "{\"message\":\"Unprocessable\"}") });
             AsyncCallback answer = null;
             answer = result =>
             {
@@ -68,6 +68,8 @@ namespace Tests
             var service = Fixture.Connect(Fixture.SignIn(), "http://127.0.0.1:" + port + "/outlook-office/v1/~DBAlias");
             Assert.Null(service.GetSettings());
             Assert.Null(service.GetSettings());
+            Assert.False(service.DeleteAppointment(new Appointment { Id = "A1" }));
+            Assert.Null(service.GetAppointment("A1"));
             Assert.Equal(new[] { 503, 401 }, Fixture.Errors);
             listener.Close();
         }

@@ -1093,8 +1093,11 @@ namespace Galsator.Common.Rest.Client
                     }
                     authHandler.HandleAuthenticationFailure();
                     throw new AuthenticationFailureException(response.Content);
-                // All statuses not listed above, including any 2xx or 3xx, are treated as success
-                // and deserialized.
+                // Like a 500, any other 4xx or 5xx status, such as 409 or 429, reaches no handler;
+                // it only throws with the status and the server's message.
+                case HttpStatusCode status when (int)status >= 400:
+                    throw new Exception("HTTP " + (int)status + " " + status + " - " + message);
+                // All other statuses, any 2xx or 3xx, are treated as success and deserialized.
                 default:
                     log.Debug("CallAPI() - response status code: " + response.StatusCode);
 
