@@ -1224,6 +1224,7 @@ namespace Galsator.Common.Rest.Client
                                 log.Debug("proxyResponse() - response status code: " + webResponse.StatusCode);
                                 break;
                         }
+                        webResponse.Close();
                     } else
                     {
                         // A WebException with no HTTP response, such as a DNS or connect failure,
