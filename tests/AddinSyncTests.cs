@@ -204,6 +204,12 @@ namespace Tests
             // Later saves of the linked item send its changes.
             Edit(shared, "Shared on save, moved");
             fixture.WaitUntil(() => (string)fixture.Server("GET", "appointments/" + sent["id"])["subject"] == "Shared on save, moved", "the change on the server");
+            // A save with no change sends nothing.
+            var version = (int)fixture.Server("GET", "appointments/" + sent["id"])["version"];
+            Edit(shared, "Shared on save, moved");
+            Edit(shared, "Shared on save, moved again");
+            fixture.WaitUntil(() => (string)fixture.Server("GET", "appointments/" + sent["id"])["subject"] == "Shared on save, moved again", "the second change");
+            Assert.Equal(version + 1, (int)fixture.Server("GET", "appointments/" + sent["id"])["version"]);
         }
 
         /// <summary>

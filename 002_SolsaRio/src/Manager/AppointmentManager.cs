@@ -151,10 +151,13 @@ namespace SolsaRio.Manager
                 if (matchingAppointment != null)
                 {                    
                     // Missing matter, entity or types in the cached edit fall back to the server
-                    // values, so an Outlook-side save never clears them.
+                    // values, so an Outlook-side save never clears them; the url and version,
+                    // which Outlook does not hold, are the server's.
                     appointment.MatterId = appointment.MatterId == null ? matchingAppointment.MatterId : appointment.MatterId;
                     appointment.EntityId = appointment.EntityId == null ? matchingAppointment.EntityId : appointment.EntityId;
                     appointment.Types = (appointment.Types.Count == 0) ? matchingAppointment.Types : appointment.Types;   
+                    appointment.Url = matchingAppointment.Url;
+                    appointment.Version = matchingAppointment.Version;
                     
                     // The comparison must run before setDatesToSuite, because hasChanged itself
                     // converts the local times from translate to UTC.
@@ -339,13 +342,13 @@ namespace SolsaRio.Manager
         }
 
         /// <summary>
-        /// Returns true when any field differs. Attendees and Types are lists compared by
-        /// reference, so separately built lists always count as different.
+        /// Returns true when any field differs. Attendees (address, name, and response state in
+        /// either letter case) and Types are compared item by item, in order.
         /// </summary>
         private bool compareFields(Appointment originalAppointment, Appointment updatedAppointment)
         {
             if (!(originalAppointment.AllDay == updatedAppointment.AllDay &&
-                originalAppointment.Attendees == updatedAppointment.Attendees &&
+                originalAppointment.Attendees.Select(a => (a.Address, a.Name, a.ResponseStatus?.ToUpper())).SequenceEqual(updatedAppointment.Attendees.Select(a => (a.Address, a.Name, a.ResponseStatus?.ToUpper()))) &&
                 originalAppointment.EntityId == updatedAppointment.EntityId &&
                 originalAppointment.Location == updatedAppointment.Location &&
                 originalAppointment.MatterId == updatedAppointment.MatterId &&
@@ -353,7 +356,7 @@ namespace SolsaRio.Manager
                 originalAppointment.Reminder == updatedAppointment.Reminder &&
                 originalAppointment.ReminderMinutesBefore == updatedAppointment.ReminderMinutesBefore &&
                 originalAppointment.Subject == updatedAppointment.Subject &&
-                originalAppointment.Types == updatedAppointment.Types &&
+                originalAppointment.Types.SequenceEqual(updatedAppointment.Types) &&
                 originalAppointment.Url == updatedAppointment.Url &&
                 originalAppointment.Version == updatedAppointment.Version))
             {
