@@ -143,6 +143,9 @@ namespace Tests
             Directory.CreateDirectory(session);
             fixture.Ui(() =>
             {
+                ((Redemption.RDOAppointmentItem)window.Item).AllDayEvent = true;
+                window.Start = new DateTime(2027, 3, 5);
+                window.End = new DateTime(2027, 3, 6);
                 window.Subject = "Inspector share test";
                 window.Save();
                 window.Close();
@@ -154,6 +157,8 @@ namespace Tests
             IOfficeService service = OfficeServiceImpl.GetInstance();
             var sent = service.GetAppointment(id);
             Assert.Equal("Inspector share test", sent.Subject);
+            // An all-day appointment starts at the local midnight of its day.
+            Assert.Equal(new DateTime(2027, 3, 5).ToUniversalTime(), sent.StartTime.Value.ToUniversalTime());
             Assert.Equal("M2", sent.MatterId);
             Assert.Equal(new[] { "hearing" }, sent.Types);
 

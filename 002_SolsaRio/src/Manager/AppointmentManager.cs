@@ -259,11 +259,10 @@ namespace SolsaRio.Manager
                 }
                 else
                 {
-                    // Without cached dates, local midnight is converted to UTC and truncated; east
-                    // of UTC this gives the previous day, for example 00:00 +02:00 on the 5th
-                    // becomes the 4th.
-                    appointment.StartTime = appointmentItem.Start.Date.ToUniversalTime().Date;
-                    appointment.EndTime = appointmentItem.End.Date.ToUniversalTime().Date;
+                    // Without cached dates the item's local dates are used, as when the user
+                    // changed them above.
+                    appointment.StartTime = appointmentItem.Start.Date;
+                    appointment.EndTime = appointmentItem.End.Date;
                 }
             }
             else
