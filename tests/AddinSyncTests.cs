@@ -100,8 +100,8 @@ namespace Tests
             return fixture.Ui(() => Item<T>(folder, subject));
         }
 
-        /// <summary>Opens a saved item's inspector, gives it this subject, saves and closes it once its pane has loaded.</summary>
-        private void Edit(object item, string subject)
+        /// <summary>Opens a saved item's inspector, gives it this subject (and end or due date), saves and closes it once its pane has loaded.</summary>
+        private void Edit(object item, string subject, System.DateTime? end = null)
         {
             var inspector = fixture.Ui(() => fixture.Host.OpenInspector(item));
             var pane = fixture.Ui(() => inspector.Panes.First(p => p is frmDetailsFlat));
@@ -109,6 +109,7 @@ namespace Tests
             fixture.Ui(() =>
             {
                 inspector.Subject = subject;
+                inspector.End = end ?? inspector.End;
                 inspector.Save();
                 inspector.Close();
             });
@@ -229,6 +230,23 @@ namespace Tests
             Assert.Equal((string)sent["id"], TCDataStore.getInstance().readEntryIDIndex(shared.EntryID));
             Edit(shared, "Task shared on save, renamed");
             fixture.WaitUntil(() => (string)fixture.Server("GET", "tasks/" + sent["id"])["description"] == "Task shared on save, renamed", "the change on the server");
+        }
+
+        /// <summary>
+        /// A pulled task given a due date in Outlook sends it when the server's copy has no dates, and
+        /// sends its start date as the due date when the server's copy has a start date alone.
+        /// </summary>
+        [Fact]
+        public void APulledTaskGivenADueDateSendsIt()
+        {
+            var undated = Post("tasks", new JObject { ["description"] = "Undated task" });
+            var started = Post("tasks", new JObject { ["description"] = "Started task", ["startDate"] = "2027-01-06T09:00:00Z" });
+            Refresh();
+            Edit(Item<TaskItem>(tasks, "Undated task"), "Undated task", new System.DateTime(2027, 1, 8));
+            Edit(Item<TaskItem>(tasks, "Started task"), "Started task", new System.DateTime(2027, 1, 8));
+            fixture.WaitUntil(() => (string)fixture.Server("GET", "tasks/" + started)["dueDate"] != null, "the due dates on the server");
+            Assert.Equal(new System.DateTime(2027, 1, 8).ToUniversalTime(), ((System.DateTime)fixture.Server("GET", "tasks/" + undated)["dueDate"]).ToUniversalTime());
+            Assert.Equal(new System.DateTime(2027, 1, 6, 9, 0, 0, System.DateTimeKind.Utc), ((System.DateTime)fixture.Server("GET", "tasks/" + started)["dueDate"]).ToUniversalTime());
         }
 
         [Fact]

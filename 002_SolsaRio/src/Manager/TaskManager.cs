@@ -273,9 +273,9 @@ namespace SolsaRio.Manager
                 //StartDate
                 if (item.StartDate != DateTime.MinValue && !item.StartDate.ToString().Equals(defaultDate.ToString()))
                 {
-                    // If the remote task has no start date, the due date is sent as the start
-                    // date. The due date below follows the same rule in reverse.
-                    if (edit && !suiteTask.StartDate.HasValue && item.DueDate != null)
+                    // If the remote task has no start date, the item's due date, when set, is sent
+                    // as the start date. The due date below follows the same rule in reverse.
+                    if (edit && !suiteTask.StartDate.HasValue && item.DueDate != DateTime.MinValue && !item.DueDate.ToString().Equals(defaultDate.ToString()))
                     {
                         task.StartDate = item.DueDate;
                     }
@@ -289,7 +289,7 @@ namespace SolsaRio.Manager
                 //DueDate
                 if (item.DueDate != DateTime.MinValue && !item.DueDate.ToString().Equals(defaultDate.ToString()))
                 {
-                    if (edit && !suiteTask.DueDate.HasValue && item.StartDate != null)
+                    if (edit && !suiteTask.DueDate.HasValue && item.StartDate != DateTime.MinValue && !item.StartDate.ToString().Equals(defaultDate.ToString()))
                     {
                         task.DueDate = item.StartDate;
                     }
@@ -565,8 +565,7 @@ namespace SolsaRio.Manager
                 // due date.
                 if (suiteVersion.DueDate == null && suiteVersion.StartDate != null)
                 {
-                    returnTask.DueDate = DateTime.SpecifyKind((DateTime)suiteVersion.StartDate, DateTimeKind.Local);
-                    returnTask.DueDate = TimeZoneInfo.ConvertTimeToUtc((DateTime)returnTask.DueDate, TimeZoneInfo.Local);
+                    returnTask.DueDate = DateTime.SpecifyKind((DateTime)suiteVersion.StartDate, DateTimeKind.Utc);
                 }
                 else
                 {
