@@ -41,9 +41,9 @@ namespace SolsaRio.Manager
                     if (apptItem.Recipients.Count > 0)
                     {
                         var recipients = ((System.Collections.IEnumerable)apptItem.Recipients).Cast<RDORecipient>().ToList();
-                        // Address comparison is exact and case-sensitive, so the same address in
-                        // different case counts as missing.
-                        if (!recipients.Exists(x => x.Address.Equals(senderEmail)))
+                        // Addresses are compared ignoring case; a recipient without an address
+                        // does not match.
+                        if (!recipients.Exists(x => senderEmail.Equals(x.Address, StringComparison.OrdinalIgnoreCase)))
                         {
                             includeToRecipient = true;
                         }
@@ -105,11 +105,12 @@ namespace SolsaRio.Manager
                 }                    
 
                 string senderEmail = getSenderEmailAddress(apptItem);
-                if (apptItem.Sender != null && !string.IsNullOrWhiteSpace(senderEmail))
+                // As in add, the sender is added and recorded as the creator only when it is not
+                // already a recipient.
+                if (apptItem.Sender != null && !string.IsNullOrWhiteSpace(senderEmail) && !((System.Collections.IEnumerable)apptItem.Recipients).Cast<RDORecipient>().Any(x => senderEmail.Equals(x.Address, StringComparison.OrdinalIgnoreCase)))
                 {
-                    // Unlike add, the sender is added without checking whether it is already a
-                    // recipient.
                     apptItem.Recipients.AddEx(senderEmail, senderEmail, "SMTP", OlMailRecipientType.olTo);
+                    appointment.creator = senderEmail;
                 }
 
                 appointment.StartTime = appointment.StartTime.Value.ToUniversalTime();
