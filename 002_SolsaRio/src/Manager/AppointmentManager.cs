@@ -295,9 +295,9 @@ namespace SolsaRio.Manager
                 appointment.Attendees.Add(attendee);
             }
             string senderEmail = getSenderEmailAddress(appointmentItem);
-            // The sender is always present as an attendee, using the address as the name when
-            // missing; an empty sender address also gets added.
-            if (!appointment.Attendees.Exists(x => x.Address == senderEmail))
+            // A sender with an address is always present as an attendee (addresses compared
+            // ignoring case), using the address as the name when missing.
+            if (senderEmail != "" && !appointment.Attendees.Exists(x => senderEmail.Equals(x.Address, StringComparison.OrdinalIgnoreCase)))
             {
                 AppointmentAttendee attendee = new AppointmentAttendee();
                 attendee.Address = senderEmail;
