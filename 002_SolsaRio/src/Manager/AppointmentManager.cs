@@ -222,7 +222,7 @@ namespace SolsaRio.Manager
                 {
                     appointment.Types = new List<string>();
                 }
-                // This cast throws when the cached Version is null.
+                // The cached edit's Version is an int (0 for an edit made in the pane).
                 appointment.Version = (double)appointmentEdit.Version;
             }
             else
