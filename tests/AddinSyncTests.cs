@@ -100,8 +100,8 @@ namespace Tests
             return fixture.Ui(() => Item<T>(folder, subject));
         }
 
-        /// <summary>Opens a saved item's inspector, gives it this subject, saves and closes it once its pane has loaded.</summary>
-        private void Edit(object item, string subject)
+        /// <summary>Opens a saved item's inspector, gives it this subject (and end or due date), saves and closes it once its pane has loaded.</summary>
+        private void Edit(object item, string subject, System.DateTime? end = null)
         {
             var inspector = fixture.Ui(() => fixture.Host.OpenInspector(item));
             var pane = fixture.Ui(() => inspector.Panes.First(p => p is frmDetailsFlat));
@@ -109,6 +109,7 @@ namespace Tests
             fixture.Ui(() =>
             {
                 inspector.Subject = subject;
+                inspector.End = end ?? inspector.End;
                 inspector.Save();
                 inspector.Close();
             });
@@ -204,6 +205,12 @@ namespace Tests
             // Later saves of the linked item send its changes.
             Edit(shared, "Shared on save, moved");
             fixture.WaitUntil(() => (string)fixture.Server("GET", "appointments/" + sent["id"])["subject"] == "Shared on save, moved", "the change on the server");
+            // A save with no change sends nothing.
+            var version = (int)fixture.Server("GET", "appointments/" + sent["id"])["version"];
+            Edit(shared, "Shared on save, moved");
+            Edit(shared, "Shared on save, moved again");
+            fixture.WaitUntil(() => (string)fixture.Server("GET", "appointments/" + sent["id"])["subject"] == "Shared on save, moved again", "the second change");
+            Assert.Equal(version + 1, (int)fixture.Server("GET", "appointments/" + sent["id"])["version"]);
         }
 
         /// <summary>
@@ -223,6 +230,23 @@ namespace Tests
             Assert.Equal((string)sent["id"], TCDataStore.getInstance().readEntryIDIndex(shared.EntryID));
             Edit(shared, "Task shared on save, renamed");
             fixture.WaitUntil(() => (string)fixture.Server("GET", "tasks/" + sent["id"])["description"] == "Task shared on save, renamed", "the change on the server");
+        }
+
+        /// <summary>
+        /// A pulled task given a due date in Outlook sends it when the server's copy has no dates, and
+        /// sends its start date as the due date when the server's copy has a start date alone.
+        /// </summary>
+        [Fact]
+        public void APulledTaskGivenADueDateSendsIt()
+        {
+            var undated = Post("tasks", new JObject { ["description"] = "Undated task" });
+            var started = Post("tasks", new JObject { ["description"] = "Started task", ["startDate"] = "2027-01-06T09:00:00Z" });
+            Refresh();
+            Edit(Item<TaskItem>(tasks, "Undated task"), "Undated task", new System.DateTime(2027, 1, 8));
+            Edit(Item<TaskItem>(tasks, "Started task"), "Started task", new System.DateTime(2027, 1, 8));
+            fixture.WaitUntil(() => (string)fixture.Server("GET", "tasks/" + started)["dueDate"] != null, "the due dates on the server");
+            Assert.Equal(new System.DateTime(2027, 1, 8).ToUniversalTime(), ((System.DateTime)fixture.Server("GET", "tasks/" + undated)["dueDate"]).ToUniversalTime());
+            Assert.Equal(new System.DateTime(2027, 1, 6, 9, 0, 0, System.DateTimeKind.Utc), ((System.DateTime)fixture.Server("GET", "tasks/" + started)["dueDate"]).ToUniversalTime());
         }
 
         [Fact]

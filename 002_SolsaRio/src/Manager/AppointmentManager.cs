@@ -41,9 +41,9 @@ namespace SolsaRio.Manager
                     if (apptItem.Recipients.Count > 0)
                     {
                         var recipients = ((System.Collections.IEnumerable)apptItem.Recipients).Cast<RDORecipient>().ToList();
-                        // Address comparison is exact and case-sensitive, so the same address in
-                        // different case counts as missing.
-                        if (!recipients.Exists(x => x.Address.Equals(senderEmail)))
+                        // Addresses are compared ignoring case; a recipient without an address
+                        // does not match.
+                        if (!recipients.Exists(x => senderEmail.Equals(x.Address, StringComparison.OrdinalIgnoreCase)))
                         {
                             includeToRecipient = true;
                         }
@@ -105,11 +105,12 @@ namespace SolsaRio.Manager
                 }                    
 
                 string senderEmail = getSenderEmailAddress(apptItem);
-                if (apptItem.Sender != null && !string.IsNullOrWhiteSpace(senderEmail))
+                // As in add, the sender is added and recorded as the creator only when it is not
+                // already a recipient.
+                if (apptItem.Sender != null && !string.IsNullOrWhiteSpace(senderEmail) && !((System.Collections.IEnumerable)apptItem.Recipients).Cast<RDORecipient>().Any(x => senderEmail.Equals(x.Address, StringComparison.OrdinalIgnoreCase)))
                 {
-                    // Unlike add, the sender is added without checking whether it is already a
-                    // recipient.
                     apptItem.Recipients.AddEx(senderEmail, senderEmail, "SMTP", OlMailRecipientType.olTo);
+                    appointment.creator = senderEmail;
                 }
 
                 appointment.StartTime = appointment.StartTime.Value.ToUniversalTime();
@@ -151,10 +152,13 @@ namespace SolsaRio.Manager
                 if (matchingAppointment != null)
                 {                    
                     // Missing matter, entity or types in the cached edit fall back to the server
-                    // values, so an Outlook-side save never clears them.
+                    // values, so an Outlook-side save never clears them; the url and version,
+                    // which Outlook does not hold, are the server's.
                     appointment.MatterId = appointment.MatterId == null ? matchingAppointment.MatterId : appointment.MatterId;
                     appointment.EntityId = appointment.EntityId == null ? matchingAppointment.EntityId : appointment.EntityId;
                     appointment.Types = (appointment.Types.Count == 0) ? matchingAppointment.Types : appointment.Types;   
+                    appointment.Url = matchingAppointment.Url;
+                    appointment.Version = matchingAppointment.Version;
                     
                     // The comparison must run before setDatesToSuite, because hasChanged itself
                     // converts the local times from translate to UTC.
@@ -218,7 +222,7 @@ namespace SolsaRio.Manager
                 {
                     appointment.Types = new List<string>();
                 }
-                // This cast throws when the cached Version is null.
+                // The cached edit's Version is an int (0 for an edit made in the pane).
                 appointment.Version = (double)appointmentEdit.Version;
             }
             else
@@ -256,11 +260,10 @@ namespace SolsaRio.Manager
                 }
                 else
                 {
-                    // Without cached dates, local midnight is converted to UTC and truncated; east
-                    // of UTC this gives the previous day, for example 00:00 +02:00 on the 5th
-                    // becomes the 4th.
-                    appointment.StartTime = appointmentItem.Start.Date.ToUniversalTime().Date;
-                    appointment.EndTime = appointmentItem.End.Date.ToUniversalTime().Date;
+                    // Without cached dates the item's local dates are used, as when the user
+                    // changed them above.
+                    appointment.StartTime = appointmentItem.Start.Date;
+                    appointment.EndTime = appointmentItem.End.Date;
                 }
             }
             else
@@ -292,9 +295,9 @@ namespace SolsaRio.Manager
                 appointment.Attendees.Add(attendee);
             }
             string senderEmail = getSenderEmailAddress(appointmentItem);
-            // The sender is always present as an attendee, using the address as the name when
-            // missing; an empty sender address also gets added.
-            if (!appointment.Attendees.Exists(x => x.Address == senderEmail))
+            // A sender with an address is always present as an attendee (addresses compared
+            // ignoring case), using the address as the name when missing.
+            if (senderEmail != "" && !appointment.Attendees.Exists(x => senderEmail.Equals(x.Address, StringComparison.OrdinalIgnoreCase)))
             {
                 AppointmentAttendee attendee = new AppointmentAttendee();
                 attendee.Address = senderEmail;
@@ -339,13 +342,13 @@ namespace SolsaRio.Manager
         }
 
         /// <summary>
-        /// Returns true when any field differs. Attendees and Types are lists compared by
-        /// reference, so separately built lists always count as different.
+        /// Returns true when any field differs. Attendees (address, name, and response state in
+        /// either letter case) and Types are compared item by item, in order.
         /// </summary>
         private bool compareFields(Appointment originalAppointment, Appointment updatedAppointment)
         {
             if (!(originalAppointment.AllDay == updatedAppointment.AllDay &&
-                originalAppointment.Attendees == updatedAppointment.Attendees &&
+                originalAppointment.Attendees.Select(a => (a.Address, a.Name, a.ResponseStatus?.ToUpper())).SequenceEqual(updatedAppointment.Attendees.Select(a => (a.Address, a.Name, a.ResponseStatus?.ToUpper()))) &&
                 originalAppointment.EntityId == updatedAppointment.EntityId &&
                 originalAppointment.Location == updatedAppointment.Location &&
                 originalAppointment.MatterId == updatedAppointment.MatterId &&
@@ -353,7 +356,7 @@ namespace SolsaRio.Manager
                 originalAppointment.Reminder == updatedAppointment.Reminder &&
                 originalAppointment.ReminderMinutesBefore == updatedAppointment.ReminderMinutesBefore &&
                 originalAppointment.Subject == updatedAppointment.Subject &&
-                originalAppointment.Types == updatedAppointment.Types &&
+                originalAppointment.Types.SequenceEqual(updatedAppointment.Types) &&
                 originalAppointment.Url == updatedAppointment.Url &&
                 originalAppointment.Version == updatedAppointment.Version))
             {
