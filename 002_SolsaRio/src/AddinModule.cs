@@ -449,18 +449,18 @@ namespace SolsaRio {
 
 				if (Global.AddInState == Global.AddinState.AUTHENTICATED) {
 					auth.Enabled = true;
-					if (String.IsNullOrWhiteSpace(userSettings.AccessToken)) {
+					bool askLogin = String.IsNullOrWhiteSpace(userSettings.AccessToken);
+					// LoadAuthenticateWindow runs initialize and the refresh itself after a login,
+					// and sets the state to RESET when the login is cancelled.
+					if (askLogin) {
 						LoadAuthenticateWindow();
-					}
-					// Checked again because LoadAuthenticateWindow sets the state to RESET when
-					// the login is cancelled.
-					if (Global.AddInState == Global.AddinState.AUTHENTICATED) {
+					} else {
 						initialize();
 					}
 					// Set only by initialize, so a cancelled login or a throwing initialize skips
 					// the refresh and the detector worker.
 					if (isInitialized) {
-						refreshProject();
+						if (!askLogin) refreshProject();
 						// The worker polls until FileTransferManager exists, then its completion
 						// hook registers the transfer handlers, so they are attached once the
 						// manager is available.
