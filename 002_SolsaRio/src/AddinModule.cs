@@ -657,8 +657,8 @@ namespace SolsaRio {
 
 		/// <summary>
 		/// Clears the stored token and pushes it to the service; with a proxy enabled but invalid
-		/// it stays logged out instead of prompting, and marks itself initialized so a later login
-		/// does not run initialize. A failure met while the login dialog is showing is left to it.
+		/// it stays logged out instead of prompting, and a later login still runs initialize if it
+		/// has not run. A failure met while the login dialog is showing is left to it.
 		/// </summary>
 		public void HandleAuthFailure() {
 			if (System.Windows.Forms.Application.OpenForms.OfType<frmAuthentication>().Any()) {
@@ -672,7 +672,6 @@ namespace SolsaRio {
 			if (userSettings.IsProxyEnabled && !officeService.validProxy()) {
 				auth.Caption = "Login";
 				refresh.Enabled = false;
-				isInitialized = true;
 			} else {
 				LoadAuthenticateWindow();
 			}
