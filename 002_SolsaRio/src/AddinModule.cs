@@ -58,6 +58,7 @@ namespace SolsaRio {
 		private ADXRibbonButton auth;
 		private System.ComponentModel.IContainer components;
 		private bool isInitialized = false;
+		private bool startupComplete = false;
 		private System.Threading.SynchronizationContext uiContext;
 
 		private System.ComponentModel.BackgroundWorker projectFormDetector;
@@ -714,9 +715,11 @@ namespace SolsaRio {
 				auth.Caption = "Logout";
 				auth.Image = 5;
 				refresh.Enabled = true;
-				// Initialize runs on the first successful login only.
+				// Initialize runs on the first successful login only; after start-up it also
+				// connects the folders, which start-up left unconnected without an Integration.
 				if (!isInitialized) {
 					initialize();
+					if (startupComplete) connectOutlookFolders();
 				}
 
 			}
@@ -786,6 +789,7 @@ namespace SolsaRio {
 		/// Folders are connected only when Integration was created, which happens in initialize.
 		/// </summary>
 		private void AddinModule_AddinStartupComplete(object sender, EventArgs e) {
+			startupComplete = true;
 			try {
 				if (Integration.GetInstance() != null) {
 					connectOutlookFolders();
