@@ -48,17 +48,26 @@ namespace SolsaRio
             // beside the host executable.
             tempFolderPath = Path.GetTempPath();
             CoreWebView2EnvironmentOptions options = null;
-            var webView2Environment = await CoreWebView2Environment.CreateAsync(null, tempFolderPath, options);
-            await webView.EnsureCoreWebView2Async(webView2Environment);
-            
-            // An empty summary shows a fallback message instead of a blank page.
-            if (!htmlContent.Equals(""))
+            // Nothing awaits this method, so a failure here (no WebView2 runtime, or the form closed
+            // before the control was ready) is logged instead of escaping on the UI thread.
+            try
             {
-                webView.NavigateToString(htmlContent);
+                var webView2Environment = await CoreWebView2Environment.CreateAsync(null, tempFolderPath, options);
+                await webView.EnsureCoreWebView2Async(webView2Environment);
+
+                // An empty summary shows a fallback message instead of a blank page.
+                if (!htmlContent.Equals(""))
+                {
+                    webView.NavigateToString(htmlContent);
+                }
+                else
+                {
+                    webView.NavigateToString("<p>Matter Summary cannot be loaded, check logs for more information</p>");
+                }
             }
-            else
+            catch (Exception ex)
             {
-                webView.NavigateToString("<p>Matter Summary cannot be loaded, check logs for more information</p>");
+                log.Error("Matter Summary cannot be loaded", ex);
             }
         }
 
