@@ -222,6 +222,21 @@ namespace Tests
             fixture.WaitUntil(() => service.GetTask(id).ActivityId == "research", "the new activity on the server");
             Assert.Equal(new[] { "filing", "review" }, service.GetTask(id).Types);
             service.DeleteTask(sent);
+
+            // Gone from the server, the task's pane shows the notice and no activity link to choose from.
+            fixture.Begin(() => fixture.Host.OpenInspector(window.Item));
+            Assert.Equal("The resource that you were looking for could not be found.", fixture.Answer());
+            linked = fixture.Ui(() => System.Windows.Forms.Application.OpenForms.OfType<InspectorWindow>().Single(w => w.Item == window.Item));
+            try
+            {
+                pane = fixture.Ui(() => linked.Panes.OfType<frmDetailsFlat>().Single());
+                fixture.WaitUntil(() => Find<Label>(pane, "lbDelete").Text.StartsWith("This event is no longer available."), "the deleted notice");
+                Assert.False(fixture.Ui(() => Find<LinkLabel>(pane, "lblActivity").Visible));
+            }
+            finally
+            {
+                Close(linked);
+            }
         }
 
         [Fact]

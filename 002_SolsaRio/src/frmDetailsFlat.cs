@@ -131,6 +131,8 @@ namespace SolsaRio
                     task = officeService.GetTask(itemId);
                     if (task == null)
                     {
+                        // With no task record there is no data item for the activity link to set.
+                        lblActivity.Visible = false;
                         lblCategory.Text = "";
                         lbDelete.Text = "This event is no longer available. Check the source application to verify if the event has been deleted or you are no longer an invitee.";
                     }
