@@ -568,6 +568,7 @@ namespace SolsaRio
                             else
                             {
                                 Manager.CacheManager.getInstance().addTaskEdit(taskItem.EntryID, taskDataItem);
+                                taskItem.Subject = taskItem.Subject; // force dirty
                             }
                         }
                         else if (APPOINTMENT_MODE == selectionMode)
@@ -580,6 +581,7 @@ namespace SolsaRio
                             else
                             {
                                 Manager.CacheManager.getInstance().addAppointmentEdit(apptItem.EntryID, appointmentDataItem);
+                                apptItem.Subject = apptItem.Subject;  // force dirty
                             }
 
                         }
@@ -632,6 +634,8 @@ namespace SolsaRio
                     // Activities exist only for tasks; this assumes taskDataItem is already set.
                     taskDataItem.Activity = selectedActivity;
                     Manager.CacheManager.getInstance().addTaskEdit(taskItem.EntryID ?? creationKey, taskDataItem);
+                    if (null != taskItem.EntryID)
+                        taskItem.Subject = taskItem.Subject; // force dirty
                 }
             }
         }
