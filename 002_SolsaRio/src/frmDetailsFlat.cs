@@ -413,8 +413,9 @@ namespace SolsaRio
                 applyBranding();
                 lbDelete.Text = "";
                 // Loading starts only when the add-in is Ready. The worker cannot run twice at
-                // once, so this relies on show and hide alternating.
-                this.FormLoader.RunWorkerAsync();
+                // once, so a show while the last load still polls leaves that load to finish.
+                if (!this.FormLoader.IsBusy)
+                    this.FormLoader.RunWorkerAsync();
             }
             else
             {
