@@ -58,6 +58,7 @@ namespace SolsaRio {
 		private ADXRibbonButton auth;
 		private System.ComponentModel.IContainer components;
 		private bool isInitialized = false;
+		private bool startupComplete = false;
 		private System.Threading.SynchronizationContext uiContext;
 
 		private System.ComponentModel.BackgroundWorker projectFormDetector;
@@ -449,18 +450,18 @@ namespace SolsaRio {
 
 				if (Global.AddInState == Global.AddinState.AUTHENTICATED) {
 					auth.Enabled = true;
-					if (String.IsNullOrWhiteSpace(userSettings.AccessToken)) {
+					bool askLogin = String.IsNullOrWhiteSpace(userSettings.AccessToken);
+					// LoadAuthenticateWindow runs initialize and the refresh itself after a login,
+					// and sets the state to RESET when the login is cancelled.
+					if (askLogin) {
 						LoadAuthenticateWindow();
-					}
-					// Checked again because LoadAuthenticateWindow sets the state to RESET when
-					// the login is cancelled.
-					if (Global.AddInState == Global.AddinState.AUTHENTICATED) {
+					} else {
 						initialize();
 					}
 					// Set only by initialize, so a cancelled login or a throwing initialize skips
 					// the refresh and the detector worker.
 					if (isInitialized) {
-						refreshProject();
+						if (!askLogin) refreshProject();
 						// The worker polls until FileTransferManager exists, then its completion
 						// hook registers the transfer handlers, so they are attached once the
 						// manager is available.
@@ -657,8 +658,8 @@ namespace SolsaRio {
 
 		/// <summary>
 		/// Clears the stored token and pushes it to the service; with a proxy enabled but invalid
-		/// it stays logged out instead of prompting, and marks itself initialized so a later login
-		/// does not run initialize. A failure met while the login dialog is showing is left to it.
+		/// it stays logged out instead of prompting, and a later login still runs initialize if it
+		/// has not run. A failure met while the login dialog is showing is left to it.
 		/// </summary>
 		public void HandleAuthFailure() {
 			if (System.Windows.Forms.Application.OpenForms.OfType<frmAuthentication>().Any()) {
@@ -672,7 +673,6 @@ namespace SolsaRio {
 			if (userSettings.IsProxyEnabled && !officeService.validProxy()) {
 				auth.Caption = "Login";
 				refresh.Enabled = false;
-				isInitialized = true;
 			} else {
 				LoadAuthenticateWindow();
 			}
@@ -715,9 +715,11 @@ namespace SolsaRio {
 				auth.Caption = "Logout";
 				auth.Image = 5;
 				refresh.Enabled = true;
-				// Initialize runs on the first successful login only.
+				// Initialize runs on the first successful login only; after start-up it also
+				// connects the folders, which start-up left unconnected without an Integration.
 				if (!isInitialized) {
 					initialize();
+					if (startupComplete) connectOutlookFolders();
 				}
 
 			}
@@ -787,6 +789,7 @@ namespace SolsaRio {
 		/// Folders are connected only when Integration was created, which happens in initialize.
 		/// </summary>
 		private void AddinModule_AddinStartupComplete(object sender, EventArgs e) {
+			startupComplete = true;
 			try {
 				if (Integration.GetInstance() != null) {
 					connectOutlookFolders();

@@ -131,6 +131,8 @@ namespace SolsaRio
                     task = officeService.GetTask(itemId);
                     if (task == null)
                     {
+                        // With no task record there is no data item for the activity link to set.
+                        lblActivity.Visible = false;
                         lblCategory.Text = "";
                         lbDelete.Text = "This event is no longer available. Check the source application to verify if the event has been deleted or you are no longer an invitee.";
                     }
@@ -411,8 +413,9 @@ namespace SolsaRio
                 applyBranding();
                 lbDelete.Text = "";
                 // Loading starts only when the add-in is Ready. The worker cannot run twice at
-                // once, so this relies on show and hide alternating.
-                this.FormLoader.RunWorkerAsync();
+                // once, so a show while the last load still polls leaves that load to finish.
+                if (!this.FormLoader.IsBusy)
+                    this.FormLoader.RunWorkerAsync();
             }
             else
             {
@@ -566,6 +569,7 @@ namespace SolsaRio
                             else
                             {
                                 Manager.CacheManager.getInstance().addTaskEdit(taskItem.EntryID, taskDataItem);
+                                taskItem.Subject = taskItem.Subject; // force dirty
                             }
                         }
                         else if (APPOINTMENT_MODE == selectionMode)
@@ -578,6 +582,7 @@ namespace SolsaRio
                             else
                             {
                                 Manager.CacheManager.getInstance().addAppointmentEdit(apptItem.EntryID, appointmentDataItem);
+                                apptItem.Subject = apptItem.Subject;  // force dirty
                             }
 
                         }
@@ -630,6 +635,8 @@ namespace SolsaRio
                     // Activities exist only for tasks; this assumes taskDataItem is already set.
                     taskDataItem.Activity = selectedActivity;
                     Manager.CacheManager.getInstance().addTaskEdit(taskItem.EntryID ?? creationKey, taskDataItem);
+                    if (null != taskItem.EntryID)
+                        taskItem.Subject = taskItem.Subject; // force dirty
                 }
             }
         }
