@@ -443,6 +443,7 @@ namespace SolsaRio {
 					frmSettings form = new frmSettings(officeService, false);
 					form.StartPosition = FormStartPosition.CenterScreen;
 					form.ShowDialog();
+					form.Dispose();
 				} else {
 					Global.AddInState = Global.AddinState.AUTHENTICATED;
 				}
@@ -658,8 +659,9 @@ namespace SolsaRio {
 
 		/// <summary>
 		/// Clears the stored token and pushes it to the service; with a proxy enabled but invalid
-		/// it stays logged out instead of prompting, and a later login still runs initialize if it
-		/// has not run. A failure met while the login dialog is showing is left to it.
+		/// it stays logged out instead of prompting, and marks itself initialized only when initialize
+		/// has created the Integration, so a later login runs initialize if it has not. A failure met
+		/// while the login dialog is showing is left to it.
 		/// </summary>
 		public void HandleAuthFailure() {
 			if (System.Windows.Forms.Application.OpenForms.OfType<frmAuthentication>().Any()) {
@@ -673,6 +675,7 @@ namespace SolsaRio {
 			if (userSettings.IsProxyEnabled && !officeService.validProxy()) {
 				auth.Caption = "Login";
 				refresh.Enabled = false;
+				isInitialized = Integration.GetInstance() != null;
 			} else {
 				LoadAuthenticateWindow();
 			}
@@ -926,6 +929,7 @@ namespace SolsaRio {
 			frmSettings form = new frmSettings(officeService, false);
 			form.StartPosition = FormStartPosition.CenterParent;
 			form.ShowDialog();
+			form.Dispose();
 			UserSettings userSettings = UserSettings.getInstance(false);
 			if (Global.AddInState == Global.AddinState.AUTHENTICATED && String.IsNullOrWhiteSpace(userSettings.AccessToken)) {
 				auth.Enabled = true;

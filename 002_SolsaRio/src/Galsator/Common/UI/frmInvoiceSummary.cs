@@ -1,3 +1,4 @@
+using Galsator.Common.Helpers;
 using Galsator.Common.Rest.Model;
 using Galsator.Common.Rest.Service;
 using Microsoft.Web.WebView2.Core;
@@ -50,8 +51,18 @@ namespace Galsator.Common.UI
         /// </summary>
         private async void InitWebView()
         {
-            CoreWebView2Environment environment = await CoreWebView2Environment.CreateAsync(null, Path.GetTempPath(), null);
-            await webView.EnsureCoreWebView2Async(environment);
+            // Nothing awaits this method, so a failure here (no WebView2 runtime, or the form closed
+            // before the control was ready) is logged instead of escaping on the UI thread.
+            try
+            {
+                CoreWebView2Environment environment = await CoreWebView2Environment.CreateAsync(null, Path.GetTempPath(), null);
+                await webView.EnsureCoreWebView2Async(environment);
+            }
+            catch (Exception ex)
+            {
+                Global.HandleError(ex);
+                return;
+            }
             showSummary();
         }
 
