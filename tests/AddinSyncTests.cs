@@ -225,6 +225,31 @@ namespace Tests
             fixture.WaitUntil(() => (string)fixture.Server("GET", "tasks/" + sent["id"])["description"] == "Task shared on save, renamed", "the change on the server");
         }
 
+        /// <summary>
+        /// The store read again, as at the next start, keeps its mail links and deleted keys; two lines that
+        /// link one Outlook item drop none of the lines after them.
+        /// </summary>
+        [Fact]
+        public void TheDataStoreReadsBackItsLinksAndDeletedKeys()
+        {
+            var store = TCDataStore.getInstance();
+            var path = System.IO.Path.Combine(Global.WorkingPath, "GalsatorDataStore.ds");
+            fixture.Ui(() =>
+            {
+                store.writeSharedMailValue("MAIL-1", "E-MAIL-1", "M1", true);
+                store.storeDeletedKey("DELETED-1");
+                System.IO.File.WriteAllLines(path, new[] { "3,TASK-1,E-TASK,", "3,TASK-2,E-TASK," }.Concat(System.IO.File.ReadAllLines(path)));
+                store.loadDataStore();
+                store.saveDataStore();
+                store.loadDataStore();
+                store.loadDeletedStore();
+            });
+            var mail = store.readSharedMailValue("MAIL-1");
+            Assert.Equal(new object[] { "E-MAIL-1", "M1", true }, new object[] { mail.outlookEntryID, mail.projectKey, mail.attachmentsOnly });
+            Assert.True(store.isDeleted("DELETED-1"));
+            fixture.Ui(() => new[] { "MAIL-1", "TASK-1", "TASK-2" }.ToList().ForEach(id => store.removeDatastoreEntryId(store.readUniqueKeyIndex(id), id)));
+        }
+
         [Fact]
         public void DeletingASharedAppointmentDeletesItForItsCreatorOnly()
         {

@@ -171,6 +171,7 @@ namespace Galsator.Common.Helpers
                 }
                 catch (Exception e)
                 {
+                    dsReader.Close();
                     Global.HandleError(e);
                 }
             }
@@ -247,8 +248,10 @@ namespace Galsator.Common.Helpers
 
                     String[] entries = value.Split(',');
 
-                    // Any exception (for example a duplicate key) ends the read loop, leaving only
-                    // the entries read so far.
+                    // A line that throws (for example on a duplicate key or entry id) is logged and
+                    // the read goes on with the next line.
+                    try
+                    {
                     if (entries.Length >= 4)
                     {
                             AbstractDataStoreObject ds = new AbstractDataStoreObject();
@@ -257,6 +260,7 @@ namespace Galsator.Common.Helpers
                             ds.dataTime = entries[3];
                         if (entries[0] == Global.DS_MAIL_TYPE)
                             {
+                                ds.dataType = int.Parse(Global.DS_MAIL_TYPE);
                                 MailDataStoreObject mds = new MailDataStoreObject(ds);
                                 // For mail lines the fourth column holds the project key, not a
                                 // time.
@@ -285,6 +289,11 @@ namespace Galsator.Common.Helpers
                             entryIDIndex.Add(tds.outlookEntryID, tds.uniqueTCCode);
 
                         }
+                    }
+                    }
+                    catch (Exception e)
+                    {
+                        Global.HandleError(e);
                     }
 
                     value = dsReader.ReadLine();
