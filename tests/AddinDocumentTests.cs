@@ -419,10 +419,14 @@ namespace Tests
             File.WriteAllText(noDot, "no extension");
             using (FileStream stream = File.Create(big))
                 stream.SetLength(26 * 1024 * 1024);
-            DropIn(new DataObject(DataFormats.FileDrop, new[] { notes, noDot, big }), DragDropEffects.Copy, at);
-            Assert.Equal("Action not allowed.", fixture.Answer());
-            Assert.Equal("Size of big.bin (26 MB) exceeds the file upload limit of 25 MB", fixture.Answer());
-            fixture.WaitUntil(() => Rows().SequenceEqual(new[] { "notes.txt" }), "the uploaded file in the list");
+            // Another program holds the notes open for reading only.
+            using (File.OpenRead(notes))
+            {
+                DropIn(new DataObject(DataFormats.FileDrop, new[] { notes, noDot, big }), DragDropEffects.Copy, at);
+                Assert.Equal("Action not allowed.", fixture.Answer());
+                Assert.Equal("Size of big.bin (26 MB) exceeds the file upload limit of 25 MB", fixture.Answer());
+                fixture.WaitUntil(() => Rows().SequenceEqual(new[] { "notes.txt" }), "the uploaded file in the list");
+            }
             DropIn(VirtualFile("scan.pdf", "attached scan"), DragDropEffects.Copy, at);
             fixture.WaitUntil(() => Rows().Length == 2, "the uploaded attachment in the list");
             Assert.Equal(new[] { "notes.txt", "scan.pdf" }, Names(folder));

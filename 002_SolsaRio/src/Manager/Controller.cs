@@ -161,7 +161,7 @@ namespace SolsaRio.Manager
                 file.Content = fileContent;
                 // This stream is not disposed here; it goes to the returned upload info, which
                 // reads from it later.
-                FileStream fileStream = new FileStream(fullPath, System.IO.FileMode.Open);
+                FileStream fileStream = new FileStream(fullPath, System.IO.FileMode.Open, System.IO.FileAccess.Read);
                 return new CreateFileUploadInfo(file, fileStream);
             }
             catch (Exception ex)
