@@ -185,29 +185,32 @@ namespace SolsaRio
             // each time.
             string tempFilePath = Global.WorkingPath + @"\tmp";
             byte[] eml = null;
+            RDOSession session = null;
+            RDOMail mail1 = null;
 
             try
             {
                 // Write the .msg data into a file
                 File.WriteAllBytes(tempFilePath + ".msg", contents);
                 // Using Redemption, we load the .msg file, then call SaveAs to convert it into a .eml file
-                RDOSession session = RedemptionLoader.new_RDOSession();
+                session = RedemptionLoader.new_RDOSession();
                 // The second argument false opens the message without creating the file.
-                var mail1 = session.GetMessageFromMsgFile(tempFilePath + ".msg", false);
+                mail1 = session.GetMessageFromMsgFile(tempFilePath + ".msg", false);
                 mail1.SaveAs(tempFilePath + ".eml", rdoSaveAsType.olRFC822);
                 // And now we can read the .eml file back into a byte array
                 eml = File.ReadAllBytes(tempFilePath + ".eml");
-
-
-                // The COM objects are released only on success; an exception skips these lines.
-                if (mail1 != null)
-                    if (Marshal.IsComObject(mail1)) Marshal.ReleaseComObject(mail1);
-                if (session != null)
-                    if (Marshal.IsComObject(session)) Marshal.ReleaseComObject(session);
             }
             catch
             {
                 Global.HandleError(".msg to .eml conversion failed");
+            }
+            finally
+            {
+                // The COM objects are released whether or not the conversion succeeded.
+                if (mail1 != null)
+                    if (Marshal.IsComObject(mail1)) Marshal.ReleaseComObject(mail1);
+                if (session != null)
+                    if (Marshal.IsComObject(session)) Marshal.ReleaseComObject(session);
             }
             return eml;
         }

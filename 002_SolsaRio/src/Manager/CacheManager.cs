@@ -172,7 +172,10 @@ namespace SolsaRio.Manager
 
         public void addAppointmentDelete(string key, AppointmentDataItem dataItem)
         {            
-                // Unlike the edit methods, a duplicate key throws ArgumentException here.
+                if (appointmentDeletes.ContainsKey(key))
+                {
+                    appointmentDeletes.Remove(key);
+                }
                 appointmentDeletes.Add(key, dataItem);            
         }
 

@@ -94,8 +94,8 @@ namespace SolsaRio.Manager
         static HashSet<string> failedUnicodeUpload = new HashSet<string>();
         /// <summary>
         /// Returns null when no msg file could be written. Non-Unicode subjects keep only letters,
-        /// digits and spaces, e.g. "Re: Q3!" becomes "Re Q3". A null or blank subject becomes "No
-        /// Subject".
+        /// digits and spaces, e.g. "Re: Q3!" becomes "Re Q3". A null or blank subject, or one
+        /// that keeps nothing, becomes "No Subject".
         /// </summary>
         private FileObject translate(Microsoft.Office.Interop.Outlook.MailItem mailItem)
         {
@@ -107,6 +107,7 @@ namespace SolsaRio.Manager
             else if (!string.IsNullOrWhiteSpace(mailItem.Subject))
             {
                 modifiedSubject = Regex.Replace(mailItem.Subject, @"[^ 0-9a-zA-Z]+", "");
+                if (string.IsNullOrWhiteSpace(modifiedSubject)) modifiedSubject = EMPTY_SUBJECT;
             }
 
             string pathDir = Galsator.Common.Helpers.Global.WorkingPath + "Galsator\\";
@@ -127,6 +128,7 @@ namespace SolsaRio.Manager
                     if (!string.IsNullOrWhiteSpace(mailItem.Subject))
                     {
                         modifiedSubject = Regex.Replace(mailItem.Subject, @"[^ 0-9a-zA-Z]+", "");
+                        if (string.IsNullOrWhiteSpace(modifiedSubject)) modifiedSubject = EMPTY_SUBJECT;
                     }
                     path = pathDir + toFileName(modifiedSubject);
                     saveTempFiles(mailItem, path, isUni);
@@ -155,6 +157,7 @@ namespace SolsaRio.Manager
                     if (!string.IsNullOrWhiteSpace(mailItem.Subject))
                     {
                         modifiedSubject = Regex.Replace(mailItem.Subject, @"[^ 0-9a-zA-Z]+", "");
+                        if (string.IsNullOrWhiteSpace(modifiedSubject)) modifiedSubject = EMPTY_SUBJECT;
                     }
                     path = pathDir + toFileName(modifiedSubject);
                     saveTempFiles(mailItem, path, isUni);
@@ -238,21 +241,25 @@ namespace SolsaRio.Manager
         /// </summary>
         private static void convertMsgFileToEmlFile(string msgFileName, string emlFileName)
         {
+            Redemption.RDOSession session = null;
+            Redemption.RDOMail rdoMailItem = null;
             try
             {
-                Redemption.RDOSession session = Redemption.RedemptionLoader.new_RDOSession();
-                Redemption.RDOMail rdoMailItem = session.GetMessageFromMsgFile(msgFileName, false);
+                session = Redemption.RedemptionLoader.new_RDOSession();
+                rdoMailItem = session.GetMessageFromMsgFile(msgFileName, false);
                 rdoMailItem.SaveAs(emlFileName, Redemption.rdoSaveAsType.olRFC822);
-                // ReleaseComObject is skipped when SaveAs throws, so the COM objects are then held
-                // until they are collected.
-                if (rdoMailItem != null)
-                    if (System.Runtime.InteropServices.Marshal.IsComObject(rdoMailItem)) System.Runtime.InteropServices.Marshal.ReleaseComObject(rdoMailItem);
-                if (session != null)
-                if (System.Runtime.InteropServices.Marshal.IsComObject(session)) System.Runtime.InteropServices.Marshal.ReleaseComObject(session);
             }
             catch (System.Exception ex)
             {
                 Galsator.Common.Helpers.Global.HandleError(ex);
+            }
+            finally
+            {
+                // Released also when opening or SaveAs throws.
+                if (rdoMailItem != null)
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(rdoMailItem)) System.Runtime.InteropServices.Marshal.ReleaseComObject(rdoMailItem);
+                if (session != null)
+                if (System.Runtime.InteropServices.Marshal.IsComObject(session)) System.Runtime.InteropServices.Marshal.ReleaseComObject(session);
             }
         }
 

@@ -33,8 +33,9 @@ namespace SolsaRio.Manager
             if (note.IndexOf("****--") >= 0)
             {
                 contactsNotes = note.Substring(note.IndexOf("****--") + 6);
-                // Trimmed, as the section starts with the line break that ends NOTE_HEADER.
-                contactsNotes = contactsNotes.Substring(0, contactsNotes.IndexOf("--****") - 1).Trim();
+                // Trimmed, as the section starts with the line break that ends NOTE_HEADER. With
+                // no footer after the header the section has no end, and no contacts are taken.
+                contactsNotes = contactsNotes.Substring(0, Math.Max(0, contactsNotes.IndexOf("--****") - 1)).Trim();
             }
 
             return contactsNotes;
