@@ -34,6 +34,7 @@ namespace SolsaRio.Manager
         {
             var settings = new Galsator.Common.UI.frmSettings(officeService, false);
             settings.ShowDialog();
+            settings.Dispose();
         }
 
 
