@@ -12,4 +12,6 @@ fi
 dotnet build SolsaRio.slnx -c Release -nologo -v q
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 export MONO_IOMAP=all
+# A zone east of UTC, where a local midnight is another day in UTC, so the tests see date conversions.
+export TZ=Asia/Tokyo
 timeout 3000 xvfb-run -a mono "$runner" tests/bin/Release/net48/Tests.dll -noshadow -parallel none
