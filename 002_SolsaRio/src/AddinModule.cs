@@ -451,18 +451,17 @@ namespace SolsaRio {
 
 				if (Global.AddInState == Global.AddinState.AUTHENTICATED) {
 					auth.Enabled = true;
-					bool askLogin = String.IsNullOrWhiteSpace(userSettings.AccessToken);
 					// LoadAuthenticateWindow runs initialize and the refresh itself after a login,
 					// and sets the state to RESET when the login is cancelled.
-					if (askLogin) {
+					if (String.IsNullOrWhiteSpace(userSettings.AccessToken)) {
 						LoadAuthenticateWindow();
 					} else {
 						initialize();
+						refreshProject();
 					}
 					// Set only by initialize, so a cancelled login or a throwing initialize skips
-					// the refresh and the detector worker.
+					// the detector worker.
 					if (isInitialized) {
-						if (!askLogin) refreshProject();
 						// The worker polls until FileTransferManager exists, then its completion
 						// hook registers the transfer handlers, so they are attached once the
 						// manager is available.
