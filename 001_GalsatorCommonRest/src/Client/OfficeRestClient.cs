@@ -537,11 +537,11 @@ namespace Galsator.Common.Rest.Client
         /// The trailing slash and the DELETE method on the checkOut resource distinguish this from
         /// CheckOut.
         /// </summary>
-        internal void UndoCheckOut(string p)
+        internal void UndoCheckOut(string fileId)
         {
             try
             {
-                CallAPI<RestResponse>("/files/" + p + "/checkOut/", Method.DELETE);
+                CallAPI<RestResponse>("/files/" + fileId + "/checkOut/", Method.DELETE);
             }catch(Exception ex)
             {
                 log.Error(ERROR_MESSAGE.Replace("{action}", "Undoing Checkout") + ex.Message,ex);
@@ -1116,11 +1116,10 @@ namespace Galsator.Common.Rest.Client
                         // past the opening quote. For example, if the content is
                         // {"name":"a","content":"QUJD"}, then start is 23.
                         var start = response.Content.IndexOf("\"content\":\"") + "\"content\":\"".Length;
-                        // "end" is a length, not an index: the number of characters from start up
-                        // to the closing quote. In the same example it is 4, so chArr[start,
-                        // start+end) is "QUJD". This relies on base64 never containing a quote or
-                        // an escape.
-                        var end = response.Content.IndexOf('"',start) - start;
+                        // "length" is the number of characters from start up to the closing
+                        // quote. In the same example it is 4, so chArr[start, start+length) is
+                        // "QUJD". This relies on base64 never containing a quote or an escape.
+                        var length = response.Content.IndexOf('"',start) - start;
                         var chArr = response.Content.ToCharArray();
                         // The raw content string and the response are dropped before the copies
                         // are built. Only chArr then holds the body, so at most a few copies of a
@@ -1133,10 +1132,10 @@ namespace Galsator.Common.Rest.Client
                         // next line keeps everything from the closing quote on, so the result
                         // holds "content":"" with an empty string.
                         sb.Append(Encoding.UTF8.GetString(Encoding.UTF8.GetBytes(chArr, 0, start)));
-                        sb.Append(Encoding.UTF8.GetString(Encoding.UTF8.GetBytes(chArr, start+end, chArr.Length-start-end)));
+                        sb.Append(Encoding.UTF8.GetString(Encoding.UTF8.GetBytes(chArr, start+length, chArr.Length-start-length)));
                         GC.Collect();
-                        char[] chArr2 = new char[end];
-                        Array.Copy(chArr, start, chArr2, 0, end);
+                        char[] base64Chars = new char[length];
+                        Array.Copy(chArr, start, base64Chars, 0, length);
                         chArr = null;
                         GC.Collect();
                         
@@ -1147,12 +1146,12 @@ namespace Galsator.Common.Rest.Client
                         file.Content = new FileContent();
                         // Convert.FromBase64CharArray throws a FormatException if the value is not
                         // valid base64. That exception propagates out of CallAPI.
-                        file.Content.Content = Convert.FromBase64CharArray(chArr2, 0, end);
+                        file.Content.Content = Convert.FromBase64CharArray(base64Chars, 0, length);
                         // The content type is derived from the file name's extension, not from the
                         // server response. MimeMapping returns application/octet-stream when the
                         // extension is unknown.
                         file.ContentType = MimeMapping.GetMimeMapping(file.Name);
-                        chArr2 = null;
+                        base64Chars = null;
                         GC.Collect();
 
                         return (T)Convert.ChangeType(file, typeof(T));
@@ -1178,19 +1177,19 @@ namespace Galsator.Common.Rest.Client
         private System.Net.HttpWebResponse proxyResponse(ApiClient client, string endPoint, Method method)
         {
             HttpWebResponse response = null;
-            System.Net.HttpWebRequest curl = (System.Net.HttpWebRequest)System.Net.HttpWebRequest.Create(client.BasePath+endPoint);
-            curl.Method = method.ToString();
-            curl.UserAgent = client.RestClient.UserAgent;
-            curl.Proxy = client.RestClient.Proxy;
+            System.Net.HttpWebRequest request = (System.Net.HttpWebRequest)System.Net.HttpWebRequest.Create(client.BasePath+endPoint);
+            request.Method = method.ToString();
+            request.UserAgent = client.RestClient.UserAgent;
+            request.Proxy = client.RestClient.Proxy;
             // This dereferences the proxy without a null check. The only caller calls it only
             // after checking that Proxy is non-null.
-            curl.Credentials = client.RestClient.Proxy.Credentials;
-            curl.Timeout = 30000;
-            curl.KeepAlive = false;
+            request.Credentials = client.RestClient.Proxy.Credentials;
+            request.Timeout = 30000;
+            request.KeepAlive = false;
             {
                 try
                 {
-                    return response = (HttpWebResponse)curl.GetResponse();
+                    return response = (HttpWebResponse)request.GetResponse();
                 }
                 catch (System.Net.WebException ex)
                 {
