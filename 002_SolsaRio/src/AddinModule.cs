@@ -562,7 +562,7 @@ namespace SolsaRio {
 			}
 
 			// set a locator for later in the event of the DB being inaccessible
-			string systemName = (UserSettings.getInstance(false).GetSystemName());
+			string systemName = UserSettings.getInstance(false).GetSystemName();
 			// Caches the service system name so HandleUnavailableService can still show it when
 			// the service cannot be reached.
 			if (String.IsNullOrEmpty(systemName) || !systemName.Equals(SystemName)) {
@@ -746,7 +746,7 @@ namespace SolsaRio {
 				// hiding the ribbon prevents interaction with the Add-in
 				this.adxRibbonTab1.Visible = false;
 
-				string cachedSystemName = (UserSettings.getInstance(false).GetSystemName());
+				string cachedSystemName = UserSettings.getInstance(false).GetSystemName();
 				//figure out what to display based on state
 				if (String.IsNullOrEmpty(SystemName) && !String.IsNullOrEmpty(cachedSystemName)) {
 					SystemName = cachedSystemName;
@@ -808,7 +808,7 @@ namespace SolsaRio {
 		private void connectOutlookFolders() {
 			SetDefaultCalendarFolder();
 			SetDefaultTaskFolder();
-			SetDefaultDeteledItemsFolder();
+			SetDefaultDeletedItemsFolder();
 
 			Redemption.RDOFolder viewFolder = Integration.FolderView();
 			if (viewFolder != null) {
@@ -890,7 +890,7 @@ namespace SolsaRio {
 
 		}
 
-		private void SetDefaultDeteledItemsFolder() {
+		private void SetDefaultDeletedItemsFolder() {
 			deletedItemsEvents.ConnectTo(AddinExpress.MSO.ADXOlDefaultFolders.olFolderDeletedItems, true);
 		}
 
@@ -1015,7 +1015,6 @@ namespace SolsaRio {
 			var retentionDate = DateTime.Now.AddDays(-60);
 
 			var currentLogDirectory = string.Empty;
-			var previousLogDirectory = string.Empty;
 
 			var repository = LogManager.GetAllRepositories().FirstOrDefault();
 			if (repository == null)

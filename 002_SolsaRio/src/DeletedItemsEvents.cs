@@ -40,8 +40,6 @@ namespace SolsaRio
                 {
                     try
                     {
-                        Manager.AppointmentManager appointmentManager = new Manager.AppointmentManager(officeService);
-
                         Appointment appointment = officeService.GetAppointment(appmntId);
                         // The sender is the send-using account's SMTP address, else the organizer;
                         // if both are missing it stays empty and matches no creator or attendee.

@@ -15,14 +15,11 @@ using Galsator.Common.Utility;
 using Redemption;
 using Marshal = System.Runtime.InteropServices.Marshal;
 using AddinExpress.MSO;
-using System.ComponentModel;
 
 using System.Windows.Forms;
 using SolsaRio.Manager;
 using Galsator.Common.UI;
 using SolsaRio.Properties;
-using Galsator.Common.Helpers;
-using Microsoft.Office.Interop.Outlook;
 
 namespace SolsaRio
 {
@@ -221,11 +218,11 @@ namespace SolsaRio
             InitializeWorkingDirectories();
 
             string basePath = Galsator.Common.Helpers.Global.WorkingPath;
-            string resourcesFile = Path.Combine(basePath, "Resources");
+            string resourcesFolder = Path.Combine(basePath, "Resources");
             try
             {
-                Directory.CreateDirectory(resourcesFile);
-                var fileLocation = Path.Combine(resourcesFile, "Redemption.dll");
+                Directory.CreateDirectory(resourcesFolder);
+                var fileLocation = Path.Combine(resourcesFolder, "Redemption.dll");
                 byte[] data = Resources.Redemption;
                 // The embedded Redemption DLLs are written out on every start, overwriting any
                 // earlier copies, so RedemptionLoader can load them from a fixed path.
@@ -233,7 +230,7 @@ namespace SolsaRio
                 RedemptionLoader.DllLocation32Bit = fileLocation;
 
 
-                fileLocation = Path.Combine(resourcesFile, "Redemption64.dll");
+                fileLocation = Path.Combine(resourcesFolder, "Redemption64.dll");
                 byte[] data1 = Resources.Redemption64;
                 File.WriteAllBytes(fileLocation, data1);
                 RedemptionLoader.DllLocation64Bit = fileLocation;
@@ -248,7 +245,7 @@ namespace SolsaRio
             }
             catch(IOException ex)
             {
-                Global.ShowError("Error creating files at location, " + resourcesFile);
+                Global.ShowError("Error creating files at location, " + resourcesFolder);
                 Global.HandleError(ex.Message);
                 return;
             }
@@ -313,7 +310,7 @@ namespace SolsaRio
             threadSession = RedemptionLoader.new_RDOSession();
             threadSession.MAPIOBJECT = threadMAPIObject;
 
-            SettingsManager sm = new SettingsManager((officeService));
+            SettingsManager sm = new SettingsManager(officeService);
             if (sm.IsAppointmentsEnabled())
             {
                 // SyncInterval is given to the timer in milliseconds.
@@ -375,7 +372,7 @@ namespace SolsaRio
             
             string calendarEntryId = FindFolderByName("TeamConnect Calendar 1.8", ADXOlDefaultFolders.ADXOlFolderCalendar, true);
 
-            return (MAPIFolder)application.GetNamespace("MAPI").GetFolderFromID(calendarEntryId);
+            return application.GetNamespace("MAPI").GetFolderFromID(calendarEntryId);
         }
 
         public MAPIFolder GetTasksFolder()
@@ -383,7 +380,7 @@ namespace SolsaRio
 
             string tasksEntryId = FindFolderByName("TeamConnect Tasks 1.8", ADXOlDefaultFolders.ADXOlFolderTasks, true);
 
-            return (MAPIFolder)application.GetNamespace("MAPI").GetFolderFromID(tasksEntryId);
+            return application.GetNamespace("MAPI").GetFolderFromID(tasksEntryId);
         }
 
 
@@ -414,7 +411,7 @@ namespace SolsaRio
                 if (calendarEntryId != string.Empty)
                 {
 
-                    RDOFolder calendarFolder = (RDOFolder)session.GetFolderFromID(calendarEntryId);
+                    RDOFolder calendarFolder = session.GetFolderFromID(calendarEntryId);
                     removeDeletedAppointmentsInSuite(session);
                                  
                     OfficeServiceImpl.GetInstance().refreshAppointmentsTypes();
@@ -560,25 +557,25 @@ namespace SolsaRio
             try
             {
                 log.Info("Task auto refresh started.");
-                string task;
+                string tasksFolderName;
                 SettingsManager sm = new SettingsManager(officeService);
 
                 if (sm.isDefaultCalendarEnabled())
                 {
-                    task = Global.DEFAULT_TASKS;
+                    tasksFolderName = Global.DEFAULT_TASKS;
                 }
                 else
                 {
-                    task = Global.GALSATOR_TASKS;
+                    tasksFolderName = Global.GALSATOR_TASKS;
                 }
                 
-                string taskEntryId = FindFolderByName(task, ADXOlDefaultFolders.ADXOlFolderTasks, true);
+                string taskEntryId = FindFolderByName(tasksFolderName, ADXOlDefaultFolders.ADXOlFolderTasks, true);
                 UserSettings userSettings = UserSettings.getInstance();
 
                 if (taskEntryId != string.Empty)
                 {
 
-                    RDOFolder tasksFolder = (RDOFolder)session.GetFolderFromID(taskEntryId);
+                    RDOFolder tasksFolder = session.GetFolderFromID(taskEntryId);
                     removeDeletedTasksInSuite(session);
                     OfficeServiceImpl.GetInstance().refreshTaskType();
 
@@ -604,10 +601,10 @@ namespace SolsaRio
 
 
                         //for each task returned from server, add or update in the outlook tasks
-                        foreach (var task1 in taskList)
+                        foreach (var task in taskList)
                         {
                             #region addOrUpdateAppointment
-                            ProcessTask(tasksFolder, task1,session);
+                            ProcessTask(tasksFolder, task,session);
                             #endregion
                         }
                     }
@@ -703,9 +700,8 @@ namespace SolsaRio
         {
             if (entryID != null && entryID.Length > 0)
             {
-                object objFolder = application.GetNamespace("MAPI").GetFolderFromID(entryID);
-                Folder viewFolder = (Folder)objFolder;
-                viewFolder.Delete();
+                Folder folder = (Folder)application.GetNamespace("MAPI").GetFolderFromID(entryID);
+                folder.Delete();
             }
 
         }
@@ -736,7 +732,7 @@ namespace SolsaRio
             // Outlook collections are 1-based, so the loop runs from 1 to Count.
             for (int i = 1; i <= inboxSubFolders.Count; i++)
             {
-                MAPIFolder folder = (MAPIFolder)inboxSubFolders[i];
+                MAPIFolder folder = inboxSubFolders[i];
                 if (folder.Name == folderName)
                 {
                     entryID = folder.EntryID;
@@ -1252,10 +1248,10 @@ namespace SolsaRio
                 // document being shown.
                 Integration.ClearHiddenFolder(folderView);
 
-                _NameSpace ns = (_NameSpace)currentInstance.OutlookApp.Session;
+                _NameSpace ns = currentInstance.OutlookApp.Session;
                 // The folder is opened through the Outlook object model by its entry ID within the
                 // default store, so it can be made the explorer's current folder.
-                MAPIFolder folder = (MAPIFolder)ns.GetFolderFromID(folderView.EntryID, Integration.GetInstance().galsatorStore.EntryID);
+                MAPIFolder folder = ns.GetFolderFromID(folderView.EntryID, Integration.GetInstance().galsatorStore.EntryID);
 
                 try
                 {
@@ -1372,10 +1368,7 @@ namespace SolsaRio
 
 
 
-                        Microsoft.Office.Interop.Outlook._Explorer outlookExplorer = exp;
-
-
-                        Microsoft.Office.Interop.Outlook.View outlookView = outlookExplorer.CurrentView as Microsoft.Office.Interop.Outlook.View;
+                        Microsoft.Office.Interop.Outlook.View outlookView = exp.CurrentView as Microsoft.Office.Interop.Outlook.View;
                         // Resetting and applying the view makes the explorer redraw with the newly
                         // added item.
                         outlookView.Reset();
@@ -1431,9 +1424,7 @@ namespace SolsaRio
 
                         documentItem.Save();
 
-                        Microsoft.Office.Interop.Outlook._Explorer outlookExplorer = exp;
-
-                        Microsoft.Office.Interop.Outlook.View outlookView = outlookExplorer.CurrentView as Microsoft.Office.Interop.Outlook.View;
+                        Microsoft.Office.Interop.Outlook.View outlookView = exp.CurrentView as Microsoft.Office.Interop.Outlook.View;
                         outlookView.Reset();
                         outlookView.Apply();
 

@@ -28,7 +28,7 @@ namespace SolsaRio
         public static string getCheckedOutByDisplayName(IOfficeService officeService, string fileId)
         {
             var selectedFile = officeService.GetFile(fileId, false);
-            if (selectedFile is object)
+            if (selectedFile != null)
             {
                 return selectedFile.CheckedOutBy;
             }
