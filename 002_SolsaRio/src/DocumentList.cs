@@ -186,7 +186,7 @@ namespace SolsaRio
             string tempFilePath = Global.WorkingPath + @"\tmp";
             byte[] eml = null;
             RDOSession session = null;
-            RDOMail mail1 = null;
+            RDOMail mail = null;
 
             try
             {
@@ -195,8 +195,8 @@ namespace SolsaRio
                 // Using Redemption, we load the .msg file, then call SaveAs to convert it into a .eml file
                 session = RedemptionLoader.new_RDOSession();
                 // The second argument false opens the message without creating the file.
-                mail1 = session.GetMessageFromMsgFile(tempFilePath + ".msg", false);
-                mail1.SaveAs(tempFilePath + ".eml", rdoSaveAsType.olRFC822);
+                mail = session.GetMessageFromMsgFile(tempFilePath + ".msg", false);
+                mail.SaveAs(tempFilePath + ".eml", rdoSaveAsType.olRFC822);
                 // And now we can read the .eml file back into a byte array
                 eml = File.ReadAllBytes(tempFilePath + ".eml");
             }
@@ -207,8 +207,8 @@ namespace SolsaRio
             finally
             {
                 // The COM objects are released whether or not the conversion succeeded.
-                if (mail1 != null)
-                    if (Marshal.IsComObject(mail1)) Marshal.ReleaseComObject(mail1);
+                if (mail != null)
+                    if (Marshal.IsComObject(mail)) Marshal.ReleaseComObject(mail);
                 if (session != null)
                     if (Marshal.IsComObject(session)) Marshal.ReleaseComObject(session);
             }

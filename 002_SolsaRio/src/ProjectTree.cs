@@ -179,11 +179,11 @@ namespace SolsaRio
             }
             // A serialized List<...> format marks documents dragged from inside the add-in. These
             // are moved rather than uploaded.
-            var List = e.Data.GetFormats().FirstOrDefault(f => f.Contains("System.Collections.Generic.List"));
-            if (!string.IsNullOrWhiteSpace(List) && targetFolder != null)
+            var listFormat = e.Data.GetFormats().FirstOrDefault(f => f.Contains("System.Collections.Generic.List"));
+            if (!string.IsNullOrWhiteSpace(listFormat) && targetFolder != null)
             {
-                object data = e.Data.GetData(List);
-                List<FileObject> PrivateDataObject = new List<FileObject>();
+                object data = e.Data.GetData(listFormat);
+                List<FileObject> draggedDocuments = new List<FileObject>();
                 if (data is List<FileObject>)
                 {
                     bool hasError = false;
@@ -192,7 +192,7 @@ namespace SolsaRio
                     {
                         try
                         {
-                            PrivateDataObject.Add(item);
+                            draggedDocuments.Add(item);
                         }
                         catch
                         {
@@ -210,7 +210,7 @@ namespace SolsaRio
                     else
                     {
                         DocumentMover documentMover = new DocumentMover();
-                        documentMover.moveDocuments(officeService, PrivateDataObject, targetFolder, false, form.loadDocuments, node,true);
+                        documentMover.moveDocuments(officeService, draggedDocuments, targetFolder, false, form.loadDocuments, node,true);
                         // After a move, Effect is reset to None so the drag source does not also
                         // delete or copy anything.
                         e.Effect = DragDropEffects.None;
@@ -220,10 +220,9 @@ namespace SolsaRio
             }
             else
             {
-                DragDropEffects tempAllowedDropEffects = e.AllowedEffect;
                 // The Outlook explorer is recognised by offering exactly Copy|Move|Link together
                 // with FileGroupDescriptor. Every other source is undefined.
-                processDrop(e, targetFolder, null, tempAllowedDropEffects == (DragDropEffects.Copy | DragDropEffects.Move | DragDropEffects.Link) && e.Data.GetDataPresent("FileGroupDescriptor") ? sources.explorer : sources.undefined);
+                processDrop(e, targetFolder, null, e.AllowedEffect == (DragDropEffects.Copy | DragDropEffects.Move | DragDropEffects.Link) && e.Data.GetDataPresent("FileGroupDescriptor") ? sources.explorer : sources.undefined);
             }
             hoveredNode = null;
         }
@@ -281,7 +280,7 @@ namespace SolsaRio
                     string tempPath = Global.WorkingPath + "Galsator\\";
                     // GetFileName strips any folder part of the descriptor name, so the copy
                     // always lands directly in tempPath.
-                    string file = tempPath + Path.GetFileName(filenames[i].ToString());
+                    string file = tempPath + Path.GetFileName(filenames[i]);
                     // For an explorer .msg drop, the whole current Outlook selection is uploaded
                     // instead of the descriptor streams.
                     if (file.EndsWith(".msg") && source == sources.explorer)
@@ -466,13 +465,13 @@ namespace SolsaRio
             /// </summary>
             public int Compare(object tn1, object tn2)
             {
-                TreeNode tresss1 = tn1 as TreeNode;
-                TreeNode tresss2 = tn2 as TreeNode;
+                TreeNode node1 = tn1 as TreeNode;
+                TreeNode node2 = tn2 as TreeNode;
 
                 // Both are numbered on every comparison, so a node is numbered when it is added
                 // whatever its rank.
-                int addedOrder = added(tresss1) - added(tresss2);
-                int sortOrder = rank(tresss1) - rank(tresss2);
+                int addedOrder = added(node1) - added(node2);
+                int sortOrder = rank(node1) - rank(node2);
                 return sortOrder != 0 ? sortOrder : addedOrder;
             }
 
@@ -539,7 +538,7 @@ namespace SolsaRio
 
         public void createTypeNodes()
         {
-            (this as TreeView).Nodes.Clear();
+            Nodes.Clear();
 
             TreeBuilder treeBuilder = new TreeBuilder(officeService);
 

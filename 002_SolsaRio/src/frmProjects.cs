@@ -609,15 +609,15 @@ namespace SolsaRio
 
 
             int sortDirection = UserSettings.getInstance().SortDocDirection;
-            int index1 = UserSettings.getInstance().SortDocColumn;
+            int sortColumn = UserSettings.getInstance().SortDocColumn;
             // A saved sort column beyond the current column count falls back to column 0. This can
             // happen after server settings hide columns.
-            if (index1 > this.documentListView.Columns.Count - 1)
+            if (sortColumn > this.documentListView.Columns.Count - 1)
             {
-                index1 = 0;
+                sortColumn = 0;
             }
             // Assigning the comparer also re-sorts the items that were just added.
-            this.documentListView.ListViewItemSorter = new Galsator.Common.Helpers.ListViewItemComparer(index1,sortDirection);
+            this.documentListView.ListViewItemSorter = new Galsator.Common.Helpers.ListViewItemComparer(sortColumn,sortDirection);
             this.loadingLabel.Visible = false;
 
         }
@@ -663,7 +663,7 @@ namespace SolsaRio
                 // Bytes are divided by 1024 to give KB. AttachmentSizeWarning is multiplied by
                 // 1024, so the setting is compared as MB. A setting of 10 allows selections under
                 // 10240 KB.
-                double convertedSize = Convert.ToDouble(totalSize / 1024);
+                double convertedSize = totalSize / 1024;
                 if (convertedSize < (settings.AttachmentSizeWarning * 1024))
                 {
                     Microsoft.Office.Interop.Outlook.Application oApp = null;
@@ -850,13 +850,13 @@ namespace SolsaRio
             System.Windows.Forms.Cursor.Current = Cursors.Default;
         }
 
-        public void editFileName(string temp)
+        public void editFileName(string newName)
         {
             FileObject file = documentListView.SelectedItems[0].Tag as FileObject;
             FileObject doc = officeService.GetFile(file.Id, false);
             if (doc != null)
             {
-                doc.Name = temp;
+                doc.Name = newName;
                 officeService.UpdateFile(doc);
             }
             else
@@ -1170,10 +1170,9 @@ namespace SolsaRio
         private void cmsDocumentListview_Opening(object sender, CancelEventArgs e)
         {
             Settings settings = officeService.GetSettings();
-            Point curpos = System.Windows.Forms.Control.MousePosition;
             // Stores where the menu opened. Handlers compare it with each control's screen
             // rectangle to decide whether to act on the list or the tree.
-            this.mouseLocation = curpos;
+            this.mouseLocation = System.Windows.Forms.Control.MousePosition;
 
             if (this.documentListView.SelectedItems.Count == 0 && rightClickNode == null)
             {
@@ -1202,7 +1201,7 @@ namespace SolsaRio
                     this.deleteStripMenuItem.Visible = false;
                 }
 
-                if (Convert.ToBoolean(settings.DocumentCutEnabled.Value))
+                if (settings.DocumentCutEnabled.Value)
                 {
                     this.cutStripMenuItem.Enabled = true;
                     this.cutStripMenuItem.Visible = true;
@@ -1305,8 +1304,8 @@ namespace SolsaRio
                 {
 
                     List<object> callbackargs = new List<object>();
-                    callbackargs.Add((int)downloadResult.Count);
-                    callbackargs.Add((int)count);
+                    callbackargs.Add(downloadResult.Count);
+                    callbackargs.Add(count);
                     FileTransferManager.GetInstance().startBulkFileDownloads(downloadResult, new EventHandler<FileTransferManager.FileDownloadEventArgs>(downloadFinished), callbackargs);
                 }
 
@@ -1353,19 +1352,19 @@ namespace SolsaRio
                 foreach (ListViewItem lsvi in this.documentListView.SelectedItems)
                 {
                     FileObject doc = (FileObject)lsvi.Tag;
-                    String projName = Global.WorkingPath + @"Session Documents\" + doc.Name;
+                    String sessionPath = Global.WorkingPath + @"Session Documents\" + doc.Name;
                     // Windows paths are limited to 260 characters. Long names are cut to 259
                     // characters in total, with the extension kept. The document's Name is changed
                     // to match, and the file downloaded below takes that name.
-                    if (projName.Length >= 260)
+                    if (sessionPath.Length >= 260)
                     {
-                        string extension = projName.Substring(projName.LastIndexOf('.'));
+                        string extension = sessionPath.Substring(sessionPath.LastIndexOf('.'));
                         int extension_len = extension.Length;
-                        projName = projName.Substring(0, 260 - 1 - extension_len) + extension;
-                        doc.Name = projName.Substring(projName.LastIndexOf('\\') + 1);
+                        sessionPath = sessionPath.Substring(0, 260 - 1 - extension_len) + extension;
+                        doc.Name = sessionPath.Substring(sessionPath.LastIndexOf('\\') + 1);
                     }
                     docsDrag.Add(doc);
-                    paths.Add(projName);
+                    paths.Add(sessionPath);
                     combinedFileSize += doc.Size ?? 0;
                 }
             }
