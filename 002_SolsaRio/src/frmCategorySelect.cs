@@ -9,8 +9,8 @@ using System.Windows.Forms;
 namespace SolsaRio
 {
     /// <summary>
-    /// Ticks the categories of an appointment (mode 1), a task (10) or a mail (30) among the
-    /// server's types of that kind. The first ticked type is the primary one.
+    /// Ticks the categories of an appointment, a task or a mail (by frmDetailsFlat's selection
+    /// mode) among the server's types of that kind. The first ticked type is the primary one.
     /// </summary>
     public class frmCategorySelect : Form
     {
@@ -25,15 +25,15 @@ namespace SolsaRio
         {
             InitializeComponent();
             List<AbstractType> types = new List<AbstractType>();
-            if (selectionMode == 1)
+            if (selectionMode == frmDetailsFlat.APPOINTMENT_MODE)
             {
                 types.AddRange(officeService.GetAppointmentTypes());
             }
-            else if (selectionMode == 10)
+            else if (selectionMode == frmDetailsFlat.TASK_MODE)
             {
                 types.AddRange(officeService.GetTaskTypes());
             }
-            else if (selectionMode == 30)
+            else if (selectionMode == frmDetailsFlat.MAIL_MODE)
             {
                 types.AddRange(officeService.GetFileTypes());
             }

@@ -21,9 +21,9 @@ namespace SolsaRio
     public class frmDetailsFlat : ADXOlForm
     {
         private const int NO_MODE = 0;
-        private const int APPOINTMENT_MODE = 1;
-        private const int TASK_MODE = 10;
-        private const int MAIL_MODE = 30;
+        internal const int APPOINTMENT_MODE = 1;
+        internal const int TASK_MODE = 10;
+        internal const int MAIL_MODE = 30;
 
         private BackgroundWorker FormLoader = null;
         private IOfficeService officeService;
@@ -62,7 +62,7 @@ namespace SolsaRio
         private Activity selectedActivity = null;
 
         public frmDetailsFlat()
-            :this((IOfficeService) OfficeServiceImpl.GetInstance()){}
+            :this(OfficeServiceImpl.GetInstance()){}
 
         public frmDetailsFlat(IOfficeService officeService)
         {

@@ -41,7 +41,7 @@ namespace SolsaRio
         private ToolStripLabel loadingLabel;
 
         [DllImport("uxtheme.dll", CharSet = CharSet.Unicode, ExactSpelling = true, EntryPoint = "SetWindowTheme")]
-        private static extern int SetWindowTheme(nint hWnd, string appName, string partList);
+        private static extern int SetWindowTheme(IntPtr hWnd, string appName, string partList);
 
         /// <summary>
         /// This uses the shared service instance. The other constructor accepts any IOfficeService.
@@ -55,8 +55,7 @@ namespace SolsaRio
             ApplyBranding();
             // Page size is read once here. A later change in settings is not picked up by this
             // form instance.
-            Galsator.Common.Helpers.UserSettings instance = UserSettings.getInstance(false);
-            this.pageSize = instance.PageSize;
+            this.pageSize = UserSettings.getInstance(false).PageSize;
         }
 
         private void ApplyBranding()
@@ -219,7 +218,7 @@ namespace SolsaRio
             {
                 try
                 {
-                    object olItem = (object)((NameSpace)Integration.Application().GetNamespace("MAPI")).GetItemFromID(entryID, Type.Missing);
+                    object olItem = Integration.Application().GetNamespace("MAPI").GetItemFromID(entryID, Type.Missing);
                     AppointmentItem appItem = (AppointmentItem)olItem;
                     appItem.Display(Type.Missing);
                 }
@@ -337,11 +336,11 @@ namespace SolsaRio
             object filenames = e.Data.GetData("FileNameW");
             object filedescriptor = e.Data.GetData("FileGroupDescriptorW");
             object filecontents = e.Data.GetData("File Contents");
-            object obj3 = e.Data.GetData("Object Descriptor");
+            object objectdescriptor = e.Data.GetData("Object Descriptor");
             Console.WriteLine(filenames);
             Console.WriteLine(filedescriptor);
             Console.WriteLine(filecontents);
-            Console.WriteLine(obj3);
+            Console.WriteLine(objectdescriptor);
         }
 
         private void frmProjects_DragOver(object sender, DragEventArgs e)

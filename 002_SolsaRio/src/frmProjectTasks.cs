@@ -377,9 +377,8 @@ namespace SolsaRio
 		{
             node.Nodes.Clear();
 
-			// The literal "unassigned" is passed in place of a matter ID to get tasks with no
-			// matter.
-			List<Galsator.Common.Rest.Model.Task> tasks = officeService.GetMatterTasks("unassigned");
+			// The UNASSIGNED key is passed in place of a matter ID to get tasks with no matter.
+			List<Galsator.Common.Rest.Model.Task> tasks = officeService.GetMatterTasks(OfficeServiceImpl.UNASSIGNED);
 
 			foreach (Galsator.Common.Rest.Model.Task t in tasks)
 			{
@@ -432,15 +431,15 @@ namespace SolsaRio
 		
 		private void tvProject_DragEnter(object sender, System.Windows.Forms.DragEventArgs e)
 		{
-			Object o = e.Data.GetData("FileNameW");
-			Object o2 = e.Data.GetData("FileGroupDescriptorW");
-			Object o3 = e.Data.GetData("File Contents");
-			Object o4 = e.Data.GetData("Object Descriptor");
+			Object filenames = e.Data.GetData("FileNameW");
+			Object filedescriptor = e.Data.GetData("FileGroupDescriptorW");
+			Object filecontents = e.Data.GetData("File Contents");
+			Object objectdescriptor = e.Data.GetData("Object Descriptor");
 
-			Console.WriteLine(o);
-			Console.WriteLine(o2);
-			Console.WriteLine(o3);
-			Console.WriteLine(o4);
+			Console.WriteLine(filenames);
+			Console.WriteLine(filedescriptor);
+			Console.WriteLine(filecontents);
+			Console.WriteLine(objectdescriptor);
         }
 
 		private void frmProjects_DragOver(object sender, System.Windows.Forms.DragEventArgs e)
