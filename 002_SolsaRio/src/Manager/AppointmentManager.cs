@@ -40,7 +40,7 @@ namespace SolsaRio.Manager
                     var includeToRecipient = false;
                     if (apptItem.Recipients.Count > 0)
                     {
-                        var recipients = ((System.Collections.IEnumerable)apptItem.Recipients).Cast<RDORecipient>().ToList();
+                        var recipients = apptItem.Recipients.Cast<RDORecipient>().ToList();
                         // Addresses are compared ignoring case; a recipient without an address
                         // does not match.
                         if (!recipients.Exists(x => senderEmail.Equals(x.Address, StringComparison.OrdinalIgnoreCase)))
@@ -107,7 +107,7 @@ namespace SolsaRio.Manager
                 string senderEmail = getSenderEmailAddress(apptItem);
                 // As in add, the sender is added and recorded as the creator only when it is not
                 // already a recipient.
-                if (apptItem.Sender != null && !string.IsNullOrWhiteSpace(senderEmail) && !((System.Collections.IEnumerable)apptItem.Recipients).Cast<RDORecipient>().Any(x => senderEmail.Equals(x.Address, StringComparison.OrdinalIgnoreCase)))
+                if (apptItem.Sender != null && !string.IsNullOrWhiteSpace(senderEmail) && !apptItem.Recipients.Cast<RDORecipient>().Any(x => senderEmail.Equals(x.Address, StringComparison.OrdinalIgnoreCase)))
                 {
                     apptItem.Recipients.AddEx(senderEmail, senderEmail, "SMTP", OlMailRecipientType.olTo);
                     appointment.creator = senderEmail;
@@ -223,7 +223,7 @@ namespace SolsaRio.Manager
                     appointment.Types = new List<string>();
                 }
                 // The cached edit's Version is an int (0 for an edit made in the pane).
-                appointment.Version = (double)appointmentEdit.Version;
+                appointment.Version = appointmentEdit.Version;
             }
             else
             {
@@ -376,13 +376,13 @@ namespace SolsaRio.Manager
             var attendees = appointment.Attendees;
             foreach (AppointmentAttendee attendee in attendees)
             {
-                var address = false;
+                var found = false;
                 if (attendee.Address != null)
                 {
                     if (outlookAppointment.RequiredAttendees != null && outlookAppointment.RequiredAttendees.Contains(attendee.Address))
-                        address = true;
+                        found = true;
                 }
-                if (!address)
+                if (!found)
                 {
                     attendeesChanged = true;
                     break;

@@ -54,22 +54,21 @@ namespace SolsaRio.Manager
 
         /// <summary>
         /// Returns the first path not yet taken by adding a counter before the extension, e.g.
-        /// "C:\t\a.msg" becomes "C:\t\a(1).msg", then "C:\t\a(2).msg". The local names do not match
-        /// what they hold: the directory, the bare name and the extension.
+        /// "C:\t\a.msg" becomes "C:\t\a(1).msg", then "C:\t\a(2).msg".
         /// </summary>
         public string GetFilePath(string path)
         {
             int count = 1;
 
-            string fileNameOnly = Path.GetDirectoryName(path);
-            string extension = Path.GetFileNameWithoutExtension(path);
-            string pathString = Path.GetExtension(path);
-            string newFullPath = String.Format("{0}\\{1}{2}", fileNameOnly, extension, pathString);
+            string directory = Path.GetDirectoryName(path);
+            string fileNameOnly = Path.GetFileNameWithoutExtension(path);
+            string extension = Path.GetExtension(path);
+            string newFullPath = String.Format("{0}\\{1}{2}", directory, fileNameOnly, extension);
 
            while (File.Exists(newFullPath))
            {
                 string tempFileName = "{0}\\{1}({2}){3}";
-                newFullPath = string.Format(tempFileName, fileNameOnly, extension, count++, pathString);
+                newFullPath = string.Format(tempFileName, directory, fileNameOnly, count++, extension);
            }
 
            return newFullPath;
@@ -118,7 +117,6 @@ namespace SolsaRio.Manager
         /// </summary>
         public CreateFileUploadInfo InsertFile(FileObject file, ref string documentName, ref string errorMessage, string fullPath = null)
         {
-            string matterId = String.Empty;
             string attachmentPath = string.Empty;
             Galsator.Common.Rest.Model.Settings settings = null;
             try

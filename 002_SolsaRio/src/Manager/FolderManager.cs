@@ -40,11 +40,11 @@ namespace SolsaRio.Manager
         /// <summary>
         /// Errors the controller lets through are reported here and give FAILED_NAME.
         /// </summary>
-        public CreateSubFolder createSubFolder(string item, FolderObject parentFolder)
+        public CreateSubFolder createSubFolder(string name, FolderObject parentFolder)
         {
             try
             {
-                return (CreateSubFolder)controller.createSubFolder(item, parentFolder);                
+                return (CreateSubFolder)controller.createSubFolder(name, parentFolder);                
             }
             catch (Exception ex)
             {

@@ -36,7 +36,6 @@ namespace SolsaRio.Manager
         /// </summary>
         public CreateFileUploadInfo addToFolder(Microsoft.Office.Interop.Outlook.MailItem item, FolderObject folder)
         {
-            String matterId = String.Empty;
             try
             {
                 string errorMessage = string.Empty;
@@ -135,8 +134,8 @@ namespace SolsaRio.Manager
                 }
             }
 
-            string pathMsg = path + ".msg";
-            string pathEml = path + ".eml";
+            string pathMsg = path + "." + MSG;
+            string pathEml = path + "." + EML;
             // A save that throws nothing but writes no file is handled the same way: the first
             // matching leftover file is deleted and the mail is saved again as ANSI.
             if (!System.IO.File.Exists(pathMsg))
@@ -162,8 +161,8 @@ namespace SolsaRio.Manager
                     path = pathDir + toFileName(modifiedSubject);
                     saveTempFiles(mailItem, path, isUni);
 
-                    pathMsg = path + ".msg";
-                    pathEml = path + ".eml";
+                    pathMsg = path + "." + MSG;
+                    pathEml = path + "." + EML;
                 }
                 if (!System.IO.File.Exists(pathMsg))
                 {
@@ -188,9 +187,7 @@ namespace SolsaRio.Manager
 
             // The document is named after the subject used for the files on disk, not the original
             // subject.
-            var subject = modifiedSubject;
-
-            file.Name = subject + "." + documentSubType;
+            file.Name = modifiedSubject + "." + documentSubType;
             file.ContentType = "message/rfc822";
             return file;
         }

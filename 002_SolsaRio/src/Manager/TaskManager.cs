@@ -599,7 +599,7 @@ namespace SolsaRio.Manager
                     DateTime originalCompleteDate = DateTime.SpecifyKind((DateTime)suiteVersion.CompletedDate, DateTimeKind.Utc);
                     originalCompleteDate = TimeZoneInfo.ConvertTimeFromUtc(originalCompleteDate, TimeZoneInfo.Local);
                     originalCompleteDate = originalCompleteDate.Date;
-                    if ((DateTime)outlookVersion.CompletedDate != (DateTime)originalCompleteDate)
+                    if ((DateTime)outlookVersion.CompletedDate != originalCompleteDate)
                     {
                         returnTask.CompletedDate = DateTime.SpecifyKind((DateTime)outlookVersion.CompletedDate, DateTimeKind.Local);
                         returnTask.CompletedDate = TimeZoneInfo.ConvertTimeToUtc((DateTime)returnTask.CompletedDate, TimeZoneInfo.Local);

@@ -381,9 +381,9 @@ namespace Galsator.Common.Helpers
         /// </summary>
         private void writeValue(AbstractDataStoreObject dsObject)
         {
-            bool troubleTheObject = true;
+            bool entriesLeft = true;
 
-            while (troubleTheObject)
+            while (entriesLeft)
             {
                 String entryKey = entryIDIndex.FirstOrDefault(x => x.Value == dsObject.uniqueTCCode).Key;
 
@@ -393,7 +393,7 @@ namespace Galsator.Common.Helpers
                 }
                 else
                 {
-                    troubleTheObject = false;
+                    entriesLeft = false;
                     if (!entryIDIndex.ContainsKey(dsObject.outlookEntryID))
                     {
                         entryIDIndex.Add(dsObject.outlookEntryID, dsObject.uniqueTCCode);
