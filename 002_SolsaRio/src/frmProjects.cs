@@ -1344,7 +1344,6 @@ namespace SolsaRio
 
         private void documentListView_ItemDrag(object sender, ItemDragEventArgs e)
         {
-            System.Collections.Specialized.StringCollection paths = new System.Collections.Specialized.StringCollection();
             List<FileObject> docsDrag = new List<FileObject>();
             int combinedFileSize = 0;
             if (this.documentListView.SelectedItems.Count > 0)
@@ -1364,7 +1363,6 @@ namespace SolsaRio
                         doc.Name = sessionPath.Substring(sessionPath.LastIndexOf('\\') + 1);
                     }
                     docsDrag.Add(doc);
-                    paths.Add(sessionPath);
                     combinedFileSize += doc.Size ?? 0;
                 }
             }
@@ -1385,7 +1383,7 @@ namespace SolsaRio
                 // Files must be on disk before DoDragDrop, because the drop target reads them from
                 // the file drop list, which holds the paths the files were written to. This call
                 // blocks until every download finishes.
-                paths = downloadDocumentsToFolder(docsDrag);
+                StringCollection paths = downloadDocumentsToFolder(docsDrag);
                 data.SetFileDropList(paths);
                 documentListView.DoDragDrop(data, (data.GetFileDropList() != null) ? DragDropEffects.All : (DragDropEffects.Move | DragDropEffects.Scroll));
             }
