@@ -188,6 +188,29 @@ namespace Tests
             Assert.DoesNotContain("auto refresh auto refresh", Log());
         }
 
+        /// <summary>
+        /// The two timers tick together, as they do every interval: both runs write the one data store,
+        /// and each pulled appointment and task still comes once, with no error in the log.
+        /// </summary>
+        [Fact]
+        public void TheTwoTimersTickingTogetherLoseNothing()
+        {
+            var subjects = Enumerable.Range(1, 40).Select(i => "Together " + i).ToArray();
+            foreach (var subject in subjects)
+            {
+                Post("appointments", new JObject { ["subject"] = subject, ["startTime"] = "2027-01-12T10:00:00Z", ["endTime"] = "2027-01-12T11:00:00Z" });
+                Post("tasks", new JObject { ["description"] = subject, ["startDate"] = "2027-01-12T09:00:00Z" });
+            }
+            var errors = Log().Split(new[] { " ERROR " }, System.StringSplitOptions.None).Length;
+            var integration = typeof(AddinModule).Assembly.GetType("SolsaRio.Integration");
+            var instance = integration.GetMethod("GetInstance").Invoke(null, null);
+            var ticks = new[] { "_calendarTimer_Elapsed", "_taskTimer_Elapsed" }.Select(n => System.Threading.Tasks.Task.Run(() =>
+                integration.GetMethod(n, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(instance, new object[] { null, null }))).ToArray();
+            System.Threading.Tasks.Task.WaitAll(ticks);
+            Assert.All(subjects, s => Assert.Equal(new[] { 1, 1 }, fixture.Ui(() => new[] { calendar, tasks }.Select(f => f.Items.Cast<OutlookItem>().Count(i => i.Subject == s)).ToArray())));
+            Assert.Equal(errors, Log().Split(new[] { " ERROR " }, System.StringSplitOptions.None).Length);
+        }
+
         [Fact]
         public void ASharedNewAppointmentGoesToTheServerOnItsFirstSave()
         {

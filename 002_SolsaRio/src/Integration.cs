@@ -47,6 +47,8 @@ namespace SolsaRio
         #region Timer to refresh
         private static System.Timers.Timer calendarTimer;
         private static System.Timers.Timer taskTimer;
+        // Both timers' runs write the one data store, so they take this lock in turn.
+        private static readonly object syncLock = new object();
         private object threadMAPIObject;
 
         #endregion
@@ -336,7 +338,7 @@ namespace SolsaRio
                 // the next tick. If LoadTasks threw, the timer would stay stopped, but LoadTasks
                 // catches its own errors.
                 taskTimer.Stop();
-                LoadTasks(threadSession);
+                lock (syncLock) LoadTasks(threadSession);
                 
                 taskTimer.Start();
                 log4net.NDC.Pop();
@@ -351,7 +353,7 @@ namespace SolsaRio
                 // Same stop and restart pattern as the task timer, so calendar syncs never
                 // overlap.
                 calendarTimer.Stop();
-                LoadCalendar(threadSession);
+                lock (syncLock) LoadCalendar(threadSession);
                 
                 calendarTimer.Start();
                 log4net.NDC.Pop();
