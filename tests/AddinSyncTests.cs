@@ -42,7 +42,12 @@ namespace Tests
 
         private int Ticks()
         {
-            return Log().Split(new[] { "auto refresh finished" }, System.StringSplitOptions.None).Length;
+            return Count("auto refresh finished");
+        }
+
+        private int Count(string text)
+        {
+            return Log().Split(new[] { text }, System.StringSplitOptions.None).Length;
         }
 
         private JToken ServerItem(string list, string field, string value)
@@ -201,14 +206,14 @@ namespace Tests
                 Post("appointments", new JObject { ["subject"] = subject, ["startTime"] = "2027-01-12T10:00:00Z", ["endTime"] = "2027-01-12T11:00:00Z" });
                 Post("tasks", new JObject { ["description"] = subject, ["startDate"] = "2027-01-12T09:00:00Z" });
             }
-            var errors = Log().Split(new[] { " ERROR " }, System.StringSplitOptions.None).Length;
+            var errors = Count(" ERROR ");
             var integration = typeof(AddinModule).Assembly.GetType("SolsaRio.Integration");
             var instance = integration.GetMethod("GetInstance").Invoke(null, null);
             var ticks = new[] { "_calendarTimer_Elapsed", "_taskTimer_Elapsed" }.Select(n => System.Threading.Tasks.Task.Run(() =>
                 integration.GetMethod(n, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(instance, new object[] { null, null }))).ToArray();
             System.Threading.Tasks.Task.WaitAll(ticks);
             Assert.All(subjects, s => Assert.Equal(new[] { 1, 1 }, fixture.Ui(() => new[] { calendar, tasks }.Select(f => f.Items.Cast<OutlookItem>().Count(i => i.Subject == s)).ToArray())));
-            Assert.Equal(errors, Log().Split(new[] { " ERROR " }, System.StringSplitOptions.None).Length);
+            Assert.Equal(errors, Count(" ERROR "));
         }
 
         [Fact]
